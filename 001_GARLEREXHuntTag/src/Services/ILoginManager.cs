@@ -1,0 +1,12 @@
+using GARLEREX.HuntTag.ViewModels;
+using System.Threading.Tasks;
+
+namespace GARLEREX.HuntTag.Services;
+
+/// <summary>
+/// Returns the view model it was passed, filled in with the sign-in result.
+/// </summary>
+public interface ILoginManager
+{
+    Task<AuthenticationResponseViewModel> LoginAsync(string _username, string _password, AuthenticationResponseViewModel authenticationResponseViewModel);
+}

@@ -1,0 +1,19 @@
+using Android.Webkit;
+
+
+using GARLEREX.HuntTag.CrossPlatform;
+
+
+namespace GARLEREX.HuntTag.Droid.PlatformSpecific
+{
+    public class ClearCookies : IClearCookies
+    {
+        public void ClearAllCookies()
+        {
+            var cookieManager = CookieManager.Instance;
+
+            // RemoveAllCookie is the old synchronous API and is marked obsolete from API 21.
+            cookieManager.RemoveAllCookie();
+        }
+    }
+}

@@ -1,0 +1,142 @@
+using GARLEREX.Shared;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Http;
+using Microsoft.IdentityModel.Tokens;
+using System;
+using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace GARLEREX.Library.Code.Services
+{
+    public class CognitoService : ICognitoService
+    {
+        private readonly CognitoOptions _cognitoOptions;
+        private readonly List<JWKSOptions> _jwksOptions;
+
+        public string SecretHash(string username)
+        {
+            var key = Encoding.UTF8.GetBytes(_cognitoOptions.secret);
+            var message = Encoding.UTF8.GetBytes(username + _cognitoOptions.appClientId);
+
+            var hash = new HMACSHA256(key);
+            return Convert.ToBase64String(hash.ComputeHash(message));
+        }
+
+        public CognitoService(CognitoOptions cognitoOptions, List<JWKSOptions> jwksOptions)
+        {
+            _cognitoOptions = cognitoOptions;
+            _jwksOptions = jwksOptions;
+        }
+
+        public string GetClaimValue(JwtSecurityToken token, string type)
+        {
+            return token.Claims.Where(claim => claim.Type == type).FirstOrDefault().Value;
+        }
+
+        public string GetUsername(IEnumerable<Claim> Claims)
+        {
+            var token = Claims.Where(claim => claim.Type == "idToken").FirstOrDefault().Value;
+            JwtSecurityTokenHandler handler = new JwtSecurityTokenHandler();
+            JwtSecurityToken jwtToken = handler.ReadJwtToken(token);
+            return GetClaimValue(jwtToken, "cognito:username");
+        }
+
+        public JwtPayload GetPayload(string customerAccessToken)
+        {
+            var jwtToken = customerAccessToken;
+            JwtSecurityTokenHandler handler = new JwtSecurityTokenHandler();
+            JwtSecurityToken token = handler.ReadJwtToken(jwtToken);
+
+            return token.Payload;
+        }
+
+      public async void SignInUser(HttpContext httpContext,string IdToken, string AccessToken, string RefreshToken)
+      {
+        var claims = new[] {
+            new Claim("idToken", IdToken),
+            new Claim("accessToken", AccessToken),
+            new Claim("refreshToken", RefreshToken)
+        };
+
+        var identity = new ClaimsIdentity(claims, CookieAuthenticationDefaults.AuthenticationScheme);
+        var authProperties = new AuthenticationProperties()
+        {
+            AllowRefresh = true,
+            IsPersistent = true,
+            ExpiresUtc = System.DateTimeOffset.UtcNow.AddMinutes(10),
+            IssuedUtc = System.DateTimeOffset.UtcNow
+        };
+        await httpContext.SignInAsync(CookieAuthenticationDefaults.AuthenticationScheme, new ClaimsPrincipal(identity), authProperties);
+      }
+
+
+        public bool ValidateResponse (JwtSecurityToken idToken, bool allowNullIdToken, JwtSecurityToken accessToken )
+        {
+            if (idToken == null)
+            {
+              return ValidateCognitoToken(accessToken);
+            }
+            // Return True if Validations are met and accessToken is valid. 
+            else 
+            { 
+              return (ValidateCognitoToken(idToken) ||
+                (allowNullIdToken && idToken == null))
+                && ValidateCognitoToken(accessToken); 
+            }
+        }
+
+
+        private bool ValidateCognitoToken(JwtSecurityToken token)
+        {
+            var result = false;                             //  Was validated
+            var gotValidKID = false;                        //  Got a valid key ID
+            foreach(var jwks in _jwksOptions)
+            {
+                if (jwks.kid == token.Header["kid"].ToString())
+                {
+                    gotValidKID = true;
+                    break;
+                }
+            }
+            bool expireVerify = TokenIsNotExpired(token);    //  Token is not expired.
+            bool issVerify = TokenIsFromIssuer(token);       //  Token is from our issuer
+            
+            if (gotValidKID && expireVerify && issVerify)
+            {
+                switch (GetClaimValue(token, "token_use"))
+                {
+                    case "id":
+                        result =  TokenIsValid(token);
+                        break;
+                    case "access":
+                        result =  true;
+                        break;
+                }
+
+            }
+            return result;
+        }
+
+        private bool TokenIsValid(JwtSecurityToken token)
+        {
+            return (_cognitoOptions.appClientId == GetClaimValue(token, "aud"));
+        }
+
+        private bool TokenIsNotExpired(JwtSecurityToken token)
+        {
+            return ( (token.ValidFrom < DateTime.UtcNow) & (DateTime.UtcNow  < token.ValidTo) );
+        }
+        private bool TokenIsFromIssuer(JwtSecurityToken token)
+        {
+            return (GetClaimValue(token, "iss") == "https://cognito-idp." + _cognitoOptions.region + ".amazonaws.com/" + _cognitoOptions.userPoolId);
+        }
+
+    }
+}
