@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 namespace GARLEREX.Library.Helpers
 {
-    public class GeneralHelper
+    public static class GeneralHelper
     {
         /// <summary>
         /// Hyphens become underscores, e.g. "web-01" gives "web_01".
@@ -39,7 +39,7 @@ namespace GARLEREX.Library.Helpers
             return Environment.NewLine + json; 
         }
 
-        public static string NewtonsoftJsonStringify(object o, Formatting formatting = Formatting.None, JsonSerializerSettings jsonSerializerSettings = null)
+        public static string NewtonsoftJsonStringify(this object o, Formatting formatting = Formatting.None, JsonSerializerSettings jsonSerializerSettings = null)
         {
             // Null returns the literal text null, without the leading newline the other results
             // carry.
@@ -81,9 +81,9 @@ namespace GARLEREX.Library.Helpers
 
         /// <summary>
         /// Newlines always come before tabs, so (2, 1) gives two newlines then one tab. Zero or
-        /// negative counts add nothing.
+        /// negative counts add nothing. Without arguments it gives one newline and no tab.
         /// </summary>
-        public static string FormatWithNewLineTabs(int newLineCount, int tabCount)
+        public static string FormatWithNewLineTabs(int newLineCount = 1, int tabCount = 0)
         {
             var stb = new StringBuilder();
             for (var i = 0; i < newLineCount; i++)

@@ -97,9 +97,7 @@ namespace GARLEREX.Library.Helpers
             IAmazonS3 client = null;
             try
             {
-                // This flag is static, process-wide SDK configuration, so setting it affects every
-                // S3 client in the process.
-                AWSConfigsS3.UseSignatureVersion4 = true;
+                // The SDK signs every request, presigned URLs included, with Signature Version 4.
                 client = GetS3Client(region, awsAccessKeyId, awsSecretAccessKey);
 
                 if (client == null)
@@ -226,8 +224,6 @@ namespace GARLEREX.Library.Helpers
 
         private static AmazonS3Client GetS3Client(RegionEndpoint region, string awsClientId, string awsClientSecret)
         {
-            AWSConfigsS3.UseSignatureVersion4 = true;
-
             AmazonS3Client client = null;
             // Both id and secret must be non-empty to be used. Supplying only one falls back to
             // the default chain.

@@ -1,5 +1,4 @@
 using GARLEREX.Library.Code;
-using GARLEREX.Library.Code.Security;
 using Grpc.Core;
 using Microsoft.AspNetCore.Http;
 using Microsoft.IdentityModel.Tokens;
