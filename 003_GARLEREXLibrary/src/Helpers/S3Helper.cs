@@ -2,6 +2,7 @@ using Amazon;
 using Amazon.S3;
 using Amazon.S3.Model;
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -188,7 +189,8 @@ namespace GARLEREX.Library.Helpers
                 // page, so the exact key must appear among those on that page.
                 var response = await client.ListObjectsV2Async(request);
 
-                foreach (var s3Object in response.S3Objects)
+                // The SDK leaves S3Objects null when nothing matches the prefix.
+                foreach (var s3Object in response.S3Objects ?? new List<S3Object>())
                 {
                     // Keys are matched ignoring case, so the first key equal to objectName
                     // case-insensitively is taken.

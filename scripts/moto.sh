@@ -1,0 +1,29 @@
+#!/usr/bin/env bash
+# Starts moto_server (the local stand-in for S3 and DynamoDB) on 127.0.0.1 over HTTPS, unless it
+# already answers. S3 presigned URLs are always https, so moto gets a certificate for 127.0.0.1
+# that this machine trusts. Callers point the AWS SDK at it with AWS_ENDPOINT_URL.
+set -euo pipefail
+root=$(cd "$(dirname "$0")/.." && pwd)
+port=${MOTO_PORT:-5075}
+tls="$root/.run/tls"
+if ! command -v moto_server >/dev/null; then
+    pip install --quiet 'moto[server]'
+fi
+if [ ! -f "$tls/moto.crt" ]; then
+    mkdir -p "$tls"
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=127.0.0.1" \
+        -addext "subjectAltName=IP:127.0.0.1,DNS:localhost" \
+        -keyout "$tls/moto.key" -out "$tls/moto.crt" 2>/dev/null
+fi
+if ! cmp -s "$tls/moto.crt" /usr/local/share/ca-certificates/hunttag-moto.crt; then
+    cp "$tls/moto.crt" /usr/local/share/ca-certificates/hunttag-moto.crt
+    update-ca-certificates >/dev/null 2>&1
+fi
+if ! curl -sf -o /dev/null "https://127.0.0.1:$port/moto-api/"; then
+    nohup moto_server -H 127.0.0.1 -p "$port" -c "$tls/moto.crt" -k "$tls/moto.key" > "$root/.run/moto.log" 2>&1 &
+    for _ in $(seq 1 50); do
+        curl -sf -o /dev/null "https://127.0.0.1:$port/moto-api/" && break
+        sleep 0.2
+    done
+fi
+echo "https://127.0.0.1:$port"
