@@ -10,6 +10,7 @@ using GARLEREX.HuntTag.Helpers;
 using GARLEREX.HuntTag.Models;
 using GARLEREX.HuntTag.Resources;
 using GARLEREX.HuntTag.Settings;
+using GARLEREX.HuntTag.ViewModels;
 using GARLEREX.HuntTag.Services;
 using GARLEREX.HuntTag.Views;
 using GARLEREX.Library.ContactMechanisms;
@@ -373,7 +374,7 @@ namespace GARLEREX.HuntTag
                         try
                         {
                             AppLogger.LogDebug<App>("Updating All Settings");
-                            Amazon.DynamoDBv2.DocumentModel.Document d = await OverrideConfiguration.GetDocumentAsync("AppSettingsOverride", Environment: Startup.Environment);
+                            Amazon.DynamoDBv2.DocumentModel.Document d = await OverrideConfiguration.GetDocumentAsync("AppSettingsOverride", partitionKey: Startup.Environment);
 
                             // The updates run in this order on the same document. If one of them
                             // throws, the ones after it are skipped for this run.
@@ -419,8 +420,6 @@ namespace GARLEREX.HuntTag
             // A leading single slash pushes RefreshPage onto the current navigation stack.
             await GoToAsync($"/{nameof(RefreshPage)}", false);
         }
-
-        public static string RefreshMessage;
 
         public static Page CurrentPage
         {
@@ -584,7 +583,7 @@ namespace GARLEREX.HuntTag
 
                 // Clears the customer when the stored token came from a different environment than
                 // the one this build targets.
-                await AppShell.ClearCustomer(resetDataStore: false, isBackgrounded: true);
+                await AppShell.ClearCustomer(refresh: false, clearLoggedInSuccessfully: true);
             }
         }
 
@@ -639,8 +638,6 @@ namespace GARLEREX.HuntTag
         /// </summary>
         private static long _apiSyncingLocked = 0;
 
-        public static bool APIRequestsAreAllowed = true;
-
         private static void Accelerometer_ShakeDetected(object sender, EventArgs e)
         {
             CurrentAppShell.RestoreDiagnosticsMenu();
@@ -683,6 +680,7 @@ namespace GARLEREX.HuntTag
             // Startup.Init must run first, because ConfigureAWS and the code after it read from
             // state that Startup sets up.
             _customerApi = Startup.Init();
+            TagsPage.RegisterPostInit();
 
             ConfigureAWS();
 
@@ -838,8 +836,6 @@ namespace GARLEREX.HuntTag
             Preferences.Set("APIRequestsAreAllowed", APIRequestsAreAllowed);
         }
 
-        public static bool AppLoginAllowed = true;
-
         private static void UpdateAppLoginAllowed (Document document)
         {
             AppLogger.LogDebug<App>($"Updating Setting - Configuration: [{Startup.Environment}], Name: [AppLoginAllowed], Currently: [{AppLoginAllowed}]");
@@ -869,7 +865,412 @@ namespace GARLEREX.HuntTag
             });
         }
 
+        /// <summary>
+        /// Static and mutable: one value is shared app-wide and starts true, so requests run until
+        /// code sets it false.
+        /// </summary>
+        public static bool APIRequestsAreAllowed = true;
+
+        public static bool AppLoginAllowed = true;
+
+        /// <summary>
+        /// Static auto-properties start false and keep their value until the process ends.
+        /// </summary>
+        public static bool ConnectedToCustomerAccount { get; set; } = false;
+
+        public static bool LicenseResetRequired { get; set; } = false;
+
+        public static string RefreshMessage = "Click on Close to refresh the previous page";
+
+        public static bool LoggedInSuccessfully { get; set; } = false;
+
+    
+
+        private sealed class CardTemplateFactory
+        {
+            /// <summary>
+            /// Builds the dependent card as a frame over one vertical stack, with the hunt details
+            /// in a nested stack; the frame is returned unattached.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                // Each style lookup throws if the key is missing from the application resources,
+                // so the template fails on first load.
+                var frame = new Frame
+                {
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationDependentCardFrame"],
+                };
+
+                var content = new StackLayout
+                {
+                    Orientation = StackOrientation.Vertical,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                };
+                // The content's context becomes the templated parent itself, so "FullName" below
+                // resolves against that parent with no explicit source.
+                content.SetBinding(BindableObject.BindingContextProperty,
+                    new Binding(".", source: RelativeBindingSource.TemplatedParent));
+
+                var nameLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.WordWrap,
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationDependentLabel"],
+                    FontAttributes = FontAttributes.Bold,
+                };
+                // AppResources.DependentLabel is used as a format string, so it needs a {0}
+                // placeholder for the name to appear.
+                nameLabel.SetBinding(Label.TextProperty,
+                    new Binding("FullName", stringFormat: AppResources.DependentLabel));
+                content.Children.Add(nameLabel);
+
+                var addressLabel = new Label
+                {
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                addressLabel.SetBinding(Label.TextProperty,
+                    new Binding("FullAddress", source: RelativeBindingSource.TemplatedParent));
+                content.Children.Add(addressLabel);
+
+                var customerIdLabel = new Label
+                {
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                customerIdLabel.SetBinding(Label.TextProperty,
+                    new Binding("CustomerIdFormatted", source: RelativeBindingSource.TemplatedParent));
+                content.Children.Add(customerIdLabel);
+
+                var huntLayout = new StackLayout
+                {
+                    Orientation = StackOrientation.Vertical,
+                };
+
+                var huntDescriptionLabel = new Label
+                {
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                // TwoWay has no effect in practice here, since a label never writes its text back
+                // to the source.
+                huntDescriptionLabel.SetBinding(Label.TextProperty,
+                    new Binding("HuntDescription", BindingMode.TwoWay, source: RelativeBindingSource.TemplatedParent));
+                huntLayout.Children.Add(huntDescriptionLabel);
+
+                var permitNumberLabel = new Label
+                {
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                permitNumberLabel.SetBinding(Label.TextProperty,
+                    new Binding("PermitNumber", BindingMode.TwoWay, source: RelativeBindingSource.TemplatedParent));
+                huntLayout.Children.Add(permitNumberLabel);
+
+                var unitsLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                unitsLabel.SetBinding(Label.TextProperty,
+                    new Binding("GMUS", BindingMode.TwoWay, source: RelativeBindingSource.TemplatedParent));
+                // The units label shows only when the templated parent's IsDrawHunt is true; its
+                // text is bound regardless.
+                unitsLabel.SetBinding(VisualElement.IsVisibleProperty,
+                    new Binding("IsDrawHunt", source: RelativeBindingSource.TemplatedParent));
+                // The style is set after the bindings here, and a style setter does not override a
+                // locally set binding.
+                unitsLabel.Style = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationDependentLabel"];
+                huntLayout.Children.Add(unitsLabel);
+
+                content.Children.Add(huntLayout);
+                frame.Content = content;
+
+                return frame;
+            }
+        }
+
+        /// <summary>
+        /// Card layout for a customer identification, bound to its full name, full address and customer id.
+        /// </summary>
+        private sealed class CustomerCardTemplate : DataTemplate
+        {
+            public CustomerCardTemplate() : base(CreateContent)
+            {
+            }
+
+            /// <summary>
+            /// Called once per cell the list realizes, so each cell gets its own labels; sharing
+            /// label instances across cells would detach them from earlier cells.
+            /// </summary>
+            private static object CreateContent()
+            {
+                var fullNameLabel = new Label();
+                // Bindings use nameof so renaming a view-model property breaks the build instead
+                // of leaving an empty label.
+                fullNameLabel.SetBinding(Label.TextProperty, nameof(CustomerIdentificationViewModel.FullName));
+
+                var fullAddressLabel = new Label();
+                fullAddressLabel.SetBinding(Label.TextProperty, nameof(CustomerIdentificationViewModel.FullAddress));
+
+                var customerIdLabel = new Label();
+                customerIdLabel.SetBinding(Label.TextProperty, nameof(CustomerIdentificationViewModel.CustomerId));
+
+                // Child order sets display order: name, address, then customer id.
+                var card = new StackLayout();
+                card.Children.Add(fullNameLabel);
+                card.Children.Add(fullAddressLabel);
+                card.Children.Add(customerIdLabel);
+
+                // Wrapped in a ViewCell because ListView templates must produce a Cell, not a bare
+                // View.
+                return new ViewCell { View = card };
+            }
+
+            /// <summary>
+            /// Builds a new visual tree on each call, so every card gets its own controls.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                var frame = new Frame
+                {
+                    Style = FindStyle("CustomerIdentificationParentCardFrame"),
+                    Padding = new Thickness(5.0, 5.0, 5.0, 5.0)
+                };
+
+                var cardLayout = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    VerticalOptions = LayoutOptions.StartAndExpand
+                };
+
+                var fullNameLabel = new Label
+                {
+                    StyleId = "FullName",
+                    Style = FindStyle("CustomerIdentificationParentLabel"),
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    FontAttributes = FontAttributes.Bold
+                };
+                // AppResources.ParentLabel is used as a format string, so it needs a {0}
+                // placeholder for the name.
+                fullNameLabel.SetBinding(Label.TextProperty, new Binding(nameof(CustomerIdentificationViewModel.FullName), stringFormat: AppResources.ParentLabel));
+
+                // The name scope is attached to the frame so "FullName" can be looked up from the
+                // returned root; registering the same name twice in one scope throws.
+                var nameScope = new Xamarin.Forms.Internals.NameScope();
+                Xamarin.Forms.Internals.NameScope.SetNameScope(frame, nameScope);
+                ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("FullName", fullNameLabel);
+
+                cardLayout.Children.Add(fullNameLabel);
+
+                var addressLabel = new Label
+                {
+                    Style = FindStyle("CustomerIdentificationParentLabel"),
+                    LineBreakMode = LineBreakMode.TailTruncation
+                };
+                addressLabel.SetBinding(Label.TextProperty, new Binding(nameof(CustomerIdentificationViewModel.FullAddress)));
+                cardLayout.Children.Add(addressLabel);
+
+                var customerIdLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation
+                };
+                customerIdLabel.SetBinding(Label.TextProperty, new Binding(nameof(CustomerIdentificationViewModel.CustomerId), stringFormat: AppResources.CustomerLabel));
+                customerIdLabel.Style = FindStyle("CustomerIdentificationParentLabel");
+                cardLayout.Children.Add(customerIdLabel);
+
+                var huntLayout = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal
+                };
+
+                var huntDescriptionLabel = new Label();
+                // TemplateBinding resolves against the control this template is applied to, not
+                // the BindingContext, so the hunt fields must be properties of that templated
+                // parent.
+                huntDescriptionLabel.SetBinding(Label.TextProperty, new TemplateBinding("HuntDescription", BindingMode.OneWay));
+                huntDescriptionLabel.Style = FindStyle("CustomerIdentificationParentLabel");
+                huntDescriptionLabel.LineBreakMode = LineBreakMode.TailTruncation;
+                huntLayout.Children.Add(huntDescriptionLabel);
+
+                var permitNumberLabel = new Label();
+                permitNumberLabel.SetBinding(Label.TextProperty, new TemplateBinding("PermitNumber", BindingMode.OneWay));
+                permitNumberLabel.Style = FindStyle("CustomerIdentificationParentLabel");
+                permitNumberLabel.LineBreakMode = LineBreakMode.TailTruncation;
+                huntLayout.Children.Add(permitNumberLabel);
+
+                var unitsLabel = new Label();
+                unitsLabel.SetBinding(Label.TextProperty, new TemplateBinding("GMUS", BindingMode.OneWay));
+                // IsVisible comes from the templated parent's IsDrawHunt, so the units label shows
+                // only for draw hunts; a missing property leaves the label at the binding default.
+                unitsLabel.SetBinding(VisualElement.IsVisibleProperty, new TemplateBinding("IsDrawHunt"));
+                unitsLabel.LineBreakMode = LineBreakMode.TailTruncation;
+                unitsLabel.Style = FindStyle("CustomerIdentificationParentLabel");
+                huntLayout.Children.Add(unitsLabel);
+
+                cardLayout.Children.Add(huntLayout);
+                frame.Content = cardLayout;
+                return frame;
+            }
+
+            private static Xamarin.Forms.Style FindStyle(string key)
+            {
+                // The cast throws if the key maps to a non-Style resource, and the indexer throws
+                // KeyNotFoundException when the key is absent, so every key used here must exist
+                // in Application resources.
+                return (Xamarin.Forms.Style)global::Xamarin.Forms.Application.Current.Resources[key];
+            }
         
+}
+
+        private sealed class TemplateBuilder
+        {
+            #region Internal Methods
+
+            /// <summary>
+            /// Builds a fresh view tree on every call, so no view is shared between items; the
+            /// styles below are looked up anew each time.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                // Needs Application.Current set, and each style key must exist there, or the
+                // indexer throws KeyNotFoundException.
+                ResourceDictionary resources = Application.Current.Resources;
+
+                Frame frame = new Frame
+                {
+                    Style = (Xamarin.Forms.Style)resources["CustomerIdentificationDependentCardFrame"],
+                    Padding = new Thickness(5, 5, 5, 5)
+                };
+                // Holds the name, address and customer number, then the hunt details stack, so the
+                // hunt details always sit below the customer lines.
+                StackLayout rss = new StackLayout
+                {
+                    Orientation = StackOrientation.Vertical,
+                    VerticalOptions = LayoutOptions.StartAndExpand
+                };
+
+                Label fullName = new Label
+                {
+                    Style = (Xamarin.Forms.Style)resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                    FontAttributes = FontAttributes.Bold
+                };
+                // AppResources.DependentLabel is a format string, so it needs a {0} placeholder
+                // for the name to show.
+                fullName.SetBinding(Label.TextProperty, new Binding("FullName", stringFormat: AppResources.DependentLabel));
+                Label fullAddress = new Label
+                {
+                    Style = (Xamarin.Forms.Style)resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                fullAddress.SetBinding(Label.TextProperty, "FullAddress");
+                Label customerId = new Label
+                {
+                    Style = (Xamarin.Forms.Style)resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                // AppResources.CustomerLabel likewise needs a {0} placeholder for the customer
+                // number.
+                customerId.SetBinding(Label.TextProperty, new Binding("CustomerId", stringFormat: AppResources.CustomerLabel));
+
+                customerId.LineBreakMode = LineBreakMode.WordWrap;
+
+                rss.Children.Add(fullName);
+                rss.Children.Add(fullAddress);
+                rss.Children.Add(customerId);
+
+                StackLayout right = new StackLayout()
+                {
+                    Orientation = StackOrientation.Vertical
+                };
+
+                Label description = new Label
+                {
+                    Style = (Xamarin.Forms.Style)resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                // These TemplateBindings resolve against the templated parent, not against the
+                // BindingContext used by the customer labels.
+                description.SetBinding(Label.TextProperty, new TemplateBinding("HuntDescription", BindingMode.TwoWay));
+                right.Children.Add(description);
+
+                Label hunt = new Label
+                {
+                    Style = (Xamarin.Forms.Style)resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                hunt.SetBinding(Label.TextProperty, new TemplateBinding("PermitNumber", BindingMode.TwoWay));
+                right.Children.Add(hunt);
+
+                Label gmus = new Label
+                {
+                    Style = (Xamarin.Forms.Style)resources["CustomerIdentificationDependentLabel"],
+                    LineBreakMode = LineBreakMode.WordWrap,
+                };
+                gmus.SetBinding(Label.TextProperty, new TemplateBinding("GMUS", BindingMode.TwoWay));
+                gmus.LineBreakMode = LineBreakMode.WordWrap;
+
+                // When IsDrawHunt is false the label is hidden and takes no space in the stack.
+                gmus.SetBinding(Label.IsVisibleProperty, new TemplateBinding("IsDrawHunt"));
+
+                right.Children.Add(gmus);
+
+                // Nested last so the hunt details follow the customer lines vertically.
+                rss.Children.Add(right);
+
+                frame.Content = rss;
+
+                return frame;
+            }
+
+            #endregion
+
+            /// <summary>
+            /// Returns the name paired with a success flag; a null view model yields default, i.e.
+            /// (null, false), so the binding can tell "no source" apart from an empty name.
+            /// </summary>
+            private static (string, bool) SelectFullName(CustomerIdentificationViewModel viewModel)
+            {
+                if (viewModel != null)
+                {
+                    return (viewModel.FullName, true);
+                }
+
+                // default here is (null, false), never a found value.
+                return default;
+            }
+
+            /// <summary>
+            /// Hands the view model itself back as the binding source, unchanged.
+            /// </summary>
+            private static object ToObjectForName(CustomerIdentificationViewModel viewModel) => viewModel;
+
+            private static (string, bool) SelectFullAddress(CustomerIdentificationViewModel viewModel)
+            {
+                if (viewModel != null)
+                {
+                    return (viewModel.FullAddress, true);
+                }
+
+                return default;
+            }
+
+            private static object ToObjectForAddress(CustomerIdentificationViewModel viewModel) => viewModel;
+
+            private static (int, bool) SelectCustomerId(CustomerIdentificationViewModel viewModel)
+            {
+                if (viewModel != null)
+                {
+                    return (viewModel.CustomerId, true);
+                }
+
+                // For the id, default is (0, false); check the flag, since 0 alone does not mean
+                // missing.
+                return default;
+            }
+
+            private static object ToObjectForId(CustomerIdentificationViewModel viewModel) => viewModel;
+        
+}
     }
 
 }

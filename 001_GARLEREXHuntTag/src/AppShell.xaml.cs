@@ -120,6 +120,22 @@ public partial class AppShell : Shell
         }
     }
 
+    /// <summary>
+    /// Puts the Diagnostics item back at the end of the flyout when no item with its localized
+    /// title is there.
+    /// </summary>
+    public void AddDiagnosticsMenu()
+    {
+        if (Items.Where(i => i.Title == AppResources.Diagnostics).FirstOrDefault() is not null)
+        {
+            return;
+        }
+
+        _diagnosticsMenu = new MenuItem { Text = AppResources.Diagnostics, IconImageSource = DefinedFonts.Diagnostics };
+        _diagnosticsMenu.Clicked += RecreateItem_Clicked;
+        Items.Add(_diagnosticsMenu);
+    }
+
     public void RemoveDiagnosticsMenu()
     {
         // Removal is only attempted when a shell item with the localized Diagnostics title exists.

@@ -37,6 +37,8 @@ namespace GARLEREX.HuntTag.Apis
 
         #region Construction
 
+        public event EventHandler<bool> CustomerChanged;
+
         public CustomerApi(ICustomerService<Customer> customerService, ICustomerData customerData)
         {
             _customerService = customerService;
@@ -480,6 +482,7 @@ namespace GARLEREX.HuntTag.Apis
                                 if (Customer.IsValid(customer))
                                 {
                                     var insertResult = await _customerData.InsertCustomerAndDependentsAsync(customer);
+                                    CustomerChanged?.Invoke(this, true);
                                 }
                             }
                             else

@@ -1,5 +1,6 @@
 using GARLEREX.HuntTag.Models;
 using GARLEREX.Shared.HuntTagApp.RequestResponse;
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -11,6 +12,11 @@ namespace GARLEREX.HuntTag.Apis;
 /// </summary>
 public interface ICustomerApi
 {
+   /// <summary>
+   /// Raised when a customer downloaded from the service has been stored on the device.
+   /// </summary>
+   event EventHandler<bool> CustomerChanged;
+
    Task RecreateDataStore(int customerId);
    Task CreateDataStore(int customerId);
 

@@ -1,7 +1,3 @@
-using GARLEREX.HuntTag.ViewModels.Transactions;
-using GARLEREX.Shared.Extensions;
-using GARLEREX.Shared.Models;
-using GARLEREX.Shared.ViewModels.Base;
 
 
 using Xamarin.Forms;

@@ -78,6 +78,20 @@ namespace GARLEREX.HuntTag.Controls
             string.Empty,
             BindingMode.TwoWay);
 
+        public static readonly BindableProperty CustomerIdProperty = BindableProperty.Create(
+            nameof(CustomerId),
+            typeof(int),
+            typeof(CustomerIdentificationView),
+            0,
+            BindingMode.TwoWay);
+
+        public static readonly BindableProperty IsQuestionnaireModeProperty = BindableProperty.Create(
+            nameof(IsQuestionnaireMode),
+            typeof(bool),
+            typeof(CustomerIdentificationView),
+            false,
+            BindingMode.TwoWay);
+
         /// <summary>
         /// InitializeComponent must run first so the named XAML elements exist before any use.
         /// </summary>
@@ -94,6 +108,18 @@ namespace GARLEREX.HuntTag.Controls
         {
             get => (ObservableCollection<Customer>)this.GetValue(CustomersViewProperty);
             set => this.SetValue(CustomersViewProperty, value);
+        }
+
+        public int CustomerId
+        {
+            get => (int)this.GetValue(CustomerIdProperty);
+            set => this.SetValue(CustomerIdProperty, value);
+        }
+
+        public bool IsQuestionnaireMode
+        {
+            get => (bool)this.GetValue(IsQuestionnaireModeProperty);
+            set => this.SetValue(IsQuestionnaireModeProperty, value);
         }
 
         public string CustomerIdFormatted

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 using System.Security.Cryptography;
 using GARLEREX.HuntTag.Helpers;
 using System.Text.Json.Serialization;
-using SqliteNetExtensionsAsync.Extensions;
+using SQLiteNetExtensionsAsync.Extensions;
 using GARLEREX.HuntTag.Settings;
 using GARLEREX.Library.Diagnostics;
 
@@ -312,7 +312,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         "Identifying the Tags to Upload Failed. CustomerId: {CustomerId}. Exception Was NOT Handled.",
                         customer.Id);
 
@@ -321,7 +321,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex,
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex,
                         "Identifying the Tags to Upload Failed. CustomerId: {CustomerId}. Exception Was Handled",
                         customer.Id);
                 }
@@ -330,7 +330,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<CustomerData>(exception: ex,
+                App.AppLogger.LogError<CustomerData>(ex: ex,
                     "Identifying the Tags to Upload Failed. CustomerId: {CustomerId}. Exception Was NOT Handled.",
                     customer.Id);
 
@@ -383,7 +383,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         "The save of the Tag Reponse GMUHunted Failed. Exception Was NOT Handled. CustomerId: {CustomerId}, TagId: {tagId}, Exception: {Exception}",
                         App.CurrentCustomerId, tagId, ex);
 
@@ -392,7 +392,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         "The save of the Tag Reponse GMUHunted Failed. Exception Was Handled. CustomerId: {CustomerId}, TagId: {tagId}, Exception: {Exception}",
                         App.CurrentCustomerId, tagId, ex);
                 }
@@ -401,7 +401,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<CustomerData>(exception: ex, 
+                App.AppLogger.LogError<CustomerData>(ex: ex, 
                     "The save of the Tag Reponse GMUHunted Failed. Exception Was NOT Handled. CustomerId: {CustomerId}, TagId: {tagId}, Exception: {Exception}",
                     App.CurrentCustomerId, tagId, ex);
 
@@ -464,7 +464,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         "The save of the Tag Reponse Failed. Exception Was NOT Handled. CustomerId: {CustomerId}, TagResponseId: {tagResponse.Id}, Exception: {Exception}",
                         App.CurrentCustomerId, tagResponse.Id, ex);
 
@@ -473,7 +473,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         "The save of the Tag Reponse Failed. Exception Was Handled. CustomerId: {CustomerId}, TagResponseId: {tagResponse.Id}, Exception: {Exception}",
                         App.CurrentCustomerId, tagResponse.Id, ex);
                 }
@@ -482,7 +482,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<CustomerData>(exception: ex, 
+                App.AppLogger.LogError<CustomerData>(ex: ex, 
                     "The save of the Tag Reponse Failed. Exception Was NOT Handled. CustomerId: {CustomerId}, TagResponseId: {tagResponse.Id}, Exception: {Exception}",
                     App.CurrentCustomerId, tagResponse.Id, ex);
 
@@ -536,7 +536,7 @@ namespace GARLEREX.HuntTag.Data
                 {
                     if (ExceptionNotHandled(ex))
                     {
-                        App.AppLogger.LogError<CustomerData>(exception: ex, 
+                        App.AppLogger.LogError<CustomerData>(ex: ex, 
                             $"Clearing TransportationInfo In The Database Failed. Exception Was NOT Handled. CustomerId: {App.CurrentCustomerId}, TagResponseId: {tagResponse.Id}"
                         );
 
@@ -545,7 +545,7 @@ namespace GARLEREX.HuntTag.Data
                     }
                     else
                     {
-                        App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                        App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                             $"Clearing TransportationInfo In The Database Failed. Exception Was Handled. CustomerId: {App.CurrentCustomerId}, TagResponseId: {tagResponse.Id}"
                         );
                     }
@@ -554,7 +554,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 catch (Exception ex)
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                             $"Clearing TransportationInfo In The Database Failed. Exception Was NOT Handled. CustomerId: {App.CurrentCustomerId}, TagResponseId: {tagResponse.Id}"
                         );
 
@@ -594,7 +594,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         $"The save of the Tag Failed. Exception Was NOT Handled. CustomerId: {App.CurrentCustomerId}, TagId: {tag.Id}"
                     );
 
@@ -603,7 +603,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         $"The save of the Tag Failed. Exception Was Handled. CustomerId: {App.CurrentCustomerId}, TagId: {tag.Id}"
                     );
                 }
@@ -612,7 +612,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<CustomerData>(exception: ex, 
+                App.AppLogger.LogError<CustomerData>(ex: ex, 
                     $"The save of the Tag Failed. Exception Was NOT Handled. CustomerId: {App.CurrentCustomerId}, TagId: {tag.Id}"
                 );
 
@@ -651,7 +651,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         "FindTagResponseAsync Failed. Exception Was NOT Handled. Database Filename: {DatabaseFilename}",
                         databaseFilename);
                     
@@ -660,7 +660,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         "FindTagResponseAsync Failed. Exception Was Handled. Database Filename: {DatabaseFilename}",
                         databaseFilename);
                 }
@@ -670,7 +670,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<CustomerData>(exception: ex, 
+                App.AppLogger.LogError<CustomerData>(ex: ex, 
                     "FindTagResponseAsync Failed. Exception Was NOT Handled. Database Filename: {DatabaseFilename}",
                     databaseFilename);
 
@@ -705,7 +705,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         "{Method} Failed. Exception Was NOT Handled. Database Filename: {databaseFilename}",
                         nameof(FindGMUSHuntedAsync), databaseFilename);
                     
@@ -714,7 +714,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         "{Method} Failed. Exception Was Handled. Database Filename: {databaseFilename}",
                         nameof(FindGMUSHuntedAsync), databaseFilename);
                 }
@@ -724,7 +724,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<CustomerData>(exception: ex, 
+                App.AppLogger.LogError<CustomerData>(ex: ex, 
                     "{Method} Failed. Exception Was NOT Handled. Database Filename: {databaseFilename}",
                     nameof(FindGMUSHuntedAsync), databaseFilename);
 
@@ -760,7 +760,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<Tag>(exception: ex, 
+                    App.AppLogger.LogError<Tag>(ex: ex, 
                         $"Exception In {nameof(FindTagsAsync)}. Exception Was NOT Handled.");
 
                     // Raise the exception.
@@ -768,7 +768,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<Tag>(exception: ex, 
+                    App.AppLogger.LogWarning<Tag>(ex: ex, 
                         $"Exception In {nameof(FindTagsAsync)}. Exception Was Handled.");
                 }
 
@@ -776,7 +776,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<Tag>(exception: ex, 
+                App.AppLogger.LogError<Tag>(ex: ex, 
                     $"Exception In {nameof(FindTagsAsync)}. Exception Was NOT Handled.");
 
                 // Always throw for general exceptions.
@@ -808,7 +808,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<Tag>(exception: ex, 
+                    App.AppLogger.LogError<Tag>(ex: ex, 
                         $"Exception In {nameof(FindTagAsync)}. Exception Was NOT Handled.");
 
                     // Raise the exception.
@@ -816,7 +816,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<Tag>(exception: ex, 
+                    App.AppLogger.LogWarning<Tag>(ex: ex, 
                         $"Exception In {nameof(FindTagAsync)}. Exception Was Handled.");
                 }
 
@@ -825,7 +825,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<Tag>(exception: ex, 
+                App.AppLogger.LogError<Tag>(ex: ex, 
                     $"Exception In {nameof(FindTagAsync)}. Exception Was NOT Handled.");
 
                 // Always throw for general exceptions.
@@ -860,7 +860,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<Tag>(exception: ex, 
+                    App.AppLogger.LogError<Tag>(ex: ex, 
                         $"Exception In {nameof(DeleteTagsAsync)}. Exception Was NOT Handled.");
 
                     // Raise the exception.
@@ -868,7 +868,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<Tag>(exception: ex, 
+                    App.AppLogger.LogWarning<Tag>(ex: ex, 
                         $"Exception In {nameof(DeleteTagsAsync)}. Exception Was Handled.");
                 }
 
@@ -876,7 +876,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<Tag>(exception: ex, 
+                App.AppLogger.LogError<Tag>(ex: ex, 
                     $"Exception In {nameof(DeleteTagsAsync)}. Exception Was NOT Handled.");
 
                 // Always throw for general exceptions.
@@ -915,7 +915,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         "FindParentCustomerAsync Failed. Exception Was NOT Handled. Database Filename: {DatabaseFilename}",
                         databaseFilename);
 
@@ -924,7 +924,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         "FindParentCustomerAsync Failed. Exception Was Handled. Database Filename: {DatabaseFilename}",
                         databaseFilename);
                 }
@@ -934,7 +934,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<CustomerData>(exception: ex, 
+                App.AppLogger.LogError<CustomerData>(ex: ex, 
                     "FindParentCustomerAsync Failed. Exception Was NOT Handled. Database Filename: {DatabaseFilename}",
                     databaseFilename);
 
@@ -983,7 +983,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         "FindCustomerAsync [{Id}] Failed. Exception Was NOT Handled. Database Filename: {DatabaseFilename}",
                         id, databaseFilename);
 
@@ -992,7 +992,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         "FindCustomerAsync [{Id}] Failed. Exception Was Handled. Database Filename: {DatabaseFilename}",
                         id, databaseFilename);
                 }
@@ -1004,7 +1004,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 // Unlike the other lookups in this class, every exception here is logged as a
                 // warning and turned into null. No exception is rethrown.
-                App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         "FindCustomerAsync [{Id}] Failed. Exception Was Handled. Database Filename: {DatabaseFilename}",
                         id, databaseFilename);
 
@@ -1111,7 +1111,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<Tag>(exception: ex, 
+                    App.AppLogger.LogError<Tag>(ex: ex, 
                         $"Exception In {nameof(UpdateCustomerAsync)}. Exception Was NOT Handled.");
 
                     // Raise the exception.
@@ -1119,7 +1119,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<Tag>(exception: ex, 
+                    App.AppLogger.LogWarning<Tag>(ex: ex, 
                         $"Exception In {nameof(UpdateCustomerAsync)}. Exception Was Handled.");
                 }
 
@@ -1130,7 +1130,7 @@ namespace GARLEREX.HuntTag.Data
                 // Both branches rethrow the exception. A message of "not an error" only skips the
                 // error log entry.
                 if (!ex.Message.ToLowerInvariant().Equals("not an error")) {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         "Exception Processing Customer Data.");
                     
                     // Raise the exception.
@@ -1163,7 +1163,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<Tag>(exception: ex, 
+                    App.AppLogger.LogError<Tag>(ex: ex, 
                         $"Exception In {nameof(UpdateCustomerAsync)}. Exception Was NOT Handled.");
 
                     // Raise the exception.
@@ -1171,7 +1171,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<Tag>(exception: ex, 
+                    App.AppLogger.LogWarning<Tag>(ex: ex, 
                         $"Exception In {nameof(UpdateCustomerAsync)}. Exception Was Handled.");
                 }
 
@@ -1179,7 +1179,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<Tag>(exception: ex, 
+                App.AppLogger.LogError<Tag>(ex: ex, 
                     $"Exception In {nameof(UpdateCustomerAsync)}. Exception Was NOT Handled.");
 
                 // Always throw for general exceptions.
@@ -1210,7 +1210,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<CustomerData>(exception: ex, 
+                    App.AppLogger.LogError<CustomerData>(ex: ex, 
                         $"Exception in {nameof(FindOTCArcheryWeaponCodes)}. Exception Was NOT Handled.");
                     
                     // Raise the exception.
@@ -1218,7 +1218,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<CustomerData>(exception: ex, 
+                    App.AppLogger.LogWarning<CustomerData>(ex: ex, 
                         $"Exception in {nameof(FindOTCArcheryWeaponCodes)}. Exception Was Handled.");
                 }
 
@@ -1226,7 +1226,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<CustomerData>(exception: ex, 
+                App.AppLogger.LogError<CustomerData>(ex: ex, 
                     $"Exception in {nameof(FindOTCArcheryWeaponCodes)}. Exception Was NOT Handled.");
 
                 // Always throw for general exceptions.
@@ -1266,7 +1266,7 @@ namespace GARLEREX.HuntTag.Data
             {
                 if (ExceptionNotHandled(ex))
                 {
-                    App.AppLogger.LogError<Tag>(exception: ex, 
+                    App.AppLogger.LogError<Tag>(ex: ex, 
                         $"Exception In {nameof(DeleteLicensesAsync)}. Exception Was NOT Handled.");
 
                     // Raise the exception.
@@ -1274,7 +1274,7 @@ namespace GARLEREX.HuntTag.Data
                 }
                 else
                 {
-                    App.AppLogger.LogWarning<Tag>(exception: ex, 
+                    App.AppLogger.LogWarning<Tag>(ex: ex, 
                         $"Exception In {nameof(DeleteLicensesAsync)}. Exception Was Handled.");
                 }
 
@@ -1282,7 +1282,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<Tag>(exception: ex, 
+                App.AppLogger.LogError<Tag>(ex: ex, 
                     $"Exception In {nameof(DeleteLicensesAsync)}. Exception Was NOT Handled.");
 
                 // Always throw for general exceptions.
@@ -1338,7 +1338,7 @@ namespace GARLEREX.HuntTag.Data
             }
             catch (Exception ex)
             {
-                App.AppLogger.LogError<Tag>(exception: ex, 
+                App.AppLogger.LogError<Tag>(ex: ex, 
                     $"Exception In {nameof(TableExistsAsync)}.");
 
                 // Always throw for general exceptions.

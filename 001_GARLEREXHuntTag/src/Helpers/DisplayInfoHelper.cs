@@ -12,5 +12,11 @@ namespace GARLEREX.HuntTag.Helpers
         {
             mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
         }
+
+        public static double Width => mainDisplayInfo.Width;
+        public static double Height => mainDisplayInfo.Height;
+        public static double Density => mainDisplayInfo.Density;
+        public static DisplayOrientation Orientation => mainDisplayInfo.Orientation;
+        public static DisplayRotation Rotation => mainDisplayInfo.Rotation;
     }
 }

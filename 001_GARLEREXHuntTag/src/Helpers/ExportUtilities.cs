@@ -6,8 +6,6 @@ using System.IO.Compression;
 using Xamarin.Essentials;
 using System.Collections.Concurrent;
 using GARLEREX.HuntTag.Configuration;
-using GARLEREX.Library.Enums;
-using static GARLEREX.HuntTag.Models.DataSync;
 using GARLEREX.HuntTag.Models;
 
 namespace GARLEREX.HuntTag.Helpers

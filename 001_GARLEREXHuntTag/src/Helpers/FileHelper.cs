@@ -1,5 +1,4 @@
 using GARLEREX.HuntTag.Configuration;
-using GARLEREX.Library.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

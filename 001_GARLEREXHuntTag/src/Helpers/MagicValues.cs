@@ -87,6 +87,13 @@ namespace GARLEREX.HuntTag.Helpers
         internal static string CONNECTCUSTOMER = $"{nameof(MessageLabels.CONNECTCUSTOMER)}".ToLowerInvariant();
         internal static string CUSTOMERDATA = $"{nameof(MessageLabels.CUSTOMERDATA)}".ToLowerInvariant();
         internal static string SAVETAGQUESTIONNAIRE = $"{nameof(MessageLabels.SAVETAGQUESTIONNAIRE)}".ToLowerInvariant();
+        //Names of the backend calls, lower-cased into the values above
+        internal enum MessageLabels
+        {
+            CONNECTCUSTOMER,
+            CUSTOMERDATA,
+            SAVETAGQUESTIONNAIRE
+        }
         //Android Device Service executable Package Name
         public const string AndroidPackageName = "gov.garlerex.hunttag";
     }

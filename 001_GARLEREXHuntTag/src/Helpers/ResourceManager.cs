@@ -8,9 +8,9 @@ namespace GARLEREX.HuntTag.Helpers
     /// </summary>
     public class ResourceManager
     {
-        private static Style _parentCustomerStyle;
-        private static Style _dependentCustomerStyle;
-        public static Style ParentCustomerStyle
+        private static Xamarin.Forms.Style _parentCustomerStyle;
+        private static Xamarin.Forms.Style _dependentCustomerStyle;
+        public static Xamarin.Forms.Style ParentCustomerStyle
         {
             get
             {
@@ -18,18 +18,18 @@ namespace GARLEREX.HuntTag.Helpers
                 {
                     // The cast throws if the key exists but is not a Style; a missing key throws
                     // from the indexer.
-                    _parentCustomerStyle = (Style)Application.Current.Resources["CustomerIdentificationParentCardFrame"];
+                    _parentCustomerStyle = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationParentCardFrame"];
                 }
                 return _parentCustomerStyle;
             }
         }
-        public static Style DependentCustomerStyle
+        public static Xamarin.Forms.Style DependentCustomerStyle
         {
             get
             {
                 if (_dependentCustomerStyle == null)
                 {
-                    _dependentCustomerStyle = (Style)Application.Current.Resources["CustomerIdentificationDependentCardFrame"];
+                    _dependentCustomerStyle = (Xamarin.Forms.Style)Application.Current.Resources["CustomerIdentificationDependentCardFrame"];
                 }
                 return _dependentCustomerStyle;
             }

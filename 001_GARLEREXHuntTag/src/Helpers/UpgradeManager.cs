@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GARLEREX.HuntTag.Database;
 using GARLEREX.HuntTag.Models;
 using SQLite;
 using SQLiteNetExtensionsAsync.Extensions;

@@ -20,7 +20,6 @@ using GARLEREX.HuntTag.Helpers;
 using GARLEREX.HuntTag.Settings;
 using GARLEREX.HuntTag.Models;
 using Newtonsoft.Json.Linq;
-using GARLEREX.HuntTag.Interfaces;
 using Microsoft.Extensions.Logging;
 using GARLEREX.Shared.HuntTagApp.CloudWatch;
 using GARLEREX.Shared.HuntTagApp.RequestResponse;

@@ -12,10 +12,8 @@ using GARLEREX.HuntTag.Exceptions;
 using GARLEREX.HuntTag.Resources;
 using GARLEREX.HuntTag.ViewModels;
 using GARLEREX.HuntTag.Helpers;
-using GARLEREX.Library.Code.Exceptions;
 using GARLEREX.Library.Code.Helpers;
 using GARLEREX.Library.Code.Services;
-using GARLEREX.Library.Code.ViewModels.Cognito;
 using GARLEREX.Library.Helpers;
 using GARLEREX.Shared;
 using Microsoft.IdentityModel.Tokens;
@@ -147,7 +145,7 @@ public class LoginManager : ILoginManager
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             authenticationResponseViewModel.Message = AppResources.LoginPortalAccountError;
-            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (CodeMismatchException awsException)
@@ -159,7 +157,7 @@ public class LoginManager : ILoginManager
             // Swapping these two lines would lose the prompt.
             authenticationResponseViewModel.PromptForMFACode = true;
             authenticationResponseViewModel.Message = AppResources.LoginMFACodeMismatch;
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (ExpiredCodeException awsException)
@@ -170,7 +168,7 @@ public class LoginManager : ILoginManager
             // session and a new code.
             authenticationResponseViewModel.PromptForMFACode = false;
             authenticationResponseViewModel.Message = AppResources.LoginMFACodeExpired;
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (InternalErrorException awsException)
@@ -179,21 +177,21 @@ public class LoginManager : ILoginManager
             // Internal service errors show the general message with the username and are logged as
             // errors with the serialised exception.
             FormatGeneralError(username, authenticationResponseViewModel);
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (InvalidParameterException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             authenticationResponseViewModel.Message = AppResources.LoginCredentialsEmpty;
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (ArgumentNullException argumentNullException)
         {
             SetDefaultException(authenticationResponseViewModel, argumentNullException);
             authenticationResponseViewModel.Message = AppResources.LoginCredentialsEmpty;
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, argumentNullException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, argumentNullException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (InvalidPasswordException awsException)
@@ -202,7 +200,7 @@ public class LoginManager : ILoginManager
             // Keeps the code prompt open after the reset, the same way a code mismatch does.
             authenticationResponseViewModel.PromptForMFACode = true;
             authenticationResponseViewModel.Message = AppResources.LoginInvalidPassword;
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
 
             return authenticationResponseViewModel;
         }
@@ -213,7 +211,7 @@ public class LoginManager : ILoginManager
             // problem on the pool side.
             authenticationResponseViewModel.PromptForMFACode = true;
             authenticationResponseViewModel.Message = AppResources.LoginSMSConfigurationError;
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (InvalidSmsRoleTrustRelationshipException awsException)
@@ -226,7 +224,7 @@ public class LoginManager : ILoginManager
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             FormatGeneralError(username, authenticationResponseViewModel);
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (MFAMethodNotFoundException awsException)
@@ -235,70 +233,70 @@ public class LoginManager : ILoginManager
             // The username is placed into the message text. The same applies to the other
             // string.Format calls with the username below.
             authenticationResponseViewModel.Message = string.Format(AppResources.LoginMFANotConfiguredError, username);
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (NotAuthorizedException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             authenticationResponseViewModel.Message = string.Format(AppResources.LoginBadCredentials, username);
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (PasswordResetRequiredException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             authenticationResponseViewModel.Message = AppResources.LoginNewPassword;
-            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (ResourceNotFoundException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             FormatGeneralError(username, authenticationResponseViewModel);
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (SoftwareTokenMFANotFoundException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             authenticationResponseViewModel.Message = string.Format(AppResources.LoginMFATokenError, username);
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (TooManyRequestsException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             FormatGeneralError(username, authenticationResponseViewModel);
-            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (UnexpectedLambdaException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             FormatGeneralError(username, authenticationResponseViewModel);
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (UserLambdaValidationException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             FormatGeneralError(username, authenticationResponseViewModel);
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (UserNotConfirmedException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             FormatGeneralError(username, authenticationResponseViewModel);
-            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (UserNotFoundException awsException)
         {
             SetDefaultException(authenticationResponseViewModel, awsException);
             authenticationResponseViewModel.Message = string.Format(AppResources.LoginUsernameNotFound, username);
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, awsException.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
         catch (Exception exception)
@@ -313,7 +311,7 @@ public class LoginManager : ILoginManager
                 SetDefaultException(authenticationResponseViewModel, exception);
                 FormatGeneralError(username, authenticationResponseViewModel);
             }
-            App.AppLogger.LogError(exception, "{Message}\n{Exception}", new object [] { authenticationResponseViewModel.Message, exception.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(exception, "{Message}\n{Exception}", null, new object [] { authenticationResponseViewModel.Message, exception.NewtonsoftJsonStringify() });
             return authenticationResponseViewModel;
         }
     }
@@ -463,7 +461,7 @@ public class LoginManager : ILoginManager
         {
             SetDefaultException(model, awsException);
             model.Message = AppResources.LoginPortalAccountError;
-            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", null, new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
             return model;
         }
         catch (InternalErrorException awsException)
@@ -472,28 +470,28 @@ public class LoginManager : ILoginManager
             FormatGeneralError(username, model);
             // In this step, several clauses log only the user message, not the serialised
             // exception.
-            App.AppLogger.LogError(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogError(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (InvalidParameterException awsException)
         {
             SetDefaultException(model, awsException);
             model.Message = AppResources.LoginCredentialsEmpty;
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
             return model;
         }
         catch (ArgumentNullException argumentNullException)
         {
             SetDefaultException(model, argumentNullException);
             model.Message = AppResources.LoginCredentialsEmpty;
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { model.Message, argumentNullException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { model.Message, argumentNullException.NewtonsoftJsonStringify() });
             return model;
         }
         catch (InvalidPasswordException awsException)
         {
             SetDefaultException(model, awsException);
             model.Message = AppResources.LoginInvalidPassword;
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
 
             return model;
         }
@@ -501,84 +499,84 @@ public class LoginManager : ILoginManager
         {
             SetDefaultException(model, awsException);
             model.Message = AppResources.LoginSMSConfigurationError;
-            App.AppLogger.LogError(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogError(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (InvalidSmsRoleTrustRelationshipException awsException)
         {
             SetDefaultException(model, awsException);
             FormatGeneralError(username, model);
-            App.AppLogger.LogError(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogError(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (InvalidUserPoolConfigurationException awsException)
         {
             SetDefaultException(model, awsException);
             FormatGeneralError(username, model);
-            App.AppLogger.LogError(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogError(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (MFAMethodNotFoundException awsException)
         {
             SetDefaultException(model, awsException);
             model.Message = string.Format(AppResources.LoginMFANotConfiguredError, username);
-            App.AppLogger.LogError(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogError(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (NotAuthorizedException awsException)
         {
             SetDefaultException(model, awsException);
             model.Message = string.Format(AppResources.LoginBadCredentials, username);
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
             return model;
         }
         catch (PasswordResetRequiredException awsException)
         {
             SetDefaultException(model, awsException);
             model.Message = AppResources.LoginNewPassword;
-            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogWarning(awsException, "{Message}\n{Exception}", null, new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
             return model;
         }
         catch (ResourceNotFoundException awsException)
         {
             SetDefaultException(model, awsException);
             FormatGeneralError(username, model);
-            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogError(awsException, "{Message}\n{Exception}", null, new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
             return model;
         }
         catch (SoftwareTokenMFANotFoundException awsException)
         {
             SetDefaultException(model, awsException);
             model.Message = string.Format(AppResources.LoginMFATokenError, username);
-            App.AppLogger.LogError(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogError(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (TooManyRequestsException awsException)
         {
             SetDefaultException(model, awsException);
             FormatGeneralError(username, model);
-            App.AppLogger.LogWarning(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogWarning(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (UnexpectedLambdaException awsException)
         {
             SetDefaultException(model, awsException);
             FormatGeneralError(username, model);
-            App.AppLogger.LogError(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogError(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (UserLambdaValidationException awsException)
         {
             SetDefaultException(model, awsException);
             FormatGeneralError(username, model);
-            App.AppLogger.LogError(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogError(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (UserNotConfirmedException awsException)
         {
             SetDefaultException(model, awsException);
             FormatGeneralError(username, model);
-            App.AppLogger.LogWarning(awsException, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogWarning(awsException, "{Message}.", null, new object [] { model.Message });
             return model;
         }
         catch (UserNotFoundException awsException)
@@ -587,7 +585,7 @@ public class LoginManager : ILoginManager
             // In this step, user-not-found goes through FormatUserNotFound, so an empty username
             // shows the placeholder.
             FormatUserNotFound(username, model);
-            App.AppLogger.LogInformation("{Message}\n{Exception}", new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
+            App.AppLogger.LogInformation("{Message}\n{Exception}", null, new object [] { model.Message, awsException.NewtonsoftJsonStringify() });
             return model;
         }
         catch (AmazonCognitoIdentityProviderException awsException)
@@ -599,12 +597,12 @@ public class LoginManager : ILoginManager
             // message and is logged as an error.
             if (awsException.ErrorType == ErrorType.Unknown)
             {
-                App.AppLogger.LogWarning(awsException, "Credentials for user {Username} are not valid.", username);
+                App.AppLogger.LogWarning(awsException, "Credentials for user {Username} are not valid.", null, username);
                 model.Message = string.Format(AppResources.LoginBadCredentials, username);
                 return model;
             }
 
-            App.AppLogger.LogError(awsException, "General Identity Provider Cognito Exception - Username: {Username}.", username);
+            App.AppLogger.LogError(awsException, "General Identity Provider Cognito Exception - Username: {Username}.", null, username);
             FormatGeneralError(username, model);
             return model;
         }
@@ -620,7 +618,7 @@ public class LoginManager : ILoginManager
                 SetDefaultException(model, exception);
                 FormatGeneralError(username, model);
             }
-            App.AppLogger.LogWarning(exception, "{Message}.", new object [] { model.Message });
+            App.AppLogger.LogWarning(exception, "{Message}.", null, new object [] { model.Message });
             return model;
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using GARLEREX.HuntTag.Helpers;
-using static GARLEREX.HuntTag.Extensions.ApplicationExtensions;
 
 namespace GARLEREX.HuntTag.Settings
 {
@@ -203,7 +202,7 @@ namespace GARLEREX.HuntTag.Settings
             try
             {
                 await Set(AddSecondHuntKey, addSecondHunt.ToString()).ConfigureAwait(true);
-                App.AppLogger.LogDebug("New AddSecondHuntKey Created: {AddSecondHuntKey}", addSecondHunt);
+                App.AppLogger.LogDebug("New AddSecondHuntKey Created: {AddSecondHuntKey}", null, addSecondHunt);
             }
             catch (Exception ex)
             {
@@ -232,7 +231,7 @@ namespace GARLEREX.HuntTag.Settings
             {
                 await Set(TokenSourceKey, authenticationSource).ConfigureAwait(true);
 
-                App.AppLogger.LogDebug("New TokenSourceKey Created: {TokenSourceKey}", authenticationSource);
+                App.AppLogger.LogDebug("New TokenSourceKey Created: {TokenSourceKey}", null, authenticationSource);
             }
             catch (Exception ex)
             {
@@ -289,7 +288,7 @@ namespace GARLEREX.HuntTag.Settings
                 // A customer id of "0" is stored as empty, so readers see empty rather than the
                 // zero id.
                 await Set(CustomerIdKey, customerId != "0" ? customerId : string.Empty).ConfigureAwait(true);
-                App.AppLogger.LogDebug("New UniqueCustomerIdKey Created: {UniqueCustomerIdKey}", customerId);
+                App.AppLogger.LogDebug("New UniqueCustomerIdKey Created: {UniqueCustomerIdKey}", null, customerId);
             }
             catch (Exception ex)
             {
@@ -332,7 +331,7 @@ namespace GARLEREX.HuntTag.Settings
                 // Null is stored as empty, so after setting, a read returns empty rather than
                 // null.
                 await Set(CurrentDateKey, !string.IsNullOrEmpty(currentDate) ? currentDate : string.Empty).ConfigureAwait(true);
-                App.AppLogger.LogDebug("New CurrentDateKey Created: {CurrentDateKey}", currentDate);
+                App.AppLogger.LogDebug("New CurrentDateKey Created: {CurrentDateKey}", null, currentDate);
             }
             catch (Exception ex)
             {

@@ -1,5 +1,4 @@
 using GARLEREX.HuntTag.Models;
-using GARLEREX.Library.Extensions;
 using GARLEREX.Library.Helpers;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

@@ -1,8 +1,6 @@
 using AutoMapper;
 using GARLEREX.HuntTag.Apis;
-using GARLEREX.HuntTag.Extensions;
 using GARLEREX.HuntTag.Helpers;
-using GARLEREX.HuntTag.Logging;
 using GARLEREX.HuntTag.Models;
 using GARLEREX.HuntTag.Resources;
 using GARLEREX.HuntTag.Services;

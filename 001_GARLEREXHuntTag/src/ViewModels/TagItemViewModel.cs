@@ -148,6 +148,8 @@ public class TagItemViewModel : CustomerBaseViewModel
     #region Properties
 
     public bool IsTaggingMode { get => _isTaggingMode; set => SetProperty(ref _isTaggingMode, value); }
+    public string TagId { get; set; }
+    public string TaggingMode { get; set; }
     public bool IsQuestionnaireMode { get => _isQuestionnaireMode; set => SetProperty(ref _isQuestionnaireMode, value); }
 
     public bool ShowTurkeyBeardQuestion { get => _showTurkeyBeardQuestion; set => SetProperty(ref _showTurkeyBeardQuestion, value); }

@@ -43,6 +43,8 @@ public class TagReviewViewModel : CustomerBaseViewModel
     string _confirmationMessage;
     #endregion Private Variables
 
+    public string TagId { get; set; }
+
     #region Public Methods and Functions
 
     /// <summary>

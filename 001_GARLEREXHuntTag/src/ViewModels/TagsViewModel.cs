@@ -9,8 +9,6 @@ using System.Windows.Input;
 using AutoMapper;
 using GARLEREX.HuntTag.Apis;
 using GARLEREX.HuntTag.Controls;
-using GARLEREX.HuntTag.Database;
-using GARLEREX.HuntTag.DataServices;
 using GARLEREX.HuntTag.Helpers;
 using GARLEREX.HuntTag.Models;
 using GARLEREX.HuntTag.Resources;
@@ -100,6 +98,8 @@ namespace GARLEREX.HuntTag.ViewModels
             {
             };
         }
+
+        public string SelectedTagId { get; set; }
 
         public void OnAppearing()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GARLEREX.HuntTag.Apis;
-using GARLEREX.HuntTag.Database;
 using GARLEREX.HuntTag.Helpers;
 using GARLEREX.HuntTag.Models;
 using GARLEREX.HuntTag.Views;

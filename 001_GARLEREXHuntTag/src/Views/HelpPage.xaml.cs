@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 
 using GARLEREX.HuntTag.CrossPlatform;
 using GARLEREX.HuntTag.Helpers;
+using GARLEREX.HuntTag.Resources;
 using GARLEREX.HuntTag.ViewModels;
 using GARLEREX.Library.Helpers;
 
@@ -66,7 +67,7 @@ namespace GARLEREX.HuntTag.Views
                 // "es-" prefix, so "Arizona-E-Tag-App-Use.pdf" becomes
                 // "es-Arizona-E-Tag-App-Use.pdf". The prefixed name is used for the cache file,
                 // the ETag key and the S3 object key alike.
-                var languageCode = Resources.AppResources.Culture.Name == "en-US" ? string.Empty : "es-";
+                var languageCode = AppResources.Culture.Name == "en-US" ? string.Empty : "es-";
 
                 // Download the most current
                 filename = languageCode + filename;
@@ -82,7 +83,7 @@ namespace GARLEREX.HuntTag.Views
                             new OpenFileRequest()
                             {
                                 File = new ReadOnlyFile(cachedFilePath),
-                                Title = Resources.AppResources.AndroidHelpTitle
+                                Title = AppResources.AndroidHelpTitle
                             });
                     }
                     else
@@ -151,7 +152,7 @@ namespace GARLEREX.HuntTag.Views
                 // Go with the cached file
                 if (!cachedFileExists)
                 {
-                    await App.ShowAlertWithCancel(Resources.AppResources.HelpUnavailableTitle, Resources.AppResources.HelpUnavailableMessage);
+                    await App.ShowAlertWithCancel(AppResources.HelpUnavailableTitle, AppResources.HelpUnavailableMessage);
                     // The path is empty on failure here and null at the end of the method. Callers
                     // read the path only when the flag is true.
                     return await Task.FromResult((false, string.Empty));
@@ -210,7 +211,7 @@ namespace GARLEREX.HuntTag.Views
             catch (Exception ex)
             {
                 App.HandleException(ex, $"Displaying the Help PDF file HelpPDFFile: {cachedFilePath} failed.");
-                await App.ShowAlertWithCancel(Resources.AppResources.HelpUnavailableTitle, Resources.AppResources.HelpUnavailableMessage);
+                await App.ShowAlertWithCancel(AppResources.HelpUnavailableTitle, AppResources.HelpUnavailableMessage);
             }
 
             return (false, null);

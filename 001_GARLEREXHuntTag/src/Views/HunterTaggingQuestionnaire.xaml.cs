@@ -161,6 +161,21 @@ namespace GARLEREX.HuntTag.Views
             }
         }
 
+        /// <summary>
+        /// One button per over-the-counter unit of the tag; a tapped unit is added to the units
+        /// hunted and its button hides until the unit is removed again.
+        /// </summary>
+        void PopulateOtcUnits()
+        {
+            otcGMUItems.Children.Clear();
+            foreach (var gmuDetails in _tagItemViewModel.CurrentTagDetails.OTCGMUList)
+            {
+                var unitButton = new Button { Text = gmuDetails.GMU.UnitVariantCode, BindingContext = gmuDetails };
+                unitButton.Clicked += AddGMUToList;
+                otcGMUItems.Children.Add(unitButton);
+            }
+        }
+
         void AddGMUToList(object sender, EventArgs e)
         {
             var gmuDetails = (sender as BindableObject).BindingContext as GMUDetailsViewModel;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using GARLEREX.Library.Helpers;
-using GARLEREX.Library.Logger;
 using GARLEREX.HuntTag.Controls;
 using GARLEREX.HuntTag.Models;
 using GARLEREX.HuntTag.ViewModels;

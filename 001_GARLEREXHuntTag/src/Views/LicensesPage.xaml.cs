@@ -120,7 +120,7 @@ namespace GARLEREX.HuntTag.Views {
                     $"{GeneralHelper.FormatWithNewLineTabs(2, 1)}CUSTOMER CHANGE" +
                     $"{GeneralHelper.FormatWithNewLineTabs(1, 1)}Position: {position}, " +
                     $"{GeneralHelper.FormatWithNewLineTabs(1, 1)}CustomerId: {LicensesViewModel.CurrentCustomerIdentification.CustomerId}, " +
-                    $"{GeneralHelper.FormatWithNewLineTabs(1, 1)}FullName: {LicensesViewModel.CurrentCustomerIdentification.Customer.FullName} " +
+                    $"{GeneralHelper.FormatWithNewLineTabs(1, 1)}FullName: {LicensesViewModel.CurrentCustomerIdentification.Customer.FullName()} " +
                     $"{GeneralHelper.FormatWithNewLineTabs(1, 1)}FullAddress: {LicensesViewModel.CurrentCustomerIdentification.FullAddress}");
                 // The parent and dependent styles differ only in which entry is written to the
                 // dynamic resource key.

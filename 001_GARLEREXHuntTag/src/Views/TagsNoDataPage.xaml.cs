@@ -1,7 +1,6 @@
 using System;
 using GARLEREX.HuntTag.Resources;
 using GARLEREX.HuntTag.ViewModels;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
@@ -87,7 +86,7 @@ namespace GARLEREX.HuntTag.Views
         {
             // reloadShell is false, so the shell is kept and only this page's texts are refreshed
             // through the callback.
-            await AppShell.UpdateLanguageAsync(match: true, "en-US", reloadShell: false, () =>
+            await AppShell.UpdateLanguageAsync(toogle: true, "en-US", refresh: false, () =>
             {
                 UpdatePageContent();
             });
@@ -97,7 +96,7 @@ namespace GARLEREX.HuntTag.Views
         {
             // Same update as the checkbox handler: keep the shell and refresh this page's texts in
             // the callback.
-            await AppShell.UpdateLanguageAsync(match: true, "en-US", reloadShell: false, () =>
+            await AppShell.UpdateLanguageAsync(toogle: true, "en-US", refresh: false, () =>
             {
                 UpdatePageContent();
             });

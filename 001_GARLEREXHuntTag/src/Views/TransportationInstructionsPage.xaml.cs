@@ -1,3 +1,4 @@
+using GARLEREX.HuntTag.Resources;
 using GARLEREX.HuntTag.Models;
 using GARLEREX.Library.Helpers;
 using System;
@@ -60,13 +61,13 @@ namespace GARLEREX.HuntTag.Views
                 // is shown.
                 TagValidationCode.IsVisible = ConfirmInstructionsCheckbox.IsChecked || Close.IsVisible;
                 TagValidationCode2.IsVisible = false;
-                TagValidationCode.Text = string.Format(Resources.AppResources.PrimaryTransportationInstructionsValidationCode, _tag.CarcassTransportationValidationCode);
+                TagValidationCode.Text = string.Format(AppResources.PrimaryTransportationInstructionsValidationCode, _tag.CarcassTransportationValidationCode);
                 // A second transportation entry means a separate head code; with zero or one entry
                 // only the carcass code appears.
                 if(_tagResponse.TransportationInfo.Take(2).ToList().Count() > 1)
                 {
                     TagValidationCode2.IsVisible = ConfirmInstructionsCheckbox.IsChecked || Close.IsVisible;
-                    TagValidationCode2.Text = string.Format(Resources.AppResources.SecondaryTransportationInstructionsValidationCode, _tag.HeadTransportationValidationCode);
+                    TagValidationCode2.Text = string.Format(AppResources.SecondaryTransportationInstructionsValidationCode, _tag.HeadTransportationValidationCode);
                 }
             }
         }
