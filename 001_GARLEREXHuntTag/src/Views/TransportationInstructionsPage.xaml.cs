@@ -98,6 +98,12 @@ namespace GARLEREX.HuntTag.Views
             await App.GoToAsync($"///{nameof(TagsPage)}?Action=ReloadData_{_tag.CustomerId}", false);
         }
 
+        /// <summary>
+        /// The transportation details were confirmed and queued on the review page, so completing
+        /// releases the sync lock and returns to the tags page as Close does.
+        /// </summary>
+        void Complete_Clicked(object sender, EventArgs e) => Close_Clicked(sender, e);
+
         async void ConfirmInstructionsCheckbox_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             if(sender == ConfirmInstructionsCheckbox)
