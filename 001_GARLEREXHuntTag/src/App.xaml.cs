@@ -203,6 +203,8 @@ namespace GARLEREX.HuntTag
         public App()
         {
             InitializeComponent();
+            Resources["CustomerIdentificationParentTemplate"] = new ControlTemplate(() => new CustomerCardTemplate().LoadDataTemplate());
+            Resources["CustomerIdentificationDependentTemplate"] = new ControlTemplate(() => new CardTemplateFactory().LoadDataTemplate());
 
             VersionTracking.Track();
             var cul = new System.Globalization.CultureInfo("en-US");

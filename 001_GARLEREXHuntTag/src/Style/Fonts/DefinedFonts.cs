@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 
+[assembly: ExportFont("fa-solid-900.ttf", Alias = "FA-S")]
 namespace GARLEREX.HuntTag.Style.Fonts
 {
     /// <summary>
