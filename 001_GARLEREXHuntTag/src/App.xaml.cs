@@ -176,11 +176,10 @@ namespace GARLEREX.HuntTag
         {
             get
             {
-                // Created lazily with one slot and a system-wide name. On platforms that support
-                // named semaphores, every holder of the same name shares the one slot. The lazy
-                // creation is not guarded, so two threads reaching it at the same moment could
-                // each create their own instance.
-                _overrideSettingsSemaphore ??= new Semaphore(initialCount: 1, maximumCount: 1, MagicValues.CUSTOMERDATA);
+                // Created lazily with one slot, shared by every caller in this process (.NET on
+                // Linux has no named semaphores). The lazy creation is not guarded, so two threads
+                // reaching it at the same moment could each create their own instance.
+                _overrideSettingsSemaphore ??= new Semaphore(initialCount: 1, maximumCount: 1);
                 return _overrideSettingsSemaphore;
             }
         }

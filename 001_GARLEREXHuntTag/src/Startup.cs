@@ -104,6 +104,7 @@ namespace GARLEREX.HuntTag
                     services.AddSingleton<ILoginManager, LoginManager>();
                 }).Build();
 
+                ServiceProvider = host.Services;
                 App.LoginManager = host.Services.GetService<ILoginManager>();
                 App.AWSRegion = ((AWSOptions)host.Services.GetService(typeof(AWSOptions))).Region;
                 var api = host.Services.GetService<ICustomerApi>();
@@ -188,9 +189,8 @@ namespace GARLEREX.HuntTag
 
             services.AddSingleton<IOverrideConfiguration, DynamoDbOverrideConfiguration>();
 
-            // This provider is separate from the host's. The option objects are registered as
-            // instances, so they are shared. Type-registered singletons resolved from it are not
-            // the host's instances.
+            // This provider checks the options before the host exists; Init replaces it with the
+            // host's provider once the host is built.
             ServiceProvider = services.BuildServiceProvider();
             VerifyOptions(ServiceProvider);
         }

@@ -63,10 +63,10 @@ namespace GARLEREX.HuntTag.Services
         private readonly AppOptions _appOptions;
         private readonly IMapper _mapper;
         /// <summary>
-        /// A named system semaphore with a count of 1. Only one authentication can run at a time,
-        /// and the name "Authorizer" lets any other holder of that name share the same lock.
+        /// A semaphore with a count of 1, so only one authentication through this service runs at
+        /// a time. It has no system-wide name (.NET on Linux has no named semaphores).
         /// </summary>
-        private Semaphore _authorizerSemaphore = new Semaphore(1, 1, "Authorizer");
+        private Semaphore _authorizerSemaphore = new Semaphore(1, 1);
 
         public CustomerService(IHttpClientFactory httpClientFactory,
                                 AppOptions appOptions,

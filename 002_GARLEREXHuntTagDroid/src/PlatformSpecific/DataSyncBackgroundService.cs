@@ -37,10 +37,10 @@ namespace GARLEREX.HuntTag.Droid.PlatformSpecific
         const string channelName = "Default";
 
         /// <summary>
-        /// Named system semaphore with a count of one, so only one ProcessRequest talks to the
-        /// customer API at a time.
+        /// Process-wide semaphore with a count of one, so only one ProcessRequest talks to the
+        /// customer API at a time (.NET on Linux has no named semaphores).
         /// </summary>
-        static Semaphore _apiSemaphore = new Semaphore(1, 1, "API");
+        static Semaphore _apiSemaphore = new Semaphore(1, 1);
 
         public override IBinder OnBind(Intent intent)
         {
