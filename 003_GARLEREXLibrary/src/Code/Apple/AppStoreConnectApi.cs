@@ -37,6 +37,13 @@ namespace GARLEREX.Library.Code.Apple
 
         public string token { get; set; }
 
+        /// <summary>
+        /// The App Store Connect API address: APPSTORECONNECT_BASE_URL when set, else the real one.
+        /// </summary>
+        public static string BaseUrl { get; set; } = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("APPSTORECONNECT_BASE_URL"))
+            ? "https://api.appstoreconnect.apple.com/"
+            : Environment.GetEnvironmentVariable("APPSTORECONNECT_BASE_URL");
+
         public AppStoreConnectApi(string token)
         {
             this.token = token;
@@ -209,7 +216,7 @@ namespace GARLEREX.Library.Code.Apple
 
         private static Url GetDailyReportUrl(DateTime reportDate)
         {
-            return new Url("https://api.appstoreconnect.apple.com/")
+            return new Url(BaseUrl)
                 .AppendPathSegment("v1")
                 .AppendPathSegment("salesReports")
                 .SetQueryParam("filter%5BreportDate%5D", $"{reportDate.ToString("yyyy-MM-dd")}")
@@ -223,7 +230,7 @@ namespace GARLEREX.Library.Code.Apple
         {
             var sundayReportDate = reportDate.EndOfWeek().AddDays(1).WeekEarlier();
 
-            return new Url("https://api.appstoreconnect.apple.com/")
+            return new Url(BaseUrl)
                 .AppendPathSegment("v1")
                 .AppendPathSegment("salesReports")
                 .SetQueryParam("filter%5BreportDate%5D", $"{sundayReportDate.ToString("yyyy-MM-dd")}")
@@ -237,7 +244,7 @@ namespace GARLEREX.Library.Code.Apple
         {
             var formattedReportDate = reportDate.AddMonths(-1).ToString("yyyy-MM");
 
-            return new Url("https://api.appstoreconnect.apple.com/")
+            return new Url(BaseUrl)
                 .AppendPathSegment("v1")
                 .AppendPathSegment("salesReports")
                 .SetQueryParam("filter%5BreportDate%5D", $"{formattedReportDate}")
@@ -251,7 +258,7 @@ namespace GARLEREX.Library.Code.Apple
         {
             string formattedReportDate = reportDate.ToString("yyyy");
 
-            return new Url("https://api.appstoreconnect.apple.com/")
+            return new Url(BaseUrl)
                 .AppendPathSegment("v1")
                 .AppendPathSegment("salesReports")
                 .SetQueryParam("filter%5BreportDate%5D", $"{formattedReportDate}")
