@@ -5,7 +5,8 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 port=${MOTO_PORT:-5075}
-tls="$root/.run/tls"
+# One certificate per machine, so every checkout trusts the moto_server that is already running.
+tls="${XDG_CACHE_HOME:-$HOME/.cache}/hunttag-moto"
 if ! command -v moto_server >/dev/null; then
     pip install --quiet 'moto[server]'
 fi
@@ -20,6 +21,9 @@ if ! cmp -s "$tls/moto.crt" /usr/local/share/ca-certificates/hunttag-moto.crt; t
     update-ca-certificates >/dev/null 2>&1
 fi
 if ! curl -sf -o /dev/null "https://127.0.0.1:$port/moto-api/"; then
+    # A moto_server serving another certificate (or none) is replaced.
+    pkill -f "moto_server -H 127.0.0.1 -p $port" || true
+    sleep 0.5
     nohup moto_server -H 127.0.0.1 -p "$port" -c "$tls/moto.crt" -k "$tls/moto.key" > "$root/.run/moto.log" 2>&1 &
     for _ in $(seq 1 50); do
         curl -sf -o /dev/null "https://127.0.0.1:$port/moto-api/" && break

@@ -6,7 +6,7 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 export AWS_ENDPOINT_URL=${AWS_ENDPOINT_URL:-$(bash "$root/scripts/moto.sh")}
 export AWS_ACCESS_KEY_ID=${AWS_ACCESS_KEY_ID:-testing} AWS_SECRET_ACCESS_KEY=${AWS_SECRET_ACCESS_KEY:-testing}
-export AWS_CA_BUNDLE=${AWS_CA_BUNDLE:-$root/.run/tls/moto.crt}
+export AWS_CA_BUNDLE=${AWS_CA_BUNDLE:-/usr/local/share/ca-certificates/hunttag-moto.crt}
 python3 - "$root/001_GARLEREXHuntTag/src/appsettings.json" <<'PY'
 import json, sys
 import boto3

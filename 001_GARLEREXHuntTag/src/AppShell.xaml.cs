@@ -647,7 +647,6 @@ public partial class AppShell : Shell
     private static void RegisterRoutes()
     {
         // Top-Level Routes
-        Routing.RegisterRoute("TagsPage", typeof(TagsPage));
         Routing.RegisterRoute("TagsPage/TagsNoDataPage", typeof(TagsNoDataPage));
         Routing.RegisterRoute("TagsPage/TagsNoDataPage/RefreshPage", typeof(RefreshPage));
         Routing.RegisterRoute("TagsPage/TagsNoDataPage/LoginPage", typeof(LoginPage));

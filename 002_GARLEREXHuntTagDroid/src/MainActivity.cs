@@ -157,6 +157,8 @@ namespace GARLEREX.HuntTag.Droid
 
         protected override void OnNewIntent(Intent intent)
         {
+            base.OnNewIntent(intent);
+            CreateNotificationFromIntent(intent);
         }
 
         /// <summary>

@@ -7,6 +7,30 @@ namespace GARLEREX.HuntTag.Droid {
 	///  Resource class
 	///</summary>
 	public partial class Resource {
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7f080000
+			public const int huntTag = 2131230720;
+			
+			// aapt resource value: 0x7f080001
+			public const int noticeTri = 2131230721;
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Layout {
+			
+			// aapt resource value: 0x7f0c0000
+			public const int Tabbar = 2131492864;
+			
+			// aapt resource value: 0x7f0c0001
+			public const int Toolbar = 2131492865;
+			
+			private Layout() {
+			}
+		}
+		
 		public partial class Styleable {
 			
 			private Styleable() {

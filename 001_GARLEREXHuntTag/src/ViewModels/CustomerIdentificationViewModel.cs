@@ -17,7 +17,8 @@ namespace GARLEREX.HuntTag.ViewModels
         public Customer Customer { get => _customer; }
         public Tag CurrentTag { get => _currentTag; }
         /// <summary>
-        /// Despite the default, tag must not be null: the calls below use it directly.
+        /// Without a tag (a customer card on the tags page) the hunt description, permit number
+        /// and units stay empty.
         /// </summary>
         public CustomerIdentificationViewModel(Customer customer, Address address, Tag tag = null)
         {
@@ -25,13 +26,13 @@ namespace GARLEREX.HuntTag.ViewModels
             _address = address;
             _currentTag = tag;
 
-            HuntDescription = _currentTag.GetHuntDescription();
-            PermitNumber = _currentTag.GetPermitHuntNumber();
+            HuntDescription = _currentTag?.GetHuntDescription();
+            PermitNumber = _currentTag?.GetPermitHuntNumber();
             // OTC only for a tag that is not a draw hunt; IsDrawHunt is then set as its opposite.
             IsOTC = tag != null && tag.IsDrawHunt == false;
             IsDrawHunt = _isOTC == false;
             // Runs after IsOTC is set, since the format depends on it.
-            GMUS = _currentTag.FormatGMUS(_isOTC);
+            GMUS = _currentTag?.FormatGMUS(_isOTC);
         }
         public void OnDisappearing()
         {

@@ -11,7 +11,7 @@ using AndroidX.Core.App;
 
 using GARLEREX.HuntTag.CrossPlatform;
 
-
+[assembly: Xamarin.Forms.Dependency(typeof(GARLEREX.HuntTag.Droid.PlatformSpecific.AndroidNotificationManager))]
 
 namespace GARLEREX.HuntTag.Droid.PlatformSpecific
 {

@@ -1,5 +1,8 @@
 using Android.Content.Res;
 
+// The group and id joined by a dot must match the name PlainEntry (001 Effects/PlainEntry.cs) resolves.
+[assembly: Xamarin.Forms.ResolutionGroupName("PlainEntryGroup")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(GARLEREX.HuntTag.Droid.PlatformSpecific.AndroidPlainEntryEffect), "PlainEntryEffect")]
 
 namespace GARLEREX.HuntTag.Droid.PlatformSpecific
 {

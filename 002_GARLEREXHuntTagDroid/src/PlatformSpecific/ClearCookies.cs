@@ -3,6 +3,7 @@ using Android.Webkit;
 
 using GARLEREX.HuntTag.CrossPlatform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(GARLEREX.HuntTag.Droid.PlatformSpecific.ClearCookies))]
 
 namespace GARLEREX.HuntTag.Droid.PlatformSpecific
 {

@@ -6,7 +6,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
-using Android.Util;
 
 using Xamarin.Forms;
 
@@ -49,7 +48,7 @@ namespace GARLEREX.HuntTag.Droid.PlatformSpecific
 
         Notification GetNotification(string title, string message)
         {
-            var intent = new Intent(Application.Context, typeof(MainActivity));
+            var intent = new Intent(Android.App.Application.Context, typeof(MainActivity));
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
 
@@ -61,7 +60,7 @@ namespace GARLEREX.HuntTag.Droid.PlatformSpecific
                 .SetContentIntent(pendingIntent)
                 .SetContentTitle(title)
                 .SetContentText(message)
-                .SetLargeIcon(BitmapFactory.DecodeResource(Application.Context.Resources, Resource.Drawable.huntTag))
+                .SetLargeIcon(BitmapFactory.DecodeResource(Android.App.Application.Context.Resources, Resource.Drawable.huntTag))
                 .SetSmallIcon(Resource.Drawable.noticeTri)
                 .SetDefaults((int)NotificationDefaults.Sound | (int)NotificationDefaults.Vibrate);
 

@@ -26,7 +26,7 @@ namespace GARLEREX.Tests.App
                 if (_started)
                     return;
 
-                Directory.CreateDirectory(Root);
+                Directory.CreateDirectory(Path.Combine(Root, "Documents"));
                 Environment.SetEnvironmentVariable("HOME", Root);
                 Environment.SetEnvironmentVariable("HUNTTAG_DATA_DIR", Root);
                 MainThread.IsMainThreadProvider = () => false;

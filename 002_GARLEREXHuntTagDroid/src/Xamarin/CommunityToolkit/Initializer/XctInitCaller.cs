@@ -1,5 +1,4 @@
 using Android.Runtime;
-using Java.Interop;
 using Xamarin.CommunityToolkit.Helpers;
 
 namespace Xamarin.CommunityToolkit.Initializer
