@@ -10,6 +10,7 @@ using Xunit;
 
 namespace GARLEREX.Tests.App
 {
+    [Collection("App")]
     public class CustomerDataTests
     {
         private static Customer NewCustomer(int id, params string[] tagIds) => new Customer

@@ -7,6 +7,7 @@ using SharedModels = GARLEREX.Shared.HuntTagApp.Models;
 
 namespace GARLEREX.Tests.App
 {
+    [Collection("App")]
     public class ModelAndMappingTests
     {
         [Fact]

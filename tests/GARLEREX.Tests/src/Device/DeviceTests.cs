@@ -1,0 +1,135 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using GARLEREX.HuntTag;
+using GARLEREX.HuntTag.CrossPlatform;
+using GARLEREX.HuntTag.Droid;
+using GARLEREX.HuntTag.Droid.PlatformSpecific;
+using GARLEREX.HuntTag.Views;
+using GARLEREX.Tests.App;
+using HuntTagApi;
+using HuntTagDevice;
+using Xunit;
+
+namespace GARLEREX.Tests.Device
+{
+    /// <summary>The app on the device stand-in: booted once in this process, and through the program's own start.</summary>
+    [Collection("App")]
+    public class DeviceTests
+    {
+        private static readonly object Gate = new object();
+
+        private static void Boot()
+        {
+            lock (Gate)
+            {
+                if (Phone.Loop.IsStarted)
+                    return;
+                AppHarness.Start();
+                Phone.Boot(typeof(MainActivity).Assembly);
+                Commands.WaitForStart(TimeSpan.FromSeconds(60));
+            }
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(20))
+                Thread.Sleep(50);
+            return condition();
+        }
+
+        [Fact]
+        public async Task StartThenLoginShowsTheCustomersTags()
+        {
+            Boot();
+            Assert.IsType<AppShell>(Screen.ShownApplication.MainPage);
+            Assert.IsType<TagsNoDataPage>(Screen.ShownPage);
+            Assert.True(WaitFor(() => Phone.Work.Any(w => w.WorkerType == typeof(DataSyncBackgroundWorker))));
+
+            // The backend stand-in where the app's settings point, with a fresh copy of its data.
+            var settings = ApiSettings.FromEnvironment();
+            settings.Port = new Uri(Startup.AppOptions.BaseServiceUrl).Port;
+            settings.DataPath = Path.Combine(AppHarness.Root, "api-data.json");
+            await using var api = await HuntTagApi.Program.StartAsync(settings);
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_COGNITO_IDENTITY_PROVIDER", api.Urls.First());
+
+            Commands.Run("tap Log In");
+            Commands.Run("type Username hunter1");
+            Commands.Run("type Password wrong");
+            Assert.Contains("The username or password for hunter1 is incorrect.", Commands.Run("tap LoginButton"));
+            Commands.Run("type Username nobody");
+            Assert.Contains("The username nobody was not found.", Commands.Run("tap LoginButton"));
+
+            Commands.Run("type Username hunter1");
+            Commands.Run("type Password Password1!");
+            Assert.Contains("Login successful.", Commands.Run("tap LoginButton"));
+            Commands.Run("tap CloseButton");
+
+            Assert.True(WaitFor(() => Screen.ShownPage is TagsPage page && page.TagsViewModel.TagDetailsList.Count == 2));
+            var tags = ((TagsPage)Screen.ShownPage).TagsViewModel;
+            Assert.Equal("Hank Hunter", tags.CurrentCustomerIdentification.FullName);
+            Assert.Equal(2, tags.Customers.Count);
+            Assert.Equal(1001, GARLEREX.HuntTag.App.CurrentCustomerId);
+        }
+
+        [Fact]
+        public void NotificationsShowNowAndLaterAndATapReachesTheApp()
+        {
+            Boot();
+            var manager = Xamarin.Forms.DependencyService.Get<INotificationManager>();
+            NotificationEventArgs received = null;
+            manager.NotificationReceived += (sender, args) => received = (NotificationEventArgs)args;
+            var before = Phone.Notifications.Count;
+
+            Phone.Loop.Invoke(() => manager.SendNotification("Now", "shown at once"));
+            Phone.Loop.Invoke(() => manager.SendNotification("Later", "shown by the alarm", DateTime.Now.AddSeconds(1)));
+
+            Assert.True(WaitFor(() => Phone.Notifications.Skip(before).Any(n => n.Title == "Later")));
+            Assert.Contains(Phone.Notifications.Skip(before), n => n.Title == "Now" && n.Text == "shown at once");
+
+            var later = Phone.Notifications.ToList().FindIndex(n => n.Title == "Later") + 1;
+            Phone.Loop.Invoke(() => Phone.TapNotification(later));
+            Assert.True(WaitFor(() => received != null));
+            Assert.Equal(("Later", "shown by the alarm"), (received.Title, received.Message));
+        }
+
+        [Fact]
+        public void ClearCookiesEmptiesTheCookieStore()
+        {
+            Boot();
+            Android.Webkit.CookieManager.Instance.SetCookie("http://127.0.0.1:5080/portallogin", "session=abc");
+
+            Xamarin.Forms.DependencyService.Get<IClearCookies>().ClearAllCookies();
+
+            Assert.Null(Android.Webkit.CookieManager.Instance.GetCookie("http://127.0.0.1:5080/portallogin"));
+        }
+
+        [Fact]
+        public void BeforeAndroid12TheStartRunsTheForegroundSyncService()
+        {
+            var root = Path.GetDirectoryName(typeof(DeviceTests).Assembly.Location);
+            while (!File.Exists(Path.Combine(root, "GARLEREX.HuntTag.sln")))
+                root = Path.GetDirectoryName(root);
+            var start = new ProcessStartInfo("dotnet", Path.Combine(root, "stubs/HuntTagHost/bin/Debug/net10.0/HuntTagHost.dll"))
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            start.Environment["HUNTTAG_SDK_INT"] = "30";
+            start.Environment["HUNTTAG_DATA_DIR"] = Path.Combine(AppHarness.Root, "sdk30");
+
+            using var host = Process.Start(start);
+            var errors = host.StandardError.ReadToEndAsync();
+            host.StandardInput.WriteLine("quit");
+            var screen = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+
+            Assert.Contains("=== TagsNoDataPage", screen);
+            Assert.Contains("(ongoing)", screen);
+            Assert.Contains("[device] foreground service DataSyncBackgroundService start", errors.Result);
+        }
+    }
+}
