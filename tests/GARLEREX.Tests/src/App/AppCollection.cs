@@ -1,9 +1,12 @@
 using Xunit;
 
+// The app keeps its state in statics and the sign-in endpoint in a process-wide setting, so the
+// test collections run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GARLEREX.Tests.App
 {
-    /// <summary>The app keeps its state in statics, so the tests that start it run one at a time.</summary>
-    [CollectionDefinition("App", DisableParallelization = true)]
+    [CollectionDefinition("App")]
     public class AppCollection
     {
     }
