@@ -42,6 +42,9 @@ namespace GARLEREX.Tests.Device
             return condition();
         }
 
+        /// <summary>Sign-in answers arrive from the network, after the device has gone idle.</summary>
+        private static bool Shows(string text) => WaitFor(() => Commands.Run("screen").Contains(text));
+
         [Fact]
         public async Task StartThenLoginShowsTheCustomersTags()
         {
@@ -60,13 +63,16 @@ namespace GARLEREX.Tests.Device
             Commands.Run("tap Log In");
             Commands.Run("type Username hunter1");
             Commands.Run("type Password wrong");
-            Assert.Contains("The username or password for hunter1 is incorrect.", Commands.Run("tap LoginButton"));
+            Commands.Run("tap LoginButton");
+            Assert.True(Shows("The username or password for hunter1 is incorrect."));
             Commands.Run("type Username nobody");
-            Assert.Contains("The username nobody was not found.", Commands.Run("tap LoginButton"));
+            Commands.Run("tap LoginButton");
+            Assert.True(Shows("The username nobody was not found."));
 
             Commands.Run("type Username hunter1");
             Commands.Run("type Password Password1!");
-            Assert.Contains("Login successful.", Commands.Run("tap LoginButton"));
+            Commands.Run("tap LoginButton");
+            Assert.True(Shows("Login successful."));
             Commands.Run("tap CloseButton");
 
             Assert.True(WaitFor(() => Screen.ShownPage is TagsPage page && page.TagsViewModel.TagDetailsList.Count == 2));
