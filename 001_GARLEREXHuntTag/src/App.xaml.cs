@@ -1052,7 +1052,7 @@ namespace GARLEREX.HuntTag
                 };
                 // AppResources.ParentLabel is used as a format string, so it needs a {0}
                 // placeholder for the name.
-                fullNameLabel.SetBinding(Label.TextProperty, new Binding(nameof(CustomerIdentificationViewModel.FullName), stringFormat: AppResources.ParentLabel));
+                fullNameLabel.SetBinding(Label.TextProperty, new TemplateBinding(nameof(CustomerIdentificationViewModel.FullName), stringFormat: AppResources.ParentLabel));
 
                 // The name scope is attached to the frame so "FullName" can be looked up from the
                 // returned root; registering the same name twice in one scope throws.
@@ -1067,14 +1067,14 @@ namespace GARLEREX.HuntTag
                     Style = FindStyle("CustomerIdentificationParentLabel"),
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                addressLabel.SetBinding(Label.TextProperty, new Binding(nameof(CustomerIdentificationViewModel.FullAddress)));
+                addressLabel.SetBinding(Label.TextProperty, new TemplateBinding(nameof(CustomerIdentificationViewModel.FullAddress)));
                 cardLayout.Children.Add(addressLabel);
 
                 var customerIdLabel = new Label
                 {
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                customerIdLabel.SetBinding(Label.TextProperty, new Binding(nameof(CustomerIdentificationViewModel.CustomerId), stringFormat: AppResources.CustomerLabel));
+                customerIdLabel.SetBinding(Label.TextProperty, new TemplateBinding(nameof(CustomerIdentificationViewModel.CustomerId), stringFormat: AppResources.CustomerLabel));
                 customerIdLabel.Style = FindStyle("CustomerIdentificationParentLabel");
                 cardLayout.Children.Add(customerIdLabel);
 

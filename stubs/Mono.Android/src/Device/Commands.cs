@@ -12,7 +12,7 @@ namespace HuntTagDevice
     public static class Commands
     {
         public const string Help =
-            "tap <name or text> | type <name or placeholder> <text> | pick <picker> <item> | check <checkbox, switch or radio> | " +
+            "tap <name or text> (or Kind#n: the n-th of that kind) | type <name or placeholder> <text> | pick <picker> <item> | check <checkbox, switch or radio> | " +
             "date <datepicker> <yyyy-MM-dd> | set <stepper or slider> <number> | select <list item text> | swipe <left|right|up|down> | " +
             "menu | open <menu title> | back | answer <button or prompt text> | shake | offline | online | tap-notification <n> | " +
             "wait <seconds> | screen | help | quit";
@@ -163,6 +163,7 @@ namespace HuntTagDevice
         {
             var items = Screen.Items().Where(accept).ToList();
             var found = items.FirstOrDefault(i => i.Name == key)
+                ?? ByKind(items, key)
                 ?? items.FirstOrDefault(i => i.Text == key)
                 ?? items.FirstOrDefault(i => string.Equals(i.Text, key, StringComparison.OrdinalIgnoreCase));
             if (found == null)
@@ -170,6 +171,18 @@ namespace HuntTagDevice
                 throw new CommandException("there is no " + what + " \"" + key + "\" on the screen");
             }
             return found;
+        }
+
+        /// <summary>"Kind#n" names the n-th element of that kind on the screen (1 = first), for elements without a name or text.</summary>
+        private static ScreenItem ByKind(List<ScreenItem> items, string key)
+        {
+            var hash = key.LastIndexOf('#');
+            if (hash <= 0 || !int.TryParse(key.Substring(hash + 1), out var n) || n < 1)
+            {
+                return null;
+            }
+            var kind = key.Substring(0, hash);
+            return items.Where(i => i.Kind == kind).Skip(n - 1).FirstOrDefault();
         }
 
         /// <summary>Splits "key value" where the key (x:Name, or the label <paramref name="other"/> gives) may hold spaces: the longest key that names an element wins.</summary>
@@ -182,6 +195,7 @@ namespace HuntTagDevice
                 var key = rest.Substring(0, cut);
                 var value = cut < rest.Length ? rest.Substring(cut + 1) : "";
                 var found = items.FirstOrDefault(i => i.Name == key)
+                    ?? ByKind(items, key)
                     ?? items.FirstOrDefault(i => other(i) == key)
                     ?? items.FirstOrDefault(i => string.Equals(other(i), key, StringComparison.OrdinalIgnoreCase));
                 if (found != null)
