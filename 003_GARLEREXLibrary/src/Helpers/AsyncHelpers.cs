@@ -41,14 +41,36 @@ namespace GARLEREX.Library.Helpers
         private class PumpingSynchronizationContext : SynchronizationContext
         {
             private readonly BlockingCollection<(SendOrPostCallback, object)> _queue = new BlockingCollection<(SendOrPostCallback, object)>();
+            /// <summary>
+            /// Work posted after the wait has ended (a continuation of something the work started
+            /// and did not await) runs on the thread pool, since the calling thread may be blocked
+            /// waiting for it.
+            /// </summary>
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                lock (_queue)
+                {
+                    if (!_queue.IsAddingCompleted)
+                    {
+                        _queue.Add((d, state));
+                        return;
+                    }
+                }
 
-            public override void Post(SendOrPostCallback d, object state) => _queue.Add((d, state));
+                ThreadPool.QueueUserWorkItem(_ => d(state));
+            }
 
             public override void Send(SendOrPostCallback d, object state) => throw new NotSupportedException("Send is not supported while running synchronously.");
 
             public override SynchronizationContext CreateCopy() => this;
 
-            public void Complete() => _queue.CompleteAdding();
+            public void Complete()
+            {
+                lock (_queue)
+                {
+                    _queue.CompleteAdding();
+                }
+            }
 
             public void Run()
             {

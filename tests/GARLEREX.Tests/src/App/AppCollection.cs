@@ -7,7 +7,7 @@ using Xunit;
 namespace GARLEREX.Tests.App
 {
     [CollectionDefinition("App")]
-    public class AppCollection
+    public class AppCollection : ICollectionFixture<Device.DeviceSession.Shutdown>
     {
     }
 }

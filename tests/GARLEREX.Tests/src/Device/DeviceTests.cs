@@ -20,64 +20,18 @@ namespace GARLEREX.Tests.Device
     [Collection("App")]
     public class DeviceTests
     {
-        private static readonly object Gate = new object();
-
-        private static void Boot()
-        {
-            lock (Gate)
-            {
-                if (Phone.Loop.IsStarted)
-                    return;
-                AppHarness.Start();
-                Phone.Boot(typeof(MainActivity).Assembly);
-                Commands.WaitForStart(TimeSpan.FromSeconds(60));
-            }
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(20))
-                Thread.Sleep(50);
-            return condition();
-        }
-
-        /// <summary>Sign-in answers arrive from the network, after the device has gone idle.</summary>
-        private static bool Shows(string text) => WaitFor(() => Commands.Run("screen").Contains(text));
-
         [Fact]
-        public async Task StartThenLoginShowsTheCustomersTags()
+        public void StartThenLoginShowsTheCustomersTags()
         {
-            Boot();
+            DeviceSession.Boot();
+            Assert.Equal(typeof(TagsNoDataPage), DeviceSession.FirstPage);
             Assert.IsType<AppShell>(Screen.ShownApplication.MainPage);
-            Assert.IsType<TagsNoDataPage>(Screen.ShownPage);
-            Assert.True(WaitFor(() => Phone.Work.Any(w => w.WorkerType == typeof(DataSyncBackgroundWorker))));
+            Assert.True(DeviceSession.WaitFor(() => Phone.Work.Any(w => w.WorkerType == typeof(DataSyncBackgroundWorker))));
 
-            // The backend stand-in where the app's settings point, with a fresh copy of its data.
-            var settings = ApiSettings.FromEnvironment();
-            settings.Port = new Uri(Startup.AppOptions.BaseServiceUrl).Port;
-            settings.DataPath = Path.Combine(AppHarness.Root, "api-data.json");
-            await using var api = await HuntTagApi.Program.StartAsync(settings);
-            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_COGNITO_IDENTITY_PROVIDER", api.Urls.First());
+            DeviceSession.LoggedIn();
 
-            Commands.Run("tap Log In");
-            Commands.Run("type Username hunter1");
-            Commands.Run("type Password wrong");
-            Commands.Run("tap LoginButton");
-            Assert.True(Shows("The username or password for hunter1 is incorrect."));
-            Commands.Run("type Username nobody");
-            Commands.Run("tap LoginButton");
-            Assert.True(Shows("The username nobody was not found."));
-
-            Commands.Run("type Username hunter1");
-            Commands.Run("type Password Password1!");
-            Commands.Run("tap LoginButton");
-            Assert.True(Shows("Login successful."));
-            Commands.Run("tap CloseButton");
-
-            Assert.True(WaitFor(() => Screen.ShownPage is TagsPage page && page.TagsViewModel.TagDetailsList.Count == 2));
             var tags = ((TagsPage)Screen.ShownPage).TagsViewModel;
-            Assert.Equal("Hank Hunter", tags.CurrentCustomerIdentification.FullName);
+            Assert.Equal("Hank Hunter", tags.Customers.First().FullName);
             Assert.Equal(2, tags.Customers.Count);
             Assert.Equal(1001, GARLEREX.HuntTag.App.CurrentCustomerId);
         }
@@ -85,7 +39,7 @@ namespace GARLEREX.Tests.Device
         [Fact]
         public void NotificationsShowNowAndLaterAndATapReachesTheApp()
         {
-            Boot();
+            DeviceSession.Boot();
             var manager = Xamarin.Forms.DependencyService.Get<INotificationManager>();
             NotificationEventArgs received = null;
             manager.NotificationReceived += (sender, args) => received = (NotificationEventArgs)args;
@@ -94,19 +48,19 @@ namespace GARLEREX.Tests.Device
             Phone.Loop.Invoke(() => manager.SendNotification("Now", "shown at once"));
             Phone.Loop.Invoke(() => manager.SendNotification("Later", "shown by the alarm", DateTime.Now.AddSeconds(1)));
 
-            Assert.True(WaitFor(() => Phone.Notifications.Skip(before).Any(n => n.Title == "Later")));
+            Assert.True(DeviceSession.WaitFor(() => Phone.Notifications.Skip(before).Any(n => n.Title == "Later")));
             Assert.Contains(Phone.Notifications.Skip(before), n => n.Title == "Now" && n.Text == "shown at once");
 
             var later = Phone.Notifications.ToList().FindIndex(n => n.Title == "Later") + 1;
             Phone.Loop.Invoke(() => Phone.TapNotification(later));
-            Assert.True(WaitFor(() => received != null));
+            Assert.True(DeviceSession.WaitFor(() => received != null));
             Assert.Equal(("Later", "shown by the alarm"), (received.Title, received.Message));
         }
 
         [Fact]
         public void ClearCookiesEmptiesTheCookieStore()
         {
-            Boot();
+            DeviceSession.Boot();
             Android.Webkit.CookieManager.Instance.SetCookie("http://127.0.0.1:5080/portallogin", "session=abc");
 
             Xamarin.Forms.DependencyService.Get<IClearCookies>().ClearAllCookies();

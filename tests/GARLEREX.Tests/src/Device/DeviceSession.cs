@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using GARLEREX.HuntTag;
+using GARLEREX.HuntTag.Droid;
+using GARLEREX.HuntTag.Views;
+using GARLEREX.Tests.App;
+using HuntTagApi;
+using HuntTagDevice;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+namespace GARLEREX.Tests.Device
+{
+    /// <summary>
+    /// One device per test process: the app booted on it, the backend stand-in where the app's
+    /// settings point, and the login job run once through the screen.
+    /// </summary>
+    public static class DeviceSession
+    {
+        /// <summary>Stops the backend stand-in when the app's tests are done, so the test process can end.</summary>
+        public sealed class Shutdown : IDisposable
+        {
+            public void Dispose() => _api?.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        }
+
+        private static readonly object Gate = new object();
+        private static WebApplication _api;
+        private static bool _loggedIn;
+
+        public static Type FirstPage { get; private set; }
+
+        public static ApiSettings Api { get; private set; }
+
+        public static void Boot()
+        {
+            lock (Gate)
+            {
+                if (Phone.Loop.IsStarted)
+                    return;
+                AppHarness.Start();
+                Phone.Boot(typeof(MainActivity).Assembly);
+                Commands.WaitForStart(TimeSpan.FromSeconds(60));
+                FirstPage = Screen.ShownPage?.GetType();
+            }
+        }
+
+        public static bool WaitFor(Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(20))
+                Thread.Sleep(50);
+            return condition();
+        }
+
+        /// <summary>Answers from the network arrive after the device has gone idle.</summary>
+        public static bool Shows(string text) => WaitFor(() => Commands.Run("screen").Contains(text));
+
+        public static string Run(params string[] lines)
+        {
+            var screen = string.Empty;
+            foreach (var line in lines)
+                screen = Commands.Run(line);
+            return screen;
+        }
+
+        /// <summary>The login job, with its error messages, the first time a test needs a customer.</summary>
+        public static void LoggedIn()
+        {
+            lock (Gate)
+            {
+                Boot();
+                if (_loggedIn)
+                    return;
+
+                if (_api == null)
+                {
+                    Api = ApiSettings.FromEnvironment();
+                    Api.Port = new Uri(Startup.AppOptions.BaseServiceUrl).Port;
+                    Api.DataPath = Path.Combine(AppHarness.Root, "api-data.json");
+                    _api = HuntTagApi.Program.StartAsync(Api).GetAwaiter().GetResult();
+                }
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_COGNITO_IDENTITY_PROVIDER", _api.Urls.First());
+
+                Run("tap Log In");
+                // The form is enabled once the page has appeared.
+                Assert.True(WaitFor(() => !Run("type Username hunter1").Contains("is disabled")));
+                Run("type Password wrong", "tap LoginButton");
+                Assert.True(Shows("The username or password for hunter1 is incorrect."));
+                Run("type Username nobody", "tap LoginButton");
+                Assert.True(Shows("The username nobody was not found."));
+                Run("type Username hunter1", "type Password Password1!", "tap LoginButton");
+                Assert.True(Shows("Login successful."));
+                Run("tap CloseButton");
+                Assert.True(WaitFor(() => Screen.ShownPage is TagsPage page && page.TagsViewModel.TagDetailsList.Count == 2), Run("screen"));
+                _loggedIn = true;
+            }
+        }
+    }
+}
