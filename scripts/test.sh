@@ -4,4 +4,5 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 export AWS_ENDPOINT_URL=$(bash "$root/scripts/moto.sh")
 export AWS_ACCESS_KEY_ID=testing AWS_SECRET_ACCESS_KEY=testing AWS_REGION=us-west-2
-dotnet test "$root/GARLEREX.HuntTag.sln" --blame-hang-timeout 300s
+dotnet build "$root/GARLEREX.HuntTag.sln"
+dotnet test "$root/GARLEREX.HuntTag.sln" --no-build --blame-hang-timeout 300s
