@@ -53,7 +53,7 @@ namespace GARLEREX.HuntTag.Services
                     .ForMember(dest => dest.IsKillUnit, opt => opt.MapFrom(src => src.IsKillUnit));
 
                 CreateMap<Models.TransportationInfo, Shared.HuntTagApp.Models.TransportationInfo>()
-                    .ForMember(dest => dest.TransporterPhoneNumber, opt => opt.MapFrom(src => src.TagHolderPhoneNumber));
+                    .ForMember(dest => dest.TransporterPhoneNumber, opt => opt.MapFrom(src => src.TransporterPhoneNumber));
             }
         }
 

@@ -21,7 +21,7 @@ namespace GARLEREX.Tests.Device
         private const string Disabled = "Button \"Continue\" (disabled)";
 
         /// <summary>Back on the tags page with the customer at that position, opens the tag through one of the page's commands.</summary>
-        private static void Open(int customerPosition, string tagId, Func<TagsViewModel, System.Windows.Input.ICommand> command)
+        public static void Open(int customerPosition, string tagId, Func<TagsViewModel, System.Windows.Input.ICommand> command)
         {
             LoggedIn();
             Run("open My Tags");
@@ -36,9 +36,17 @@ namespace GARLEREX.Tests.Device
 
         private static Task<TagResponse> Stored(string tagId) => AppClass.CustomerApi.FindTagResponseAsync(tagId);
 
+        private static bool _elkTagged;
+
         [Fact]
-        public async Task TagMyAnimalNeedsEveryAnswerThenConfirmsTheTag()
+        public Task TagMyAnimalNeedsEveryAnswerThenConfirmsTheTag() => TagTheElk();
+
+        /// <summary>The tag my animal job, run once; transportation needs the tag it applies.</summary>
+        public static async Task TagTheElk()
         {
+            if (_elkTagged)
+                return;
+            _elkTagged = true;
             Open(0, "T-1001-ELK", t => t.TagMyAnimalCommand);
 
             Run("set Stepper#1 3", "set Stepper#2 2", "check Rocky Mountain Elk", "check DidShoot");
