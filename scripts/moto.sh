@@ -24,10 +24,12 @@ if ! curl -sf -o /dev/null "https://127.0.0.1:$port/moto-api/"; then
     # A moto_server serving another certificate (or none) is replaced.
     pkill -f "moto_server -H 127.0.0.1 -p $port" || true
     sleep 0.5
+    mkdir -p "$root/.run"
     nohup moto_server -H 127.0.0.1 -p "$port" -c "$tls/moto.crt" -k "$tls/moto.key" > "$root/.run/moto.log" 2>&1 &
     for _ in $(seq 1 50); do
         curl -sf -o /dev/null "https://127.0.0.1:$port/moto-api/" && break
         sleep 0.2
     done
+    curl -sf -o /dev/null "https://127.0.0.1:$port/moto-api/" || { cat "$root/.run/moto.log" >&2; exit 1; }
 fi
 echo "https://127.0.0.1:$port"

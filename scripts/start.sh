@@ -4,7 +4,8 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
-export AWS_ENDPOINT_URL=$(bash scripts/moto.sh)
+AWS_ENDPOINT_URL=$(bash scripts/moto.sh)
+export AWS_ENDPOINT_URL
 export AWS_ACCESS_KEY_ID=${AWS_ACCESS_KEY_ID:-testing} AWS_SECRET_ACCESS_KEY=${AWS_SECRET_ACCESS_KEY:-testing} AWS_REGION=${AWS_REGION:-us-west-2}
 bash scripts/seed.sh >&2
 dotnet build -v q -nologo stubs/HuntTagHost/HuntTagHost.csproj >&2

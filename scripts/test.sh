@@ -2,7 +2,8 @@
 # Builds the solution and runs every test, with the local stand-in servers the tests need.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
-export AWS_ENDPOINT_URL=$(bash "$root/scripts/moto.sh")
+AWS_ENDPOINT_URL=$(bash "$root/scripts/moto.sh")
+export AWS_ENDPOINT_URL
 export AWS_ACCESS_KEY_ID=testing AWS_SECRET_ACCESS_KEY=testing AWS_REGION=us-west-2
 dotnet build "$root/GARLEREX.HuntTag.sln"
 dotnet test "$root/GARLEREX.HuntTag.sln" --no-build --blame-hang-timeout 300s
