@@ -25,9 +25,14 @@ namespace GARLEREX.Tests.Device
             Phone.Loop.Invoke(() => tags.TransportationFormCommand.Execute(elk));
             Assert.True(WaitFor(() => Screen.ShownPage is TransportationForm), Run("screen"));
 
-            // A record is either blank or complete.
+            // A record is either blank or complete, and sent by transport; the page names what is missing.
             Run("type Transporter1 Sam Carter", "type TransporterPhoneNumber1 928-555-0101", "check ToTransport1");
-            Assert.Contains("Button \"Review\" (disabled)", Run("screen"));
+            var screen = Run("screen");
+            Assert.Contains("Button \"Review\" (disabled)", screen);
+            Assert.Contains("Transporter 1: Destination is required.", screen);
+            Assert.Contains("Please answer the transportation questions", Run("check ToShip1"));
+            Assert.Contains("Transporter 1: To Transport is required.", Run("answer OK"));
+            Run("check ToTransport1");
             Run("type Destination1 Flagstaff processor", "type CarcassDescription1 Quartered bull elk", "type TagHolderPhoneNumber1 928-555-0199");
             Assert.DoesNotContain("Button \"Review\" (disabled)", Run("screen"));
 
