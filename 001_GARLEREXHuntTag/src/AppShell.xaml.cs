@@ -308,7 +308,8 @@ public partial class AppShell : Shell
                 ("Toggle Get Data (" + (App.ProcessServerRequests ? "On" : "Off") + ")"),
                 "Trigger Crash",
                 "Get Crash",
-                "Show Device and Customer Access Token"
+                "Show Device and Customer Access Token",
+                "Enter Customer Id"
             };
 
             string action = await DisplayActionSheet("Select Option", "Cancel", null, buttons);
@@ -351,6 +352,10 @@ public partial class AppShell : Shell
 
                 case "Show Device and Customer Access Token":
                     await ShowCustomerAccessToken();
+                    break;
+
+                case "Enter Customer Id":
+                    await EnterCustomerId();
                     break;
             }
         });
@@ -617,6 +622,12 @@ public partial class AppShell : Shell
 
     private void AddCustomerOptionsMenu()
     {
+        if (App.ProcessServerRequests)
+        {
+            MenuItem customerOptions = new() { Text = "Customer Options" };
+            customerOptions.Clicked += SelectCustomer_Clicked;
+            Items.Add(customerOptions);
+        }
     }
 
     private void HandleCurrentTheme()
