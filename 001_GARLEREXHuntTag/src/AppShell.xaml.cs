@@ -338,7 +338,8 @@ public partial class AppShell : Shell
                     break;
 
                 case "Trigger Crash":
-                    _ = await DisplayAlert("Trigger Crash", "Would you like to trigger a crash? After the app crashes, open it and an email should be sent with the database.", "Yes", "No");
+                    if (await DisplayAlert("Trigger Crash", "Would you like to trigger a crash? After the app crashes, open it and an email should be sent with the database.", "Yes", "No"))
+                        Crashes.GenerateTestCrash();
                     break;
 
                 case "Get Crash":

@@ -31,6 +31,9 @@ namespace Microsoft.AppCenter.Crashes
             }
         }
 
+        /// <summary>Crashes the app, so the next start has a crash report.</summary>
+        public static void GenerateTestCrash() => throw new TestCrashException();
+
         public static Task<bool> HasCrashedInLastSessionAsync()
         {
             return Task.FromResult(_lastSessionCrash != null);
@@ -98,6 +101,10 @@ namespace Microsoft.AppCenter.Crashes
             };
             File.WriteAllText(CrashFile, JsonSerializer.Serialize(report));
         }
+    }
+
+    public class TestCrashException : Exception
+    {
     }
 
     /// <summary>What is known of a crash of an earlier run.</summary>
