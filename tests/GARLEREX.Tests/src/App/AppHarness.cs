@@ -37,6 +37,8 @@ namespace GARLEREX.Tests.App
                 // App.Init keeps the customer API that Startup.Init returns.
                 typeof(GARLEREX.HuntTag.App).GetField("_customerApi", BindingFlags.NonPublic | BindingFlags.Static)
                     .SetValue(null, Startup.Init());
+                // Mail goes to the backend stand-in, where the device tests start it.
+                Environment.SetEnvironmentVariable("SENDGRID_HOST", Startup.AppOptions.BaseServiceUrl);
                 _started = true;
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using GARLEREX.HuntTag;
 using GARLEREX.HuntTag.Droid;
@@ -80,6 +81,7 @@ namespace GARLEREX.Tests.Device
                     Api = ApiSettings.FromEnvironment();
                     Api.Port = new Uri(Startup.AppOptions.BaseServiceUrl).Port;
                     Api.DataPath = Path.Combine(AppHarness.Root, "api-data.json");
+                    Api.MailDir = Path.Combine(AppHarness.Root, "mail");
                     _api = HuntTagApi.Program.StartAsync(Api).GetAwaiter().GetResult();
                 }
                 Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_COGNITO_IDENTITY_PROVIDER", _api.Urls.First());
@@ -96,6 +98,93 @@ namespace GARLEREX.Tests.Device
                 Run("tap CloseButton");
                 Assert.True(WaitFor(() => Screen.ShownPage is TagsPage page && page.TagsViewModel.TagDetailsList.Count == 2), Run("screen"));
                 _loggedIn = true;
+            }
+        }
+
+        /// <summary>Every message the mail stand-in has kept, oldest first.</summary>
+        public static string[] Mail() => Directory.Exists(Api.MailDir)
+            ? Directory.GetFiles(Api.MailDir, "message.json", SearchOption.AllDirectories).OrderBy(File.GetCreationTimeUtc).Select(File.ReadAllText).ToArray()
+            : new string[0];
+
+        /// <summary>The program's own start in a process of its own, with its own device files, driven through its standard input.</summary>
+        public sealed class Host : IDisposable
+        {
+            private readonly Process _process;
+            private readonly StringBuilder _screen = new StringBuilder();
+
+            public Host(string dataDir, string sdk = "33")
+            {
+                var root = Path.GetDirectoryName(typeof(Host).Assembly.Location);
+                while (!File.Exists(Path.Combine(root, "GARLEREX.HuntTag.sln")))
+                    root = Path.GetDirectoryName(root);
+                var start = new ProcessStartInfo("dotnet", Path.Combine(root, "stubs/HuntTagHost/bin/Debug/net10.0/HuntTagHost.dll"))
+                {
+                    RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+                };
+                start.Environment["HUNTTAG_SDK_INT"] = sdk;
+                start.Environment["HUNTTAG_DATA_DIR"] = dataDir;
+                _process = Process.Start(start);
+                _process.OutputDataReceived += (sender, line) =>
+                {
+                    lock (_screen)
+                    {
+                        _screen.AppendLine(line.Data);
+                        if (line.Data?.StartsWith("> ") == true)
+                            _answered++;
+                    }
+                };
+                _process.ErrorDataReceived += (sender, line) => { lock (_screen) _errors.AppendLine(line.Data); };
+                _process.BeginOutputReadLine();
+                _process.BeginErrorReadLine();
+            }
+
+            private readonly StringBuilder _errors = new StringBuilder();
+            private int _typed, _answered;
+
+            public string Screen { get { lock (_screen) return _screen.ToString(); } }
+
+            /// <summary>What the device and the app's log printed.</summary>
+            public string Errors { get { lock (_screen) return _errors.ToString(); } }
+
+            public void Type(params string[] lines)
+            {
+                foreach (var line in lines)
+                {
+                    lock (_screen)
+                        _typed++;
+                    _process.StandardInput.WriteLine(line);
+                }
+            }
+
+            /// <summary>Types the lines, then looks at the screen until it shows the text.</summary>
+            public bool Shows(string text, params string[] lines)
+            {
+                var from = Screen.Length;
+                Type(lines);
+                return WaitFor(() =>
+                {
+                    // Looks again only once the device has answered every line typed so far.
+                    bool idle;
+                    lock (_screen)
+                        idle = _answered >= _typed;
+                    if (idle && !_process.HasExited)
+                        Type("screen");
+                    Thread.Sleep(100);
+                    return Screen.IndexOf(text, from) >= 0;
+                });
+            }
+
+            public bool Exited() => _process.WaitForExit(20000);
+
+            public void Dispose()
+            {
+                if (!_process.HasExited)
+                {
+                    _process.StandardInput.WriteLine("quit");
+                    if (!_process.WaitForExit(20000))
+                        _process.Kill();
+                }
+                _process.Dispose();
             }
         }
     }

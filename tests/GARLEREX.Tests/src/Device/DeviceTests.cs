@@ -71,25 +71,10 @@ namespace GARLEREX.Tests.Device
         [Fact]
         public void BeforeAndroid12TheStartRunsTheForegroundSyncService()
         {
-            var root = Path.GetDirectoryName(typeof(DeviceTests).Assembly.Location);
-            while (!File.Exists(Path.Combine(root, "GARLEREX.HuntTag.sln")))
-                root = Path.GetDirectoryName(root);
-            var start = new ProcessStartInfo("dotnet", Path.Combine(root, "stubs/HuntTagHost/bin/Debug/net10.0/HuntTagHost.dll"))
-            {
-                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
-            };
-            start.Environment["HUNTTAG_SDK_INT"] = "30";
-            start.Environment["HUNTTAG_DATA_DIR"] = Path.Combine(AppHarness.Root, "sdk30");
-
-            using var host = Process.Start(start);
-            var errors = host.StandardError.ReadToEndAsync();
-            host.StandardInput.WriteLine("quit");
-            var screen = host.StandardOutput.ReadToEnd();
-            host.WaitForExit();
-
-            Assert.Contains("=== TagsNoDataPage", screen);
-            Assert.Contains("(ongoing)", screen);
-            Assert.Contains("[device] foreground service DataSyncBackgroundService start", errors.Result);
+            using var host = new DeviceSession.Host(Path.Combine(AppHarness.Root, "sdk30"), "30");
+            Assert.True(host.Shows("=== TagsNoDataPage"));
+            Assert.Contains("(ongoing)", host.Screen);
+            Assert.True(DeviceSession.WaitFor(() => host.Errors.Contains("[device] foreground service DataSyncBackgroundService start")));
         }
     }
 }

@@ -88,7 +88,7 @@ namespace GARLEREX.Tests.Servers
             Assert.True(data.IsSuccess);
             Assert.Equal("Local", data.Source);
             Assert.Single(data.Customer.Addresses);
-            Assert.Single(data.Customer.Licenses);
+            Assert.Equal(2, data.Customer.Licenses.Count);
             var otc = Assert.Single(data.Customer.Tags, t => !t.IsDrawHunt);
             Assert.NotEmpty(otc.OTCArcheryWeaponCodes);
             Assert.NotEmpty(otc.GMUS);
