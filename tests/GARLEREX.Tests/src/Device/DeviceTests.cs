@@ -1,16 +1,12 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using GARLEREX.HuntTag;
 using GARLEREX.HuntTag.CrossPlatform;
 using GARLEREX.HuntTag.Droid;
 using GARLEREX.HuntTag.Droid.PlatformSpecific;
 using GARLEREX.HuntTag.Views;
 using GARLEREX.Tests.App;
-using HuntTagApi;
 using HuntTagDevice;
 using Xunit;
 
