@@ -49,7 +49,14 @@ namespace HuntTagDevice
                     }
                     else if (page is Shell shell)
                     {
-                        return shell.CurrentPage;
+                        // A modal page is drawn over the section; Shell.CurrentPage names the first
+                        // of several plain modal pages, the device shows the last.
+                        var modals = shell.CurrentItem?.CurrentItem?.Navigation.ModalStack;
+                        if (modals == null || modals.Count == 0)
+                        {
+                            return shell.CurrentPage;
+                        }
+                        return modals.Last() is NavigationPage modal ? modal.CurrentPage : modals.Last();
                     }
                     else if (page is NavigationPage navigation)
                     {

@@ -46,6 +46,7 @@ namespace GARLEREX.Tests.Device
                 // The no-data page's diagnostics sheet shows the device id, and no token is left.
                 Assert.True(host.Shows("alert \"Show Device and Customer Access Token\"", "tap DiagnosticsButton", "answer Show Device and Customer Access Token"));
                 Assert.DoesNotContain("eyJ", host.Screen.Substring(host.Screen.LastIndexOf("Show Device and Customer Access Token")));
+                Assert.True(host.Shows("=== LoginPage", "answer OK", "tap Log In"));
             }
             var stored = SecureStorageOf("disconnect");
             Assert.False(stored.ContainsKey("CustomerId") || stored.ContainsKey("APIJWT") || stored.ContainsKey("CurrentData"));
