@@ -64,21 +64,23 @@ namespace GARLEREX.Tests.Device
                     await s3.PutBucketAsync(new Amazon.S3.Model.PutBucketRequest { BucketName = bucket, BucketRegionName = "us-west-2" });
             }
             await S3Helper.PutS3Object(RegionEndpoint.USWest2, "testing", "testing", bucket, general, "general help, version one");
+            await S3Helper.PutS3Object(RegionEndpoint.USWest2, "testing", "testing", bucket, "Arizona-E-Tag-Tagging-Instructions.pdf", "tagging help");
             var cached = Path.Combine(FileSystem.AppDataDirectory, general);
+            var opened = "launcher opens " + cached;
 
             Run("open Help");
-            Assert.Contains("launcher opens " + cached, Printed("launcher opens", "tap General"));
+            Assert.Contains(opened, Printed(opened, "tap General"));
             var etag = Preferences.Get("AWSETag-" + general, null);
             Assert.False(string.IsNullOrEmpty(etag));
 
             await S3Helper.PutS3Object(RegionEndpoint.USWest2, "testing", "testing", bucket, general, "general help, version two");
-            Run("tap Tagging");
-            Assert.Contains("launcher opens " + cached, Printed("launcher opens", "tap General"));
+            Assert.Contains("Tagging-Instructions.pdf", Printed("Tagging-Instructions.pdf", "tap Tagging"));
+            Assert.Contains(opened, Printed(opened, "tap General"));
             Assert.Equal("general help, version two", File.ReadAllText(cached));
             Assert.NotEqual(etag, Preferences.Get("AWSETag-" + general, null));
 
             Run("offline");
-            Assert.Contains("launcher opens " + cached, Printed("launcher opens", "tap Tagging", "tap General"));
+            Assert.Contains(opened, Printed(opened, "tap Tagging", "tap General"));
             Assert.Contains("alert \"Help Unavailable\"", Run("tap AppHelpButton"));
             Run("answer Cancel", "online", "tap CloseHelp");
             Assert.True(WaitFor(() => Screen.ShownPage is TagsPage), Run("screen"));
