@@ -32,8 +32,9 @@ namespace GARLEREX.Tests.Device
             return host;
         }
 
-        private static JsonObject SecureStorageOf(string name) =>
-            JsonNode.Parse(File.ReadAllText(Path.Combine(AppHarness.Root, name, "files", "securestorage.json"))).AsObject();
+        private static string SecureStoragePath(string name) => Path.Combine(AppHarness.Root, name, "files", "securestorage.json");
+
+        private static JsonObject SecureStorageOf(string name) => JsonNode.Parse(File.ReadAllText(SecureStoragePath(name))).AsObject();
 
         [Fact]
         public void DisconnectNeedsTheConfirmWordThenStartsAnEmptyStore()
@@ -64,13 +65,13 @@ namespace GARLEREX.Tests.Device
 
             // The same environment in other letters keeps the customer.
             stored["TokenSource"] = Startup.Environment.ToUpperInvariant();
-            File.WriteAllText(Path.Combine(AppHarness.Root, "environment", "files", "securestorage.json"), stored.ToJsonString());
+            File.WriteAllText(SecureStoragePath("environment"), stored.ToJsonString());
             using (var host = new Host(Path.Combine(AppHarness.Root, "environment")))
                 Assert.True(host.Shows("=== TagsPage"));
             Assert.True(SecureStorageOf("environment").ContainsKey("CustomerId"));
 
             stored["TokenSource"] = "Production";
-            File.WriteAllText(Path.Combine(AppHarness.Root, "environment", "files", "securestorage.json"), stored.ToJsonString());
+            File.WriteAllText(SecureStoragePath("environment"), stored.ToJsonString());
             using (var host = new Host(Path.Combine(AppHarness.Root, "environment")))
                 Assert.True(WaitFor(() => !SecureStorageOf("environment").ContainsKey("CustomerId")));
             Assert.False(SecureStorageOf("environment").ContainsKey("APIJWT"));

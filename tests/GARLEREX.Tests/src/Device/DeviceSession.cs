@@ -114,10 +114,7 @@ namespace GARLEREX.Tests.Device
 
             public Host(string dataDir, string sdk = "33")
             {
-                var root = Path.GetDirectoryName(typeof(Host).Assembly.Location);
-                while (!File.Exists(Path.Combine(root, "GARLEREX.HuntTag.sln")))
-                    root = Path.GetDirectoryName(root);
-                var start = new ProcessStartInfo("dotnet", Path.Combine(root, "stubs/HuntTagHost/bin/Debug/net10.0/HuntTagHost.dll"))
+                var start = new ProcessStartInfo("dotnet", ApiSettings.RepoPath("stubs/HuntTagHost/bin/Debug/net10.0/HuntTagHost.dll"))
                 {
                     RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
                 };
