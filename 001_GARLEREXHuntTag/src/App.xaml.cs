@@ -856,7 +856,7 @@ namespace GARLEREX.HuntTag
             AppLogger.LogDebug<App>($"Updated Setting - Configuration: [{Startup.Environment}], Name: [AppLoginAllowed], Now: [{AppLoginAllowed}]");
         }
         #endregion "Procedures"
-        
+
 
 
         private void SetMessageText(string text)
@@ -885,7 +885,7 @@ namespace GARLEREX.HuntTag
 
         public static bool LoggedInSuccessfully { get; set; } = false;
 
-    
+
 
         private sealed class CardTemplateFactory
         {
@@ -1119,8 +1119,7 @@ namespace GARLEREX.HuntTag
                 // in Application resources.
                 return (Xamarin.Forms.Style)global::Xamarin.Forms.Application.Current.Resources[key];
             }
-        
-}
+        }
 
         private sealed class TemplateBuilder
         {
@@ -1270,8 +1269,7 @@ namespace GARLEREX.HuntTag
             }
 
             private static object ToObjectForId(CustomerIdentificationViewModel viewModel) => viewModel;
-        
-}
+        }
     }
 
 }

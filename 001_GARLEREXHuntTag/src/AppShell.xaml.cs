@@ -339,7 +339,9 @@ public partial class AppShell : Shell
 
                 case "Trigger Crash":
                     if (await DisplayAlert("Trigger Crash", "Would you like to trigger a crash? After the app crashes, open it and an email should be sent with the database.", "Yes", "No"))
+                    {
                         Crashes.GenerateTestCrash();
+                    }
                     break;
 
                 case "Get Crash":
@@ -625,7 +627,7 @@ public partial class AppShell : Shell
     {
         if (App.ProcessServerRequests)
         {
-            MenuItem customerOptions = new() { Text = "Customer Options" };
+            MenuItem customerOptions = new() { Text = MagicValues.CustomerOptions };
             customerOptions.Clicked += SelectCustomer_Clicked;
             Items.Add(customerOptions);
         }

@@ -1535,12 +1535,6 @@ namespace GARLEREX.HuntTag.Resources {
             }
         }
         
-        public static string TransportationFieldRequired {
-            get {
-                return ResourceManager.GetString("TransportationFieldRequired", resourceCulture);
-            }
-        }
-        
         public static string TransportationTagHolderPhoneNumberLable {
             get {
                 return ResourceManager.GetString("TransportationTagHolderPhoneNumberLable", resourceCulture);

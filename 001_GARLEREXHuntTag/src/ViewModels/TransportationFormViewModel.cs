@@ -4,7 +4,6 @@ using System.Windows.Input;
 using GARLEREX.HuntTag.Apis;
 using GARLEREX.HuntTag.Helpers;
 using GARLEREX.HuntTag.Models;
-using GARLEREX.HuntTag.Resources;
 using GARLEREX.HuntTag.Views;
 using Xamarin.Forms;
 
@@ -24,7 +23,6 @@ namespace GARLEREX.HuntTag.ViewModels
         private TransportationInfo _currentTransportationInfo;
         private TransportationInfo _secondTransportationInfo;
         private bool _isValidForm;
-        private string _validationMessage;
 
         public TransportationFormViewModel()
         {
@@ -243,20 +241,6 @@ namespace GARLEREX.HuntTag.ViewModels
             var validFormInfo1 = IsInfoValid(CurrentTransportationInfo, ToTransport);
             var validFormInfo2 = IsInfoValid(SecondTransportationInfo, ToTransport2);
             IsValidForm =  validFormInfo1 && validFormInfo2;
-            ValidationMessage = !validFormInfo1 ? string.Format(AppResources.TransportationFieldRequired, 1, MissingField(CurrentTransportationInfo, ToTransport))
-                : !validFormInfo2 ? string.Format(AppResources.TransportationFieldRequired, 2, MissingField(SecondTransportationInfo, ToTransport2))
-                : null;
-        }
-
-        /// <summary>The label of the first field that an invalid record lacks.</summary>
-        private static string MissingField(TransportationInfo info, string toTransport)
-        {
-            if (string.IsNullOrWhiteSpace(info.Transporter)) return AppResources.TransportationTransporterLable;
-            if (string.IsNullOrWhiteSpace(info.TransporterPhoneNumber)) return AppResources.TransporterPhoneNumberLable;
-            if (toTransport != MagicValues.RADIO_VALUE_ONE) return AppResources.ToTransport;
-            if (string.IsNullOrWhiteSpace(info.Destination)) return AppResources.TransportationDestinationLable;
-            if (string.IsNullOrWhiteSpace(info.CarcassDescription)) return AppResources.TransportationCarcassDescriptionLable;
-            return AppResources.TransportationTagHolderPhoneNumberLable;
         }
 
         private bool IsInfoValid(TransportationInfo info, string toTransport)
@@ -301,12 +285,6 @@ namespace GARLEREX.HuntTag.ViewModels
         {
             get => _isValidForm;
             set => SetProperty(ref _isValidForm, value);
-        }
-
-        public string ValidationMessage
-        {
-            get => _validationMessage;
-            set => SetProperty(ref _validationMessage, value);
         }
     }
 }

@@ -84,7 +84,7 @@ namespace GARLEREX.HuntTag.Views
 
         async void ChangeLanguage_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
-            // reloadShell is false, so the shell is kept and only this page's texts are refreshed
+            // refresh is false, so the shell is kept and only this page's texts are refreshed
             // through the callback.
             await AppShell.UpdateLanguageAsync(toogle: true, "en-US", refresh: false, () =>
             {

@@ -14,6 +14,7 @@ namespace GARLEREX.Library.Helpers
 
         public static void ConsoleWriteLine(string message)
         {
+            Console.WriteLine(message);
         }
 
         public static void LogDebug<T>(IFrameworkLogger logger, string message)
@@ -42,10 +43,14 @@ namespace GARLEREX.Library.Helpers
 
         public static void AddStopwatch(string name)
         {
+            _stopwatches[name] = Stopwatch.StartNew();
         }
 
         public static void Stop(string name, string message)
         {
+            var stopwatch = _stopwatches[name];
+            stopwatch.Stop();
+            ConsoleWriteLine($"{message}: {stopwatch.ElapsedMilliseconds} ms");
         }
     }
 }

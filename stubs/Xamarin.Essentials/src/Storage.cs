@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 
 namespace Xamarin.Essentials
 {
@@ -147,14 +147,17 @@ namespace Xamarin.Essentials
 
     public static class AppInfo
     {
-        /// <summary>The entry assembly's version, or "1.0" when there is none.</summary>
-        public static string VersionString => EntryVersion?.ToString() ?? "1.0";
+        /// <summary>The versionName of the AndroidManifest.xml that the Android head ships beside the app, as Android gives it.</summary>
+        public static string VersionString => Manifest("versionName");
 
-        internal static string BuildString => EntryVersion?.Build.ToString(CultureInfo.InvariantCulture) ?? "1";
+        /// <summary>The manifest's versionCode.</summary>
+        internal static string BuildString => Manifest("versionCode");
 
         public static void ShowSettingsUI() => Console.WriteLine("[device] open settings: app info");
 
-        private static Version EntryVersion => Assembly.GetEntryAssembly()?.GetName().Version;
+        private static string Manifest(string attribute) =>
+            XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root
+                .Attribute(XName.Get(attribute, "http://schemas.android.com/apk/res/android")).Value;
     }
 
     /// <summary>Every version and build the app has run as, in first-run order, kept in Preferences.</summary>

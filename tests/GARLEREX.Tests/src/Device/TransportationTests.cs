@@ -25,16 +25,15 @@ namespace GARLEREX.Tests.Device
             Phone.Loop.Invoke(() => tags.TransportationFormCommand.Execute(elk));
             Assert.True(WaitFor(() => Screen.ShownPage is TransportationForm), Run("screen"));
 
-            // A record is either blank or complete, and sent by transport; the page names what is missing.
+            // A record is either blank or complete, and sent by transport.
+            const string ReviewDisabled = "Button \"Review\" (disabled)";
             Run("type Transporter1 Sam Carter", "type TransporterPhoneNumber1 928-555-0101", "check ToTransport1");
-            var screen = Run("screen");
-            Assert.Contains("Button \"Review\" (disabled)", screen);
-            Assert.Contains("Transporter 1: Destination is required.", screen);
+            Assert.Contains(ReviewDisabled, Run("screen"));
             Assert.Contains("Please answer the transportation questions", Run("check ToShip1"));
-            Assert.Contains("Transporter 1: To Transport is required.", Run("answer OK"));
+            Assert.Contains(ReviewDisabled, Run("answer OK"));
             Run("check ToTransport1");
             Run("type Destination1 Flagstaff processor", "type CarcassDescription1 Quartered bull elk", "type TagHolderPhoneNumber1 928-555-0199");
-            Assert.DoesNotContain("Button \"Review\" (disabled)", Run("screen"));
+            Assert.DoesNotContain(ReviewDisabled, Run("screen"));
 
             Run("tap Review");
             Assert.True(WaitFor(() => Screen.ShownPage is TransportationFormReview), Run("screen"));

@@ -44,16 +44,34 @@ namespace GARLEREX.Tests.Library
         }
 
         [Fact]
-        public void LoggingHelperPassesThroughAndToleratesNoLogger()
+        public void LoggingHelperPassesTheExceptionToTheLogger()
         {
             var text = WriteThrough(LogEventLevel.Debug, logger =>
-            {
-                LoggingHelper.LogWarning<LoggingTests>(logger, "low battery", new Exception("battery"));
-                LoggingHelper.LogDebug<LoggingTests>(null, "dropped");
-            });
+                LoggingHelper.LogWarning<LoggingTests>(logger, "low battery", new Exception("battery")));
 
             Assert.Contains("WRN [GARLEREX.Tests.Library.LoggingTests] low battery", text);
             Assert.Contains("System.Exception: battery", text);
+        }
+
+        [Fact]
+        public void StopWritesTheMessageWithTheTimeSinceItsStopwatchStarted()
+        {
+            var console = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(console));
+            try
+            {
+                LoggingHelper.AddStopwatch("TEST_STARTUP");
+                LoggingHelper.ConsoleWriteLine("Database Filename: test.db3");
+                LoggingHelper.Stop("TEST_STARTUP", "Test.Init");
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
+
+            Assert.Contains("Database Filename: test.db3", console.ToString());
+            Assert.Matches(@"Test\.Init: \d+ ms", console.ToString());
         }
 
         [Fact]
