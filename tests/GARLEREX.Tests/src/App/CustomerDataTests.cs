@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using GARLEREX.HuntTag.Data;
 using GARLEREX.HuntTag.Helpers;
 using GARLEREX.HuntTag.Models;
+using GARLEREX.Tests.Device;
 using SQLite;
 using Xunit;
 
@@ -36,7 +37,7 @@ namespace GARLEREX.Tests.App
 
         private static CustomerData NewStore(int customerId)
         {
-            AppHarness.Start();
+            DeviceSession.Boot();
             var store = new CustomerData();
             store.CreateDataStore(customerId);
             return store;
@@ -102,8 +103,8 @@ namespace GARLEREX.Tests.App
         [Fact]
         public async Task UpgradesAddMissingColumnsOnce()
         {
-            AppHarness.Start();
-            var file = System.IO.Path.Combine(AppHarness.Root, Guid.NewGuid() + ".db3");
+            DeviceSession.Boot();
+            var file = System.IO.Path.Combine(DeviceSession.Root, Guid.NewGuid() + ".db3");
             var connection = new SQLiteAsyncConnection(file);
             await connection.ExecuteAsync("CREATE TABLE Tag (Id varchar primary key, CustomerId integer)");
             var upgrades = new UpgradeManager(connection);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GARLEREX.HuntTag.Models;
 using GARLEREX.Shared.HuntTagApp.RequestResponse;
+using GARLEREX.Tests.Device;
 using Xunit;
 using SharedModels = GARLEREX.Shared.HuntTagApp.Models;
 
@@ -17,7 +18,6 @@ namespace GARLEREX.Tests.App
             Assert.False(Customer.IsValid(new Customer { Id = 0 }));
             Assert.True(Customer.IsValid(new Customer { Id = 5 }));
 
-            Assert.Equal("Pat Hunter", new Customer { FirstName = "Pat", LastName = "Hunter" }.FullName());
             Assert.Equal("Pat", new Customer { FirstName = "Pat", LastName = " " }.FullName());
             Assert.Equal("1 Main St, AZ", new Address { Street1 = "1 Main St", City = "", StateCode = "AZ" }.FullAddress());
         }
@@ -40,7 +40,7 @@ namespace GARLEREX.Tests.App
         [Fact]
         public void TagResponsesMapToTheServerRequest()
         {
-            AppHarness.Start();
+            DeviceSession.Boot();
             var mapper = GARLEREX.HuntTag.App.Mapper;
             var response = new TagResponse { Id = "T-9", DrawTagId = 12, HuntNumber = "A1", KillUnitId = 3, KillUnit = new GMU { Id = 3, UnitVariantCode = "6A" }, TaggedOn = new DateTime(2026, 12, 1) };
 

@@ -7,7 +7,6 @@ using Amazon;
 using Amazon.DynamoDBv2;
 using Amazon.DynamoDBv2.Model;
 using GARLEREX.HuntTag;
-using GARLEREX.Tests.App;
 using Xunit;
 using static GARLEREX.Tests.Device.DeviceSession;
 using AppClass = GARLEREX.HuntTag.App;
@@ -25,14 +24,14 @@ namespace GARLEREX.Tests.Device
         private static Host LoggedInHost(string name)
         {
             LoggedIn();
-            var host = new Host(Path.Combine(AppHarness.Root, name));
+            var host = new Host(Path.Combine(Root, name));
             Assert.True(host.Shows("=== TagsNoDataPage"));
             Assert.True(host.Shows("Login successful.", "tap Log In", "type Username hunter1", "type Password Password1!", "tap LoginButton"), host.Screen);
             Assert.True(host.Shows("=== TagsPage", "tap CloseButton"), host.Screen);
             return host;
         }
 
-        private static string SecureStoragePath(string name) => Path.Combine(AppHarness.Root, name, "files", "securestorage.json");
+        private static string SecureStoragePath(string name) => Path.Combine(Root, name, "files", "securestorage.json");
 
         private static JsonObject SecureStorageOf(string name) => JsonNode.Parse(File.ReadAllText(SecureStoragePath(name))).AsObject();
 
@@ -51,7 +50,7 @@ namespace GARLEREX.Tests.Device
             }
             var stored = SecureStorageOf("disconnect");
             Assert.False(stored.ContainsKey("CustomerId") || stored.ContainsKey("APIJWT") || stored.ContainsKey("CurrentData"));
-            Assert.True(File.Exists(Path.Combine(AppHarness.Root, "disconnect", "Documents", "Databases", "customer.db3")));
+            Assert.True(File.Exists(Path.Combine(Root, "disconnect", "Documents", "Databases", "customer.db3")));
         }
 
         [Fact]
@@ -66,13 +65,13 @@ namespace GARLEREX.Tests.Device
             // The same environment in other letters keeps the customer.
             stored["TokenSource"] = Startup.Environment.ToUpperInvariant();
             File.WriteAllText(SecureStoragePath("environment"), stored.ToJsonString());
-            using (var host = new Host(Path.Combine(AppHarness.Root, "environment")))
+            using (var host = new Host(Path.Combine(Root, "environment")))
                 Assert.True(host.Shows("=== TagsPage"));
             Assert.True(SecureStorageOf("environment").ContainsKey("CustomerId"));
 
             stored["TokenSource"] = "Production";
             File.WriteAllText(SecureStoragePath("environment"), stored.ToJsonString());
-            using (var host = new Host(Path.Combine(AppHarness.Root, "environment")))
+            using (var host = new Host(Path.Combine(Root, "environment")))
                 Assert.True(WaitFor(() => !SecureStorageOf("environment").ContainsKey("CustomerId")));
             Assert.False(SecureStorageOf("environment").ContainsKey("APIJWT"));
         }
@@ -82,13 +81,13 @@ namespace GARLEREX.Tests.Device
         {
             LoggedIn();
             var before = Mail().Length;
-            using (var host = new Host(Path.Combine(AppHarness.Root, "crash")))
+            using (var host = new Host(Path.Combine(Root, "crash")))
             {
                 Assert.True(host.Shows("alert \"Trigger Crash\"", "open Customer Options", "answer Trigger Crash"));
                 host.Type("answer Yes");
                 Assert.True(host.Exited());
             }
-            using (var host = new Host(Path.Combine(AppHarness.Root, "crash")))
+            using (var host = new Host(Path.Combine(Root, "crash")))
             {
                 Assert.True(host.Shows("alert \"App Crash\""));
                 Assert.True(host.Shows("alert \"Files Sent\"", "answer Yes"));

@@ -4,10 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using GARLEREX.HuntTag;
 using GARLEREX.HuntTag.Droid;
 using GARLEREX.HuntTag.Views;
-using GARLEREX.Tests.App;
 using HuntTagApi;
 using HuntTagDevice;
 using Microsoft.AspNetCore.Builder;
@@ -31,17 +29,27 @@ namespace GARLEREX.Tests.Device
         private static WebApplication _api;
         private static bool _loggedIn;
 
+        /// <summary>This test run's files: the device's, the backend's data and its mail.</summary>
+        public static string Root { get; } = Path.Combine(Path.GetTempPath(), "hunttag-tests-" + Guid.NewGuid().ToString("N"));
+
         public static Type FirstPage { get; private set; }
 
         public static ApiSettings Api { get; private set; }
 
+        /// <summary>Starts the program as scripts/start.sh does: the backend stand-in, then the device with the app.</summary>
         public static void Boot()
         {
             lock (Gate)
             {
                 if (Phone.Loop.IsStarted)
                     return;
-                AppHarness.Start();
+                Api = ApiSettings.FromEnvironment();
+                Api.DataPath = Path.Combine(Root, "api-data.json");
+                Api.MailDir = Path.Combine(Root, "mail");
+                _api = HuntTagApi.Program.StartAsync(Api).GetAwaiter().GetResult();
+                Environment.SetEnvironmentVariable("HUNTTAG_DATA_DIR", Root);
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_COGNITO_IDENTITY_PROVIDER", _api.Urls.First());
+                Environment.SetEnvironmentVariable("SENDGRID_HOST", _api.Urls.First());
                 Phone.Boot(typeof(MainActivity).Assembly);
                 Commands.WaitForStart(TimeSpan.FromSeconds(60));
                 FirstPage = Screen.ShownPage?.GetType();
@@ -67,6 +75,14 @@ namespace GARLEREX.Tests.Device
             return screen;
         }
 
+        /// <summary>Taps the button of that text on the card that shows <paramref name="card"/>, as a hunter finds it on the screen.</summary>
+        public static string TapOnCard(string card, string button)
+        {
+            var lines = Run("screen").Split('\n').Select(l => l.Trim()).ToList();
+            var at = lines.FindIndex(lines.FindIndex(l => l.EndsWith("\"" + card + "\"")), l => l == "Button \"" + button + "\"");
+            return Run("tap Button#" + lines.Take(at + 1).Count(l => l.StartsWith("Button ")));
+        }
+
         /// <summary>The login job, with its error messages, the first time a test needs a customer.</summary>
         public static void LoggedIn()
         {
@@ -76,15 +92,6 @@ namespace GARLEREX.Tests.Device
                 if (_loggedIn)
                     return;
 
-                if (_api == null)
-                {
-                    Api = ApiSettings.FromEnvironment();
-                    Api.Port = new Uri(Startup.AppOptions.BaseServiceUrl).Port;
-                    Api.DataPath = Path.Combine(AppHarness.Root, "api-data.json");
-                    Api.MailDir = Path.Combine(AppHarness.Root, "mail");
-                    _api = HuntTagApi.Program.StartAsync(Api).GetAwaiter().GetResult();
-                }
-                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_COGNITO_IDENTITY_PROVIDER", _api.Urls.First());
 
                 Run("tap Log In");
                 // The form is enabled once the page has appeared.

@@ -6,7 +6,6 @@ using GARLEREX.HuntTag.CrossPlatform;
 using GARLEREX.HuntTag.Droid;
 using GARLEREX.HuntTag.Droid.PlatformSpecific;
 using GARLEREX.HuntTag.Views;
-using GARLEREX.Tests.App;
 using HuntTagDevice;
 using Xunit;
 
@@ -54,20 +53,21 @@ namespace GARLEREX.Tests.Device
         }
 
         [Fact]
-        public void ClearCookiesEmptiesTheCookieStore()
+        public void AnMfaLoginAsksForTheCodeUntilItIsRight()
         {
             DeviceSession.Boot();
-            Android.Webkit.CookieManager.Instance.SetCookie("http://127.0.0.1:5080/portallogin", "session=abc");
-
-            Xamarin.Forms.DependencyService.Get<IClearCookies>().ClearAllCookies();
-
-            Assert.Null(Android.Webkit.CookieManager.Instance.GetCookie("http://127.0.0.1:5080/portallogin"));
+            using var host = new DeviceSession.Host(Path.Combine(DeviceSession.Root, "mfa"));
+            Assert.True(host.Shows("=== TagsNoDataPage"));
+            Assert.True(host.Shows("Entry [MFACode]", "tap Log In", "type Username mfauser", "type Password Password2!", "tap LoginButton"), host.Screen);
+            Assert.True(host.Shows("The code is not correct. Please try again.", "type MFACode 000000", "tap LoginButton"), host.Screen);
+            Assert.Contains("Entry [MFACode]", host.Screen.Substring(host.Screen.LastIndexOf("=== LoginPage")));
+            Assert.True(host.Shows("Login successful.", "type MFACode 123456", "tap LoginButton"), host.Screen);
         }
 
         [Fact]
         public void BeforeAndroid12TheStartRunsTheForegroundSyncService()
         {
-            using var host = new DeviceSession.Host(Path.Combine(AppHarness.Root, "sdk30"), "30");
+            using var host = new DeviceSession.Host(Path.Combine(DeviceSession.Root, "sdk30"), "30");
             Assert.True(host.Shows("=== TagsNoDataPage"));
             Assert.Contains("(ongoing)", host.Screen);
             Assert.True(DeviceSession.WaitFor(() => host.Errors.Contains("[device] foreground service DataSyncBackgroundService start")));

@@ -6,7 +6,6 @@ using Amazon;
 using GARLEREX.HuntTag;
 using GARLEREX.HuntTag.Views;
 using GARLEREX.Library.Helpers;
-using GARLEREX.Tests.App;
 using HuntTagDevice;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -183,7 +182,7 @@ namespace GARLEREX.Tests.Device
             var message = Mail().Skip(before).First();
             Assert.Contains(Startup.AppOptions.DeveloperCommunicationEmail, message);
             Assert.Contains("report this", message);
-            var recorded = Path.Combine(AppHarness.Root, "appcenter", "log.jsonl");
+            var recorded = Path.Combine(Root, "appcenter", "log.jsonl");
             Assert.True(WaitFor(() => File.ReadAllText(recorded).Contains("\"message\":\"report this\"")));
         }
 
@@ -194,7 +193,7 @@ namespace GARLEREX.Tests.Device
             AppClass.AppLogger.LogWarning<AppClass>("a line for the log stream");
 
             // One folder per log group, one file per stream: {environment}_{device}_{customer}.
-            var cloudWatch = Path.Combine(AppHarness.Root, "cloudwatch");
+            var cloudWatch = Path.Combine(Root, "cloudwatch");
             Assert.True(WaitFor(() => Directory.GetFiles(cloudWatch, $"local_{AppClass.UniqueDeviceId}_*.log", SearchOption.AllDirectories)
                 .Any(f => File.ReadAllText(f).Contains("a line for the log stream"))));
         }

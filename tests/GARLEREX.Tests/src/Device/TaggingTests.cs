@@ -20,18 +20,18 @@ namespace GARLEREX.Tests.Device
     {
         private const string Disabled = "Button \"Continue\" (disabled)";
 
-        /// <summary>Back on the tags page with the customer at that position, opens the tag through one of the page's commands.</summary>
-        public static void Open(int customerPosition, string tagId, Func<TagsViewModel, System.Windows.Input.ICommand> command)
+        /// <summary>Back on the tags page, swipes to the customer at that position and taps the button on the card of the hunt.</summary>
+        internal static void Open(int customerPosition, string hunt, string button)
         {
             LoggedIn();
             Run("open My Tags");
             Assert.True(WaitFor(() => Screen.ShownPage is TagsPage), Run("screen"));
             var tags = ((TagsPage)Screen.ShownPage).TagsViewModel;
-            while (tags.CurrentCustomerIdentification.CustomerId != tags.Customers[customerPosition].CustomerId)
+            var customerId = tags.Customers[customerPosition].CustomerId;
+            for (var swipes = 0; swipes < tags.Customers.Count && tags.CurrentCustomerIdentification.CustomerId != customerId; swipes++)
                 Run("swipe right");
-            var item = tags.TagDetailsList.Single(t => t.Tag.Id == tagId);
-            Phone.Loop.Invoke(() => command(tags).Execute(item));
-            Assert.True(WaitFor(() => Screen.ShownPage is HunterTaggingQuestionnaire), Run("screen"));
+            Assert.Equal(customerId, tags.CurrentCustomerIdentification.CustomerId);
+            TapOnCard(hunt, button);
         }
 
         private static Task<TagResponse> Stored(string tagId) => AppClass.CustomerApi.FindTagResponseAsync(tagId);
@@ -39,15 +39,26 @@ namespace GARLEREX.Tests.Device
         private static bool _elkTagged;
 
         [Fact]
-        public Task TagMyAnimalNeedsEveryAnswerThenConfirmsTheTag() => TagTheElk();
+        public async Task TagMyAnimalNeedsEveryAnswerThenConfirmsTheTag()
+        {
+            TagTheElk();
 
-        /// <summary>The tag my animal job, run once; transportation needs the tag it applies.</summary>
-        public static async Task TagTheElk()
+            var response = await Stored("T-1001-ELK");
+            // Queued for upload, unless the app's background sync has uploaded it already.
+            Assert.True(response.IsTagAppliedOrQuestionnaireAnswered && response.DidTagAnimal && (response.IsTagResponseReadyToUpload || response.IsUploaded));
+            Assert.NotNull(response.TaggingInstructionsConfirmedOn);
+            Assert.Equal("6A", response.KillUnit.UnitVariantCode);
+            var hunted = await AppClass.CustomerApi.FindGMUSHuntedAsync("T-1001-ELK");
+            Assert.Equal(5, hunted.Sum(h => h.DaysHunted));
+        }
+
+        /// <summary>The tag my animal job on the screen, until it has applied the tag once; transportation needs that tag.</summary>
+        internal static void TagTheElk()
         {
             if (_elkTagged)
                 return;
-            _elkTagged = true;
-            Open(0, "T-1001-ELK", t => t.TagMyAnimalCommand);
+            Open(0, "Late Bull Elk", "Tag My Animal");
+            Assert.True(WaitFor(() => Screen.ShownPage is HunterTaggingQuestionnaire), Run("screen"));
 
             Run("set Stepper#1 3", "set Stepper#2 2", "check Rocky Mountain Elk", "check DidShoot");
             Assert.Contains(Disabled, Run("screen"));
@@ -63,20 +74,14 @@ namespace GARLEREX.Tests.Device
             Assert.Contains("Tag validation code: EL7Q4K", Run("check ConfirmInstructionsCheckbox"));
             Run("tap Complete");
             Assert.True(WaitFor(() => Screen.ShownPage is TagsPage), Run("screen"));
-
-            var response = await Stored("T-1001-ELK");
-            // Queued for upload, unless the app's background sync has uploaded it already.
-            Assert.True(response.IsTagAppliedOrQuestionnaireAnswered && response.DidTagAnimal && (response.IsTagResponseReadyToUpload || response.IsUploaded));
-            Assert.NotNull(response.TaggingInstructionsConfirmedOn);
-            Assert.Equal("6A", response.KillUnit.UnitVariantCode);
-            var hunted = await AppClass.CustomerApi.FindGMUSHuntedAsync("T-1001-ELK");
-            Assert.Equal(5, hunted.Sum(h => h.DaysHunted));
+            _elkTagged = true;
         }
 
         [Fact]
         public async Task TheQuestionnaireNeedsDaysInAUnitWhenHunted()
         {
-            Open(1, "T-1002-DEER", t => t.AnswerQuestionnaireCommand);
+            Open(1, "Youth Late Deer", "Questionnaire");
+            Assert.True(WaitFor(() => Screen.ShownPage is HunterTaggingQuestionnaire), Run("screen"));
 
             Run("check DidHuntYes", "check DidShoot");
             Assert.Contains(Disabled, Run("screen"));
@@ -101,7 +106,8 @@ namespace GARLEREX.Tests.Device
             // app's own background sync gets the response through.
             LoggedIn();
             Run("offline");
-            Open(0, "T-1001-OTCDEER", t => t.AnswerQuestionnaireCommand);
+            Open(0, "Archery-Only Deer (OTC)", "Questionnaire");
+            Assert.True(WaitFor(() => Screen.ShownPage is HunterTaggingQuestionnaire), Run("screen"));
             Run("tap Continue");
             Assert.True(WaitFor(() => Screen.ShownPage is HunterTaggingQuestionnaireReview), Run("screen"));
             Run("tap ConfirmTagQuestionnaire");

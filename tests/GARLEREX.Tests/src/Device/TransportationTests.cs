@@ -17,12 +17,8 @@ namespace GARLEREX.Tests.Device
         [Fact]
         public async Task ACompleteRecordIsConfirmedAndUploadedWithTheTag()
         {
-            await TaggingTests.TagTheElk();
-            Run("open My Tags");
-            Assert.True(WaitFor(() => Screen.ShownPage is TagsPage));
-            var tags = ((TagsPage)Screen.ShownPage).TagsViewModel;
-            var elk = tags.TagDetailsList.Single(t => t.Tag.Id == "T-1001-ELK");
-            Phone.Loop.Invoke(() => tags.TransportationFormCommand.Execute(elk));
+            TaggingTests.TagTheElk();
+            TaggingTests.Open(0, "Late Bull Elk", "Transportation");
             Assert.True(WaitFor(() => Screen.ShownPage is TransportationForm), Run("screen"));
 
             // A record is either blank or complete, and sent by transport.

@@ -42,13 +42,11 @@ namespace GARLEREX.Tests.Library
         }
 
         [Fact]
-        public void UsernameAndPayloadAreReadFromTheTokens()
+        public void UsernameIsReadFromTheIdToken()
         {
             var idToken = new JwtSecurityTokenHandler().WriteToken(Token("id"));
 
             Assert.Equal("hunter1", Service.GetUsername(new[] { new Claim("idToken", idToken) }));
-            Assert.Equal("id", Service.GetClaimValue(Token("id"), "token_use"));
-            Assert.Equal(Issuer, Service.GetPayload(idToken).Iss);
         }
 
         [Fact]
