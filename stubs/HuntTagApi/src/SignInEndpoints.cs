@@ -91,9 +91,8 @@ namespace HuntTagApi
 
         private IResult Tokens(string username)
         {
-            var (accessToken, idToken) = _config.SignInTokens(username);
-            var refreshToken = Convert.ToBase64String(RandomNumberGenerator.GetBytes(48));
-            var authenticationResult = new { accessToken, idToken, refreshToken, expiresIn = 3600, tokenType = "Bearer" };
+            var accessToken = _config.SignInTokens(username).access;
+            var authenticationResult = new { accessToken };
             return Results.Json(new { challengeName = (string)null, session = (string)null, authenticationResult });
         }
 

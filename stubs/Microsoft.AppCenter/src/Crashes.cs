@@ -92,12 +92,6 @@ namespace Microsoft.AppCenter.Crashes
                     StackTrace = stackTrace,
                     ThreadName = Thread.CurrentThread.Name ?? Thread.CurrentThread.ManagedThreadId.ToString(),
                 },
-                AppleDetails = new AppleErrorDetails
-                {
-                    AppProcessIdentifier = Environment.ProcessId,
-                    ExceptionName = exception?.GetType().FullName,
-                    ExceptionReason = exception?.Message,
-                },
             };
             File.WriteAllText(CrashFile, JsonSerializer.Serialize(report));
         }

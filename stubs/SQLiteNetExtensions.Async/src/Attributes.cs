@@ -10,7 +10,6 @@ namespace SQLiteNetExtensions.Attributes
     [Flags]
     public enum CascadeOperation
     {
-        None = 0,
         CascadeRead = 1,
         CascadeInsert = 2
     }

@@ -10,8 +10,7 @@ namespace Xamarin.CommunityToolkit.UI.Views
 {
     public enum TabStripPlacement
     {
-        Top,
-        Bottom
+        Top
     }
 
     [ContentProperty(nameof(Content))]
@@ -34,7 +33,7 @@ namespace Xamarin.CommunityToolkit.UI.Views
     }
 
     /// <summary>
-    /// Shows one button per item (its Text) and, below or above the buttons, the Content of the
+    /// Shows one button per item (its Text) and, below the buttons, the Content of the
     /// selected item; tapping a button selects its item. The first item is selected at the start.
     /// </summary>
     [ContentProperty(nameof(TabItems))]
@@ -56,14 +55,7 @@ namespace Xamarin.CommunityToolkit.UI.Views
         public TabStripPlacement TabStripPlacement
         {
             get => _tabStripPlacement;
-            set
-            {
-                _tabStripPlacement = value;
-                var stack = (StackLayout)Content;
-                stack.Children.Clear();
-                stack.Children.Add(value == TabStripPlacement.Bottom ? _body : _strip);
-                stack.Children.Add(value == TabStripPlacement.Bottom ? _strip : _body);
-            }
+            set => _tabStripPlacement = value;
         }
 
         private void OnTabItemsChanged(object sender, NotifyCollectionChangedEventArgs e)

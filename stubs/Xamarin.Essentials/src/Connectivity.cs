@@ -8,7 +8,6 @@ namespace Xamarin.Essentials
     public enum ConnectionProfile
     {
         Unknown,
-        Cellular,
         WiFi
     }
 

@@ -35,8 +35,6 @@ namespace Xamarin.Essentials
 
         public static DevicePlatform Tizen { get; } = new DevicePlatform("Tizen");
 
-        public static DevicePlatform Unknown { get; } = new DevicePlatform("Unknown");
-
         public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
 
         public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
@@ -66,7 +64,6 @@ namespace Xamarin.Essentials
 
     public enum DeviceType
     {
-        Physical,
         Virtual
     }
 
@@ -100,8 +97,7 @@ namespace Xamarin.Essentials
 
     public enum DisplayOrientation
     {
-        Portrait,
-        Landscape
+        Portrait
     }
 
     public enum DisplayRotation

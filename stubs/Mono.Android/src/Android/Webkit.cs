@@ -48,14 +48,6 @@ namespace Android.Webkit
             }
         }
 
-        public bool HasCookies()
-        {
-            lock (_gate)
-            {
-                return _byHost.Values.Any(c => c.Count > 0);
-            }
-        }
-
         public void RemoveAllCookie()
         {
             lock (_gate)

@@ -1,4 +1,4 @@
-// The device's input: one text command a line (tap, type, pick, check, date, set, select, swipe, menu, open, back, answer, shake, offline, online, tap-notification, wait), each run on the main thread and followed by the screen.
+// The device's input: one text command a line (tap, type, check, set, select, swipe, menu, open, back, answer, shake, offline, online, tap-notification, wait), each run on the main thread and followed by the screen.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,8 +12,8 @@ namespace HuntTagDevice
     public static class Commands
     {
         public const string Help =
-            "tap <name or text> (or Kind#n: the n-th of that kind) | type <name or placeholder> <text> | pick <picker> <item> | check <checkbox, switch or radio> | " +
-            "date <datepicker> <yyyy-MM-dd> | set <stepper or slider> <number> | select <list item text> | swipe <left|right|up|down> | " +
+            "tap <name or text> (or Kind#n: the n-th of that kind) | type <name or placeholder> <text> | check <checkbox or radio> | " +
+            "set <stepper> <number> | select <list item text> | swipe <left|right|up|down> | " +
             "menu | open <menu title> | back | answer <button or prompt text> | shake | offline | online | tap-notification <n> | " +
             "wait <seconds> | screen | help | quit";
 
@@ -106,22 +106,14 @@ namespace HuntTagDevice
                     Tap(Find(rest, i => true, "element"));
                     return null;
                 case "type":
-                    var (field, text) = Split(rest, i => i.Element is Entry || i.Element is Editor || i.Element is SearchBar, i => Placeholder(i.Element), "text field");
+                    var (field, text) = Split(rest, i => i.Element is Entry || i.Element is Editor, i => Placeholder(i.Element), "text field");
                     Type(field, text);
                     return null;
-                case "pick":
-                    var (picker, choice) = Split(rest, i => i.Element is Picker, i => ((Picker)i.Element).Title, "picker");
-                    Pick((Picker)picker.Element, choice);
-                    return null;
                 case "check":
-                    Check(Find(rest, i => i.Element is CheckBox || i.Element is Switch || i.Element is RadioButton, "checkbox, switch or radio button"));
-                    return null;
-                case "date":
-                    var (datePicker, date) = Split(rest, i => i.Element is DatePicker, i => null, "date picker");
-                    SetDate((DatePicker)datePicker.Element, date);
+                    Check(Find(rest, i => i.Element is CheckBox || i.Element is RadioButton, "checkbox or radio button"));
                     return null;
                 case "set":
-                    var (control, value) = Split(rest, i => i.Element is Stepper || i.Element is Slider, i => null, "stepper or slider");
+                    var (control, value) = Split(rest, i => i.Element is Stepper, i => null, "stepper");
                     SetValue(control.Element, value);
                     return null;
                 case "select":
@@ -229,7 +221,6 @@ namespace HuntTagDevice
                         button.SendClicked();
                         return;
                     case CheckBox _:
-                    case Switch _:
                     case RadioButton _:
                         Check(item);
                         return;
@@ -241,8 +232,6 @@ namespace HuntTagDevice
                         }
                         return;
                     case ItemsView _:
-                    case ListView _:
-                    case Cell _:
                         Select(item);
                         return;
                 }
@@ -270,12 +259,6 @@ namespace HuntTagDevice
                         selectable.SelectedItems.Add(item.ListItem);
                     }
                     return;
-                case ListView listView:
-                    Enabled(listView.IsEnabled, item);
-                    var cells = ((ITemplatedItemsView<Cell>)listView).TemplatedItems.ToList();
-                    var index = cells.FindIndex(c => Equals(c.BindingContext, item.ListItem));
-                    listView.NotifyRowTapped(index, cells[index]);
-                    return;
                 default:
                     throw new CommandException("the list of " + item.Line + " does not select items");
             }
@@ -283,7 +266,7 @@ namespace HuntTagDevice
 
         private static Element FindOwner(Element element)
         {
-            while (element != null && !(element is ItemsView) && !(element is ListView))
+            while (element != null && !(element is ItemsView))
             {
                 element = element.Parent;
             }
@@ -297,20 +280,6 @@ namespace HuntTagDevice
             view.Text = text;
         }
 
-        private static void Pick(Picker picker, string choice)
-        {
-            var index = picker.Items.IndexOf(choice);
-            if (index < 0)
-            {
-                index = picker.Items.ToList().FindIndex(i => string.Equals(i, choice, StringComparison.OrdinalIgnoreCase));
-            }
-            if (index < 0)
-            {
-                throw new CommandException("the picker has no item \"" + choice + "\" (" + string.Join(" | ", picker.Items) + ")");
-            }
-            picker.SelectedIndex = index;
-        }
-
         private static void Check(ScreenItem item)
         {
             var element = (VisualElement)item.Element;
@@ -320,22 +289,10 @@ namespace HuntTagDevice
                 case CheckBox check:
                     check.IsChecked = !check.IsChecked;
                     return;
-                case Switch toggle:
-                    toggle.IsToggled = !toggle.IsToggled;
-                    return;
                 case RadioButton radio:
                     radio.IsChecked = true;
                     return;
             }
-        }
-
-        private static void SetDate(DatePicker picker, string value)
-        {
-            if (!DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
-            {
-                throw new CommandException("date needs yyyy-MM-dd, not \"" + value + "\"");
-            }
-            picker.Date = date;
         }
 
         private static void SetValue(Element element, string value)
@@ -344,14 +301,7 @@ namespace HuntTagDevice
             {
                 throw new CommandException("set needs a number, not \"" + value + "\"");
             }
-            if (element is Stepper stepper)
-            {
-                stepper.Value = number;
-            }
-            else
-            {
-                ((Slider)element).Value = number;
-            }
+            ((Stepper)element).Value = number;
         }
 
         private static void Swipe(string direction)
@@ -419,7 +369,7 @@ namespace HuntTagDevice
 
         private static string Placeholder(Element element)
         {
-            return (element as InputView)?.Placeholder ?? (element as SearchBar)?.Placeholder;
+            return (element as InputView)?.Placeholder;
         }
 
         private static void Enabled(bool enabled, ScreenItem item)

@@ -46,18 +46,10 @@ namespace HuntTagDevice
 
         internal static Resources AppResources { get; } = new Resources();
 
-        public static IReadOnlyList<Activity> Activities => Locked(() => ActivityStack.ToArray());
-
         public static Activity TopActivity => Locked(() => ActivityStack.LastOrDefault());
-
-        public static IReadOnlyList<Service> Services => Locked(() => RunningServices.Values.ToArray());
-
-        public static IReadOnlyList<string> NotificationChannels => Locked(() => Channels.ToArray());
 
         /// <summary>The notifications in the shade, oldest first (the screen numbers them from 1).</summary>
         public static IReadOnlyList<ShownNotification> Notifications => Locked(() => Shown.ToArray());
-
-        public static IReadOnlyList<ScheduledAlarm> Alarms => Locked(() => Scheduled.ToArray());
 
         public static IReadOnlyList<WorkRecord> Work => Locked(() => WorkRecords.ToArray());
 

@@ -1,6 +1,5 @@
 // The device's screen (the stand-in for Xamarin.Forms' Android renderers): keeps the shown page's elements attached and prints them as text, with open dialogs and notifications.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -62,14 +61,6 @@ namespace HuntTagDevice
                     {
                         page = navigation.CurrentPage;
                     }
-                    else if (page is FlyoutPage flyout)
-                    {
-                        page = flyout.Detail;
-                    }
-                    else if (page is TabbedPage tabbed)
-                    {
-                        page = tabbed.CurrentPage;
-                    }
                     else
                     {
                         return page;
@@ -78,9 +69,6 @@ namespace HuntTagDevice
                 return null;
             }
         }
-
-        /// <summary>The native view the device keeps for an element (a platform effect's Control).</summary>
-        public static Android.Views.View NativeView(Element element) => Natives.GetValue(element, e => new NativeViews()).Control;
 
         /// <summary>Shows a dialog until it is answered.</summary>
         public static void Open(OpenDialog dialog)
@@ -290,9 +278,6 @@ namespace HuntTagDevice
                 case ItemsView itemsView:
                     WalkItems(itemsView, depth, items);
                     return;
-                case ListView listView:
-                    WalkCells(listView, depth, items);
-                    return;
                 case RadioButton radio:
                     var content = radio.Content is View view ? Texts(view) : radio.Content?.ToString();
                     Add(items, radio, depth, owner, listItem, content, radio.IsChecked ? " (checked)" : "");
@@ -338,30 +323,11 @@ namespace HuntTagDevice
                 case Editor editor:
                     Add(items, editor, depth, owner, listItem, editor.Text ?? "", Placeholder(editor.Placeholder));
                     return;
-                case SearchBar search:
-                    Add(items, search, depth, owner, listItem, search.Text ?? "", Placeholder(search.Placeholder));
-                    return;
-                case Picker picker:
-                    var selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "";
-                    Add(items, picker, depth, owner, listItem, selected, (string.IsNullOrEmpty(picker.Title) ? "" : " (title \"" + picker.Title + "\")") + " items: " + string.Join(" | ", picker.Items));
-                    return;
-                case DatePicker date:
-                    Add(items, date, depth, owner, listItem, date.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "");
-                    return;
-                case TimePicker time:
-                    Add(items, time, depth, owner, listItem, time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture), "");
-                    return;
                 case CheckBox check:
                     Add(items, check, depth, owner, listItem, null, check.IsChecked ? " checked" : " unchecked");
                     return;
-                case Switch toggle:
-                    Add(items, toggle, depth, owner, listItem, null, toggle.IsToggled ? " on" : " off");
-                    return;
                 case Stepper stepper:
                     Add(items, stepper, depth, owner, listItem, null, " " + stepper.Value.ToString(CultureInfo.InvariantCulture));
-                    return;
-                case Slider slider:
-                    Add(items, slider, depth, owner, listItem, null, " " + slider.Value.ToString(CultureInfo.InvariantCulture));
                     return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
@@ -383,7 +349,7 @@ namespace HuntTagDevice
 
         private static void WalkItems(ItemsView view, int depth, List<ScreenItem> items)
         {
-            var source = Flatten(view).ToList();
+            var source = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             Add(items, view, depth, null, null, null, source.Count == 0 ? " no items" : " " + source.Count + (source.Count == 1 ? " item" : " items"));
             if (source.Count == 0)
             {
@@ -411,45 +377,19 @@ namespace HuntTagDevice
             foreach (var item in source)
             {
                 number++;
-                var template = item.Header ? (view as GroupableItemsView)?.GroupHeaderTemplate : view.ItemTemplate;
-                template = template?.SelectDataTemplate(item.Value, view);
-                var line = new ScreenItem(view, depth + 1, item.Header ? "group" : "item " + number, null, template == null ? item.Value?.ToString() : null, "") { Owner = view, ListItem = item.Header ? null : item.Value };
+                var template = view.ItemTemplate?.SelectDataTemplate(item, view);
+                var line = new ScreenItem(view, depth + 1, "item " + number, null, template == null ? item?.ToString() : null, "") { Owner = view, ListItem = item };
                 items?.Add(line);
                 if (template != null)
                 {
-                    Walk(ItemViewFor(view, template, item.Value), depth + 2, items, item.Header ? null : view, item.Header ? null : item.Value);
+                    Walk(ItemViewFor(view, template, item), depth + 2, items, view, item);
                 }
             }
 
-            foreach (var stale in cache.Keys.Where(k => !source.Any(s => Equals(s.Value, k))).ToArray())
+            foreach (var stale in cache.Keys.Where(k => !source.Any(s => Equals(s, k))).ToArray())
             {
                 view.RemoveLogicalChild(cache[stale].View);
                 cache.Remove(stale);
-            }
-        }
-
-        /// <summary>The item (or group and its items, for a grouped view) in order.</summary>
-        private static IEnumerable<(object Value, bool Header)> Flatten(ItemsView view)
-        {
-            if (view.ItemsSource == null)
-            {
-                yield break;
-            }
-            var grouped = (view as GroupableItemsView)?.IsGrouped == true;
-            foreach (var item in view.ItemsSource)
-            {
-                if (grouped && item is IEnumerable group && !(item is string))
-                {
-                    yield return (item, true);
-                    foreach (var inner in group)
-                    {
-                        yield return (inner, false);
-                    }
-                }
-                else
-                {
-                    yield return (item, false);
-                }
             }
         }
 
@@ -474,23 +414,6 @@ namespace HuntTagDevice
             }
             cache[key] = new ItemView(template, view);
             return view;
-        }
-
-        private static void WalkCells(ListView view, int depth, List<ScreenItem> items)
-        {
-            var cells = ((ITemplatedItemsView<Cell>)view).TemplatedItems.ToList();
-            Add(items, view, depth, null, null, null, cells.Count == 0 ? " no items" : " " + cells.Count + (cells.Count == 1 ? " item" : " items"));
-            var number = 0;
-            foreach (var cell in cells)
-            {
-                number++;
-                var text = (cell as TextCell)?.Text;
-                items?.Add(new ScreenItem(cell, depth + 1, "item " + number, null, text, "") { ListItem = cell.BindingContext });
-                if (cell is ViewCell viewCell && viewCell.View != null)
-                {
-                    Walk(viewCell.View, depth + 2, items, null, cell.BindingContext);
-                }
-            }
         }
 
         private static void Add(List<ScreenItem> items, Element element, int depth, ItemsView owner, object listItem, string text, string extra)
@@ -605,7 +528,7 @@ namespace HuntTagDevice
 
         public string Line { get; }
 
-        /// <summary>The CollectionView or ListView the element shows an item of.</summary>
+        /// <summary>The CollectionView the element shows an item of.</summary>
         public ItemsView Owner { get; set; }
 
         /// <summary>The list item the element shows.</summary>

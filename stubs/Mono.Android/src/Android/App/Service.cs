@@ -26,8 +26,6 @@ namespace Android.App
 
     public abstract class Service : Context
     {
-        public Application Application => Phone.AppContext;
-
         public abstract IBinder OnBind(Intent intent);
 
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
