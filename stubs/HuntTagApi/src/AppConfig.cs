@@ -79,13 +79,14 @@ namespace HuntTagApi
             }
         }
 
-        /// <summary>Sign-in tokens as Cognito shapes them (HS256 here): an access token with username and token_use=access, an id token for the client.</summary>
-        public (string access, string id) SignInTokens(string username)
+        /// <summary>The sign-in access token as Cognito shapes it (HS256 here), with username and token_use=access.</summary>
+        public string SignInAccessToken(string username)
         {
-            var access = SignInToken(null, new Claim("sub", username), new Claim("username", username), new Claim("token_use", "access"),
-                new Claim("client_id", ClientId), new Claim("jti", Guid.NewGuid().ToString()));
-            var id = SignInToken(ClientId, new Claim("sub", username), new Claim("cognito:username", username), new Claim("token_use", "id"));
-            return (access, id);
+            var claims = new[] { new Claim("sub", username), new Claim("username", username), new Claim("token_use", "access"),
+                new Claim("client_id", ClientId), new Claim("jti", Guid.NewGuid().ToString()) };
+            var now = DateTime.UtcNow;
+            var credentials = new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(SignInKey)), SecurityAlgorithms.HmacSha256);
+            return new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(SignInIssuer, null, claims, now, now.AddHours(1), credentials));
         }
 
         /// <summary>The username of a valid access token this server signed, else null.</summary>
@@ -107,14 +108,6 @@ namespace HuntTagApi
             {
                 return null;
             }
-        }
-
-        private string SignInToken(string audience, params Claim[] claims)
-        {
-            var now = DateTime.UtcNow;
-            var credentials = new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(SignInKey)), SecurityAlgorithms.HmacSha256);
-            var token = new JwtSecurityToken(SignInIssuer, audience, claims, now, now.AddHours(1), credentials);
-            return new JwtSecurityTokenHandler().WriteToken(token);
         }
     }
 }

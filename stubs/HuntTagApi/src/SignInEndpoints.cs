@@ -91,7 +91,7 @@ namespace HuntTagApi
 
         private IResult Tokens(string username)
         {
-            var accessToken = _config.SignInTokens(username).access;
+            var accessToken = _config.SignInAccessToken(username);
             var authenticationResult = new { accessToken };
             return Results.Json(new { challengeName = (string)null, session = (string)null, authenticationResult });
         }
