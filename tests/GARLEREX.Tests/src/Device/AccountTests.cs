@@ -23,7 +23,7 @@ namespace GARLEREX.Tests.Device
         /// <summary>A device of its own with hunter1 logged in.</summary>
         private static Host LoggedInHost(string name)
         {
-            LoggedIn();
+            Boot();
             var host = new Host(Path.Combine(Root, name));
             Assert.True(host.Shows("=== TagsNoDataPage"));
             Assert.True(host.Shows("Login successful.", "tap Log In", "type Username hunter1", "type Password Password1!", "tap LoginButton"), host.Screen);
@@ -79,7 +79,7 @@ namespace GARLEREX.Tests.Device
         [Fact]
         public void AfterACrashTheNextStartMailsTheReportWhenTheUserAgrees()
         {
-            LoggedIn();
+            Boot();
             var before = Mail().Length;
             using (var host = new Host(Path.Combine(Root, "crash")))
             {

@@ -1,10 +1,8 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using GARLEREX.HuntTag.Models;
-using GARLEREX.HuntTag.ViewModels;
 using GARLEREX.HuntTag.Views;
 using HuntTagDevice;
 using Xamarin.Essentials;
