@@ -279,9 +279,10 @@ namespace GARLEREX.HuntTag
             // Both methods dereference them without a null check.
             loggingLevelSwitch = GetEventLevelSwitch(Startup.AppOptions.LogLevel);
             databaseLoggingLevelSwitch = GetEventLevelSwitch(Startup.AppOptions.DatabaseLogLevel);
-            // The sink takes a fixed minimum level from the switch as it is now. Later switch
-            // changes still gate events through the logger-level MinimumLevel.ControlledBy.
-            var cloudWatchSinkOptions = GetCloudWatchOptions(logStreamNameProvider, awsLogGroupname, logFormatter, loggingLevelSwitch.MinimumLevel);
+            // The sink takes every event the logger lets through, so the switch alone, through the
+            // logger-level MinimumLevel.ControlledBy, decides what reaches CloudWatch, also after a
+            // later change.
+            var cloudWatchSinkOptions = GetCloudWatchOptions(logStreamNameProvider, awsLogGroupname, logFormatter, LogEventLevel.Verbose);
             // The CloudWatch region is fixed here and does not follow AWSRegion, which
             // ConfigureAWS applies to the other AWS clients.
             AmazonCloudWatchLogsClient awsClient = new AmazonCloudWatchLogsClient(Startup.AppOptions.AWSAccessKey, Startup.AppOptions.AWSSecretKey, RegionEndpoint.USWest2);
@@ -492,6 +493,9 @@ namespace GARLEREX.HuntTag
                 else
                 {
                     await GoToAsync("///TagsPage", false);
+                    // Off the UI thread the navigation is only queued, and a failed one has been
+                    // logged; asking again would repeat it without end.
+                    break;
                 }
             }
         }
@@ -510,10 +514,18 @@ namespace GARLEREX.HuntTag
                 }
                 else
                 {
-                    // The queued lambda's exceptions are not seen by the catch below.
+                    // The queued lambda's exceptions are not seen by the catch below, so it logs them
+                    // itself.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        await Shell.Current.GoToAsync(path, animate);
+                        try
+                        {
+                            await Shell.Current.GoToAsync(path, animate);
+                        }
+                        catch (System.Exception e)
+                        {
+                            AppLogger.LogWarning<App>(e, $"Navigation Failed: {Shell.Current.CurrentState.Location}, New Path: {path}, Animate: {animate}");
+                        }
                     });
                 }
 

@@ -164,11 +164,9 @@ public partial class AppShell : Shell
     {
         try
         {
-            // The work is posted to the main thread and this method does not wait for it. So the
-            // awaited Task completes before the culture changes, and the catch below only sees
-            // exceptions thrown while posting. Callers that need to know when the change is done
-            // must pass completed or use refresh.
-            Device.BeginInvokeOnMainThread(async () =>
+            // The work runs on the main thread and this method waits for it, so the catch below
+            // also sees exceptions thrown while the culture changes.
+            await Device.InvokeOnMainThreadAsync(async () =>
             {
                 // Clean the resource cache
                 AppResources.Culture.ClearCachedData();
@@ -474,15 +472,15 @@ public partial class AppShell : Shell
     public static async Task ClearCustomer(bool refresh, bool clearLoggedInSuccessfully = true, string refreshMessage = "", int databaseCustomerId = 0)
     {
         // On the UI thread the reset is pushed onto a background task. StartNew with an async
-        // lambda returns a Task<Task>, so this await only waits for the lambda to start and finish
-        // its first synchronous part, not for SetupCustomer to complete.
+        // lambda returns a Task<Task>, which is unwrapped so this await waits for SetupCustomer
+        // to complete and sees its exceptions.
         if (MainThread.IsMainThread)
         {
             // Although unlikely, this could cause the UI to lock up for a second or so it is better to perform everything in the background before updating the UI
             await Task.Factory.StartNew(async () =>
             {
                 await SetupCustomer(true, refresh, clearLoggedInSuccessfully, refreshMessage, databaseCustomerId);
-            });
+            }).Unwrap();
         }
         else
         {

@@ -449,6 +449,7 @@ namespace GARLEREX.HuntTag.Apis
         public async Task<Customer> RetrieveCustomerAsync(int id)
         {
             MethodContext mc = new MethodContext(App.AppLogger, Startup.AppOptions.TimeMethods);
+            bool setSynching = false;
 
             try
             {
@@ -461,6 +462,7 @@ namespace GARLEREX.HuntTag.Apis
                     if (!isApiCurrentlySynching && !App.IsAPISyncingLocked && App.ConnectedToCustomerAccount)
                     {
                         SetIsApiCurrentlySynching(true);
+                        setSynching = true;
 
                         App.CurrentAppShell.HandleDiagnostics(nameof(RetrieveCustomerAsync));
 
@@ -539,9 +541,12 @@ namespace GARLEREX.HuntTag.Apis
             }
             finally
             {
-                // The finally block clears the flag on every path, including the blocked path
-                // where this call never set it.
-                SetIsApiCurrentlySynching(false);
+                // Only a call that set the flag clears it; the blocked path leaves it to the other
+                // operation.
+                if (setSynching)
+                {
+                    SetIsApiCurrentlySynching(false);
+                }
                 mc.End();
             }
         }
@@ -701,6 +706,7 @@ namespace GARLEREX.HuntTag.Apis
         public async Task<Customer> GetCustomerAsync(int id)
         {
             MethodContext mc = new MethodContext(App.AppLogger, Startup.AppOptions.TimeMethods);
+            bool setSynching = false;
 
             try
             {
@@ -711,6 +717,7 @@ namespace GARLEREX.HuntTag.Apis
                     if (App.IsValidCustomerId)
                     {
                         //This was made public so it needs it.
+                        setSynching = !isApiCurrentlySynching;
                         SetIsApiCurrentlySynching(true);
 
                         if (MainThread.IsMainThread)
@@ -744,7 +751,10 @@ namespace GARLEREX.HuntTag.Apis
             }
             finally
             {
-                SetIsApiCurrentlySynching(false);
+                if (setSynching)
+                {
+                    SetIsApiCurrentlySynching(false);
+                }
                 mc.End();
             }
         }
@@ -788,6 +798,7 @@ namespace GARLEREX.HuntTag.Apis
         public async Task<Customer> GetCustomerAsync()
         {
             MethodContext mc = new MethodContext(App.AppLogger, Startup.AppOptions.TimeMethods);
+            bool setSynching = false;
 
             try
             {
@@ -799,6 +810,7 @@ namespace GARLEREX.HuntTag.Apis
                     {
                         //This was made public so it needs it.
                         SetIsApiCurrentlySynching(true);
+                        setSynching = true;
 
                         if (MainThread.IsMainThread)
                         {
@@ -831,7 +843,10 @@ namespace GARLEREX.HuntTag.Apis
             }
             finally
             {
-                SetIsApiCurrentlySynching(false);
+                if (setSynching)
+                {
+                    SetIsApiCurrentlySynching(false);
+                }
                 mc.End($"{nameof(GetCustomerAsync)} Complete");
             }
         }

@@ -77,12 +77,12 @@ namespace GARLEREX.HuntTag.Data
             if (MainThread.IsMainThread)
             {
                 // Initialize blocks on .Result and .Wait(). When it is called on the main thread,
-                // it is moved onto a worker task so the UI thread is not held up. This means the
-                // caller returns before the connection has been set.
+                // it is moved onto a worker task so those waits do not run on the UI thread. The
+                // caller waits for that task, so the connection is set when it returns.
                 Task.Factory.StartNew(() =>
                 {
                     Initialize();
-                });
+                }).Wait();
             }
             else
             {  
@@ -854,7 +854,7 @@ namespace GARLEREX.HuntTag.Data
                         .ContinueWith(task => {
                               App.AppLogger.LogDebug<ICustomerData>("Tag Table Created");
                         });
-                });
+                }).Unwrap();
             }
             catch (SQLiteException ex)
             {
@@ -1260,7 +1260,7 @@ namespace GARLEREX.HuntTag.Data
                         .ContinueWith(task => {
                               App.AppLogger.LogDebug<ICustomerData>("License Table Created");
                         });
-                });
+                }).Unwrap();
             }
             catch (SQLiteException ex)
             {
@@ -1372,7 +1372,7 @@ namespace GARLEREX.HuntTag.Data
             await HideTagsNowMissingFromAPI(tagsWereChanged, customer, existingCustomer);
 
             // Handle dependent level if dependents
-            foreach (var customerBase in customer.Dependents)
+            foreach (var customerBase in customer.Dependents ?? Enumerable.Empty<Customer>())
             {
                 var existingCustomerDependent = await FindCustomerAsync(customerBase.Id);
 
@@ -1388,7 +1388,7 @@ namespace GARLEREX.HuntTag.Data
             await RestoreTagsDeletedNowInAPI(tagsWereChanged, customer, existingCustomer);
 
             // Handle dependent level if dependents
-            foreach (var customerBase in customer.Dependents)
+            foreach (var customerBase in customer.Dependents ?? Enumerable.Empty<Customer>())
             {
                 var existingCustomerDependent = await FindCustomerAsync(customerBase.Id);
 
@@ -1878,11 +1878,11 @@ namespace GARLEREX.HuntTag.Data
         }
 
         /// <summary>
-        /// Every dependent's ParentId is set to the id of the customer passed in.
+        /// Every dependent's ParentId is set to the id of the customer passed in; a null list has none.
         /// </summary>
         private static void AddParentToDependent(Customer customer)
         {
-            foreach (var item in customer.Dependents)
+            foreach (var item in customer.Dependents ?? Enumerable.Empty<Customer>())
             {
                 item.ParentId = customer.Id;
             }

@@ -62,12 +62,12 @@ namespace GARLEREX.HuntTag.Helpers
         {
             // The continuations block on the delay and on the slide-out, so the awaited task ends
             // only after show, pause and hide have all run. With the defaults that is 2000 + 5000
-            // + 1000 ms.
+            // + 1000 ms. The slide-out itself runs on the UI thread.
             await AnimateIn(view, animateInMilliseconds).ContinueWith(c =>
             {
                 Task.Delay(animateOutDelay).ContinueWith(a =>
                 {
-                    AnimateOut(view, animateOutMilliseconds).GetAwaiter().GetResult();
+                    Device.InvokeOnMainThreadAsync(() => AnimateOut(view, animateOutMilliseconds)).GetAwaiter().GetResult();
                 }).GetAwaiter().GetResult();
             });
         }

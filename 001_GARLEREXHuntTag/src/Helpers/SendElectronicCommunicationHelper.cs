@@ -46,8 +46,8 @@ namespace GARLEREX.HuntTag.Helpers
                 var body = "Attached is a zip file containing the E-Tag and Log Sqlite Databases From DeviceId - " + deviceId +
                            GeneralHelper.FormatWithNewLineTabs(2, 0) + additionalBody;
                 var customerJwt = await SecureSettings.GetAPIJWT();
-                // The customer token and version details are appended after the caller's extra
-                // text.
+                // Whether a customer token is set, and the version details, are appended after the
+                // caller's extra text.
                 body += GetBody(customerJwt, VersionTrackerHelper.AppInformation());
                 // Get Subject Line
                 subject += "-" + MagicValues.AppName + " - " + tokenSource + " : CustomerId - " + customerId + " : DeviceId - " + deviceId;
@@ -155,8 +155,8 @@ namespace GARLEREX.HuntTag.Helpers
                 var deviceId = App.UniqueDeviceId;
 
                 var customerJwt = await SecureSettings.GetAPIJWT();
-                // Version and token details are appended to the caller's message before the body
-                // is built.
+                // Version details and whether a token is set are appended to the caller's message
+                // before the body is built.
                 message += GetBody(customerJwt, VersionTrackerHelper.AppInformation());
 
                 var tokenSource = await SecureSettings.GetTokenSource();
@@ -321,7 +321,7 @@ namespace GARLEREX.HuntTag.Helpers
         private static string GetBody(string customerAccessToken, string versionInformation)
         {
             return VersionTrackerHelper.LogVersionTrackerInformation() + GeneralHelper.FormatWithNewLineTabs(2, 0) +
-                   $"Customer Access Token: {customerAccessToken ?? "NO CUSTOMER ACCESS TOKEN SET"}";
+                   $"Customer Access Token: {(customerAccessToken != null ? "SET" : "NO CUSTOMER ACCESS TOKEN SET")}";
         }
 
 

@@ -219,7 +219,7 @@ namespace GARLEREX.HuntTag.Services
                     // relative to the client's BaseAddress. On other platforms it is used as
                     // configured.
                     url = this.GetApiResource(MagicValues.CUSTOMERDATA, customerId);
-                    App.AppLogger.LogInformation<CustomerService>(CloudWatchTags.GetCloudWatchName("APP_CUSTOMER_DATA_SUCCESS") + " - Retrieving Customer Data For Id: {Id} from {BaseUrl}{Path}", customerId, _httpGetClient.BaseAddress.AbsoluteUri, url);
+                    App.AppLogger.LogInformation<CustomerService>(CloudWatchTags.GetCloudWatchName("APP_CUSTOMER_DATA_REQUEST") + " - Retrieving Customer Data For Id: {Id} from {BaseUrl}{Path}", customerId, _httpGetClient.BaseAddress.AbsoluteUri, url);
 
                     string deviceId = App.UniqueDeviceId;
 

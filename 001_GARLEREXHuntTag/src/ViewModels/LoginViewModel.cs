@@ -390,6 +390,7 @@ namespace GARLEREX.HuntTag.ViewModels
             finally
             {
                 _loggingIn = false;
+                ShowPortalAccountButton = GetShowPortalAccountButton();
                 ShowLoginButton = GetShowLoginButton();
                 IsLoggingInInactive = GetIsLoggingInInactive();
                 IsUserInterfaceActive = GetIsUserInterfaceActive();

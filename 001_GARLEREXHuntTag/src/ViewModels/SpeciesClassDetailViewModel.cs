@@ -41,7 +41,7 @@ namespace GARLEREX.HuntTag.ViewModels
                     return string.Empty;
                 }
 
-                return string.Format(AppResources.QuestionnaireSubSpeciesLabel, _tag.Species, _speciesClass.Name);
+                return string.Format(AppResources.QuestionnaireSpeciesClassLabel, _tag.Species, _speciesClass.Name);
             }
         }
     }

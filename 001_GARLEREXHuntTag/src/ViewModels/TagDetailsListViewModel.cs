@@ -47,15 +47,10 @@ namespace GARLEREX.HuntTag.ViewModels
         {
             SpeciesLowercase = GetSpeciesLowercase();
             IsVisible = GetIsVisible();
-            // Reads ShowTagValidationCodes, which is not set until further down, so on the first
-            // pass an answered questionnaire leaves the entry disabled even when codes will show;
-            // a second call to CalculateRules can give a different IsEnabled.
             IsEnabled = GetIsEnabled();
             TagHasExpired = GetHasTagExpired();
             CanTagAnimal = GetCanTagAnimal();
-            // Must follow TagHasExpired and CanTagAnimal, since GetTagIsValid reads both; it also
-            // reads HuntNotYetOpen, which is only set further down, so on the first pass that
-            // branch sees the previous value.
+            // Must follow TagHasExpired and CanTagAnimal, since GetTagIsValid reads both.
             TagIsValid = GetTagIsValid();
             ShowTagMyAnimalButton = GetShowTagMyAnimal();
             ShowTransportationButton = GetShowTransportation();
@@ -142,8 +137,7 @@ namespace GARLEREX.HuntTag.ViewModels
             return false;
         }
         /// <summary>
-        /// Compares the full current date and time against a midnight end date, so from just after
-        /// midnight on the last legal day this already returns true; the other checks compare dates
+        /// True from the day after the last legal day; like the other checks it compares dates
         /// only.
         /// </summary>
         public bool CurrentDatePastHuntEnd(Tag tag) 
@@ -154,7 +148,7 @@ namespace GARLEREX.HuntTag.ViewModels
 
             if (TagValid(tag))
             {
-                return App.CurrentDate.CompareTo(huntEndDate) > 0;
+                return App.CurrentDate.Date.CompareTo(huntEndDate) > 0;
             }
  
             return false;
@@ -162,8 +156,8 @@ namespace GARLEREX.HuntTag.ViewModels
 
         /// <summary>
         /// True before window 1 opens; once window 1 has started, the answer follows only whether
-        /// window 2 has not started yet. Example: window 1 from the 1st to the 7th, window 2 from
-        /// the 15th, today the 10th gives true.
+        /// window 2 has not started yet, and inside window 1 it is false. Example: window 1 from
+        /// the 1st to the 7th, window 2 from the 15th, today the 10th gives true.
         /// </summary>
         public bool CurrentDateBeforeHuntStart(Tag tag)
         {
@@ -175,7 +169,7 @@ namespace GARLEREX.HuntTag.ViewModels
                 }
             }
 
-            if (tag.LegalHunt2StartDate.HasValue)
+            if (tag.LegalHunt2StartDate.HasValue && !CurrentDateWithinLegalDates(tag))
             {
                 return App.CurrentDate.Date.CompareTo(tag.LegalHunt2StartDate.Value.Date) < 0;
             }
@@ -574,7 +568,7 @@ namespace GARLEREX.HuntTag.ViewModels
                 return true;
             }
 
-            if (HuntNotYetOpen)
+            if (GetHuntNotYetOpen())
             {
                 return true;
             }
@@ -611,7 +605,7 @@ namespace GARLEREX.HuntTag.ViewModels
                 return true;
             }
 
-            if (ShowTagValidationCodes)
+            if (GetShowTagValidationCode())
             {
                 return true;
             }

@@ -91,9 +91,9 @@ namespace GARLEREX.HuntTag.ViewModels
         #region CONTROLS 
 
         /// <summary>
-        /// Both flags are false when no kill unit is selected or GMUList is empty. Every call also
-        /// asks listeners to revalidate the questionnaire, so any change that reaches here triggers
-        /// validation.
+        /// Both flags are false when no kill unit is selected or their list (GMUList for draw hunts,
+        /// OTCGMUList for the others) is empty. Every call also asks listeners to revalidate the
+        /// questionnaire, so any change that reaches here triggers validation.
         /// </summary>
         public void UpdateHasGMUS()
         {
@@ -101,7 +101,7 @@ namespace GARLEREX.HuntTag.ViewModels
                                   GMUList.Count > 0;
 
             OtcHasSelectedKillUnit = SelectedKillUnit == null ? false :
-                                     GMUList.Count > 0;
+                                     OTCGMUList.Count > 0;
 
             MessagingCenter.Send(App.CustomerApi, "ValidateQuestionnaire");
         }

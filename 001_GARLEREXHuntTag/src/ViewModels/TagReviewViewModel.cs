@@ -172,9 +172,8 @@ public class TagReviewViewModel : CustomerBaseViewModel
         }
         else
         {
-            // With no kill unit this returns an empty list, so questionnaire-only units are not
-            // listed here.
-            return gmusHunted.Where(gh => TagResponse.KillUnit != null && gh.GMUId != TagResponse.KillUnit.UnitVariantId).ToList();
+            // With no kill unit every hunted unit is listed here.
+            return gmusHunted.Where(gh => TagResponse.KillUnit == null || gh.GMUId != TagResponse.KillUnit.UnitVariantId).ToList();
         }
     }
     private int GetTotalDaysHunted(List<GMUHunted> gmusHunted)

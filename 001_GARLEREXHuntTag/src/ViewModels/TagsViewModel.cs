@@ -261,17 +261,20 @@ namespace GARLEREX.HuntTag.ViewModels
 
         /// <summary>
         /// Rebuilds TagDetailsList from scratch. If a rebuild is already running, the call does
-        /// nothing rather than waiting. The flag is reset in finally, so a failed load does not
-        /// block later loads.
+        /// nothing rather than waiting. The call that set the flag resets it in finally, so a failed
+        /// load does not block later loads.
         /// </summary>
         private async Task PopulateTags(Customer customer)
         {
+            bool updating = false;
+
             try
             {
                
                 if (!IsUpdatingTags)
                 {
                     IsUpdatingTags = true;
+                    updating = true;
                     // The list is cleared before the fetches are awaited, so the screen shows no
                     // tags until the rebuild finishes.
                     TagDetailsList.Clear();
@@ -308,7 +311,10 @@ namespace GARLEREX.HuntTag.ViewModels
             }
             finally
             {
-                IsUpdatingTags = false;
+                if (updating)
+                {
+                    IsUpdatingTags = false;
+                }
             }
         }
 

@@ -85,7 +85,7 @@ namespace GARLEREX.HuntTag.ViewModels
         /// </summary>
         private TransportationInfo CreateTransportationInfo(TagResponse tagResponse, byte order)
         {
-            if (tagResponse.TransportationInfo.Count >= order)
+            if (tagResponse?.TransportationInfo.Count >= order)
             {
                 if (order == 1)
                 {
@@ -175,16 +175,15 @@ namespace GARLEREX.HuntTag.ViewModels
             }
 
             // A record is added only if at least one of its fields has text. A stored, disabled
-            // record that has text is added to the list again, and SetupReview later keeps only
-            // the first two records.
-            if (IsInfoRequired(CurrentTransportationInfo))
+            // record is already in the list and is not added again.
+            if (IsTransportation1Enabled && IsInfoRequired(CurrentTransportationInfo))
             {
                 CurrentTransportationInfo.IsTransport = ToTransport == MagicValues.RADIO_VALUE_ONE;
                 CurrentTransportationInfo.TransportationDate = DateTime.UtcNow;
                 tagResponse.TransportationInfo.Add(CurrentTransportationInfo);
             }
             
-            if (IsInfoRequired(SecondTransportationInfo))
+            if (IsTransportation2Enabled && IsInfoRequired(SecondTransportationInfo))
             {
                 SecondTransportationInfo.IsTransport = ToTransport2 == MagicValues.RADIO_VALUE_ONE;
                 SecondTransportationInfo.TransportationDate = DateTime.UtcNow;

@@ -45,11 +45,10 @@ namespace GARLEREX.HuntTag.Views {
                 ResetCustomer();
                 // The reset flag is cleared only after the people and licences are repopulated and
                 // the first person is shown.
-                var t = new Task(async () => { await _licensesViewModel.PopulateCustomersAndLicenses();
+                AsyncHelpers.RunSync(async () => { await _licensesViewModel.PopulateCustomersAndLicenses();
                     ScrollToCustomerPosition(0); 
                     App.LicenseResetRequired = false;
                 });
-                t.RunSynchronously();
             }
             InternalForceLayoutUpdate();
         }

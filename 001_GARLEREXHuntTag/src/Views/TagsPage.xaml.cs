@@ -286,20 +286,22 @@ namespace GARLEREX.HuntTag.Views
 
         void  HandlePositionChange(int change)
         {
-            // The step is added only for this bounds check; the position itself always moves
-            // forward by one, so a left swipe (-1) advances exactly like a right swipe or a tap.
-            // With three customers, position 2 plus 1 wraps to 0, while position 2 minus 1 moves
-            // to 3 and the second check wraps it to 0.
+            // The position moves by the step and wraps at either end: with three customers,
+            // position 2 plus 1 wraps to 0, and position 0 minus 1 wraps to 2.
             if (_currentCustomerPosition + change >= _tagsViewModel.Customers.Count)
             {
                 _currentCustomerPosition = 0;
                 return;
             }
 
-            _currentCustomerPosition++;
+            _currentCustomerPosition += change;
             if (_currentCustomerPosition >= _tagsViewModel.Customers.Count)
             {
                 _currentCustomerPosition = 0;
+            }
+            if (_currentCustomerPosition < 0)
+            {
+                _currentCustomerPosition = Math.Max(_tagsViewModel.Customers.Count - 1, 0);
             }
         }
 

@@ -176,8 +176,8 @@ namespace GARLEREX.HuntTag.Droid.PlatformSpecific
             // releases.
             _apiSemaphore.WaitOne();
 
-            // This call sits outside the try, so an exception here skips the finally and the
-            // semaphore is never released, which stops later syncs.
+            // This call sits outside the try; GetCustomerAsync logs its own exceptions and returns
+            // null, so none skips the finally that releases the semaphore.
             Models.Customer? customer = await App.CustomerApi.GetCustomerAsync(savedCustomerId);
             // A customer already present selects a refresh message below; otherwise the pages are
             // told to do a first load.

@@ -65,6 +65,15 @@ namespace GARLEREX.Tests.App
         }
 
         [Fact]
+        public async Task TheFirstReadOnTheMainThreadOpensTheStoreBeforeItQueries()
+        {
+            DeviceSession.Boot();
+            var store = new CustomerData();
+
+            Assert.NotNull(await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => store.FindTagsAsync()));
+        }
+
+        [Fact]
         public async Task ADownloadWithoutATagMarksItDeletedAndBringsItBack()
         {
             var store = NewStore(9201);
@@ -76,6 +85,19 @@ namespace GARLEREX.Tests.App
 
             await store.InsertCustomerAndDependentsAsync(NewCustomer(9201, "D-1", "D-2"));
             Assert.False((await store.FindTagAsync("D-2")).IsDeleted);
+        }
+
+        [Fact]
+        public async Task ACustomerSentWithoutDependentsIsStillUpdated()
+        {
+            var store = NewStore(9401);
+            await store.InsertCustomerAndDependentsAsync(NewCustomer(9401, "N-1"));
+
+            var again = NewCustomer(9401, "N-1");
+            again.FirstName = "Sam";
+            again.Dependents = null;
+            await store.InsertCustomerAndDependentsAsync(again);
+            Assert.Equal("Sam", (await store.FindCustomerAsync(9401)).FirstName);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GARLEREX.HuntTag.Models;
+using GARLEREX.HuntTag.ViewModels;
 using GARLEREX.Shared.HuntTagApp.RequestResponse;
 using GARLEREX.Tests.Device;
 using Xunit;
@@ -35,6 +36,26 @@ namespace GARLEREX.Tests.App
             Assert.Equal("55", otc.GetPermitHuntNumber());
             Assert.Equal("22, 24A", draw.FormatGMUS(false));
             Assert.Equal(string.Empty, draw.FormatGMUS(true));
+        }
+
+        [Fact]
+        public void TagCardRulesAgreeOnTheFirstPass()
+        {
+            DeviceSession.Boot();
+            var today = GARLEREX.HuntTag.App.CurrentDate;
+            var answered = new TagResponse { IsTagAppliedOrQuestionnaireAnswered = true };
+
+            // Tagged in a hunt that ended yesterday: the codes still show, so the card is enabled.
+            var ended = new TagDetailsListViewModel(new Tag { LegalHunt1StartDate = today.AddDays(-9), LegalHunt1EndDate = today.AddDays(-1) },
+                new TagResponse { IsTagAppliedOrQuestionnaireAnswered = true, DidTagAnimal = true });
+            Assert.True(ended.ShowTagValidationCodes && ended.IsEnabled);
+            // Answered before the hunt opens.
+            var ahead = new TagDetailsListViewModel(new Tag { LegalHunt1StartDate = today.AddDays(5), LegalHunt1EndDate = today.AddDays(9) }, answered);
+            Assert.True(ahead.HuntNotYetOpen && ahead.TagIsValid);
+            // Inside the first of two windows the hunt is open.
+            var firstWindow = new TagDetailsListViewModel(new Tag { LegalHunt1StartDate = today.AddDays(-2), LegalHunt1EndDate = today.AddDays(2),
+                LegalHunt2StartDate = today.AddDays(10), LegalHunt2EndDate = today.AddDays(15) }, answered);
+            Assert.False(firstWindow.HuntNotYetOpen);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GARLEREX.HuntTag;
 using GARLEREX.HuntTag.CrossPlatform;
 using GARLEREX.HuntTag.Droid;
@@ -29,6 +30,10 @@ namespace GARLEREX.Tests.Device
             Assert.Equal("Hank Hunter", tags.Customers.First().FullName);
             Assert.Equal(2, tags.Customers.Count);
             Assert.Equal(1001, GARLEREX.HuntTag.App.CurrentCustomerId);
+
+            // A load asked for while one runs is skipped, and lets no third one run beside the first.
+            Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => Task.WhenAll(tags.PopulateTags(), tags.PopulateTags(), tags.PopulateTags())).Wait();
+            Assert.Equal(2, tags.TagDetailsList.Count);
         }
 
         [Fact]
@@ -61,6 +66,7 @@ namespace GARLEREX.Tests.Device
             Assert.True(host.Shows("Entry [MFACode]", "tap Log In", "type Username mfauser", "type Password Password2!", "tap LoginButton"), host.Screen);
             Assert.True(host.Shows("The code is not correct. Please try again.", "type MFACode 000000", "tap LoginButton"), host.Screen);
             Assert.Contains("Entry [MFACode]", host.Screen.Substring(host.Screen.LastIndexOf("=== LoginPage")));
+            Assert.Contains("Button [PortalAccount]", host.Screen.Substring(host.Screen.LastIndexOf("=== LoginPage")));
             Assert.True(host.Shows("Login successful.", "type MFACode 123456", "tap LoginButton"), host.Screen);
         }
 

@@ -182,6 +182,7 @@ namespace GARLEREX.Tests.Device
             var message = Mail().Skip(before).First();
             Assert.Contains(Startup.AppOptions.DeveloperCommunicationEmail, message);
             Assert.Contains("report this", message);
+            Assert.Contains("Customer Access Token: SET", message);
             var recorded = Path.Combine(Root, "appcenter", "log.jsonl");
             Assert.True(WaitFor(() => File.ReadAllText(recorded).Contains("\"message\":\"report this\"")));
         }
@@ -196,6 +197,13 @@ namespace GARLEREX.Tests.Device
             var cloudWatch = Path.Combine(Root, "cloudwatch");
             Assert.True(WaitFor(() => Directory.GetFiles(cloudWatch, $"local_{AppClass.UniqueDeviceId}_*.log", SearchOption.AllDirectories)
                 .Any(f => File.ReadAllText(f).Contains("a line for the log stream"))));
+
+            // A level lowered later reaches the stream too.
+            AppClass.ChangeLogLevel("Debug");
+            AppClass.AppLogger.LogDebug<AppClass>("a debug line for the log stream");
+            AppClass.ChangeLogLevel("Information");
+            Assert.True(WaitFor(() => Directory.GetFiles(cloudWatch, $"local_{AppClass.UniqueDeviceId}_*.log", SearchOption.AllDirectories)
+                .Any(f => File.ReadAllText(f).Contains("a debug line for the log stream"))));
         }
     }
 }

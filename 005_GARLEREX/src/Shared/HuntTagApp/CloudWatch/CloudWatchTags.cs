@@ -61,7 +61,7 @@ namespace GARLEREX.Shared.HuntTagApp.CloudWatch
         // CLIENT USE
         /////
         public const string APP_AUTHENTICATE_COGNITO = "APP_AUTHENTICATE_COGNITO"; // CognitoAuthentication.cs
-        public const string APP_CUSTOMER_DATA_REQUEST = "APP_CUSTOMER_DATA_SUCCESS";
+        public const string APP_CUSTOMER_DATA_REQUEST = "APP_CUSTOMER_DATA_REQUEST";
         public const string APP_CUSTOMER_DATA_SUCCESS = "APP_CUSTOMER_DATA_SUCCESS"; // DataService - Bring customer download
         public const string APP_CUSTOMER_DATA_NOT_FOUND = "APP_CUSTOMER_DATA_NOT_FOUND";
         public const string APP_CUSTOMER_DATA_NO_CONNECTION = "APP_CUSTOMER_DATA_NO_CONNECTION";
