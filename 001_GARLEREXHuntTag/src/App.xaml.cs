@@ -142,11 +142,17 @@ namespace GARLEREX.HuntTag
 
         /// <summary>
         /// Joins the possibly faked date with the real local clock time. For example, a fake date
-        /// of 2020-01-15 read at 14:05:09.250 gives 2020-01-15 14:05:09.250. DateTime.Now is read
-        /// once per component, so a call that lands across a second boundary can mix parts of two
-        /// readings.
+        /// of 2020-01-15 read at 14:05:09.250 gives 2020-01-15 14:05:09.250. The clock is read
+        /// once, and without a fake date the date comes from that same reading, so the parts
+        /// cannot straddle an hour or midnight.
         /// </summary>
-        public static DateTime CurrentDateTime => new DateTime(CurrentDate.Year, CurrentDate.Month, CurrentDate.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond);
+        public static DateTime CurrentDateTime
+        {
+            get {
+                DateTime now = DateTime.Now, date = IsFakeCurrentDate ? CurrentDate : now;
+                return new DateTime(date.Year, date.Month, date.Day, now.Hour, now.Minute, now.Second, now.Millisecond);
+            }
+        }
 
         public static bool IsAPISyncingLocked
         {

@@ -4,7 +4,7 @@ namespace GARLEREX.HuntTag.Behaviors
     using Xamarin.Forms;
 
     /// <summary>
-    /// Keeps an Entry to digits only by dropping the last typed character when it is not a digit.
+    /// Keeps an Entry to digits only by dropping every character that is not a digit.
     /// </summary>
     public class NumericValidationBehavior : Behavior<Entry>
     {
@@ -23,10 +23,9 @@ namespace GARLEREX.HuntTag.Behaviors
             // through.
             if (!string.IsNullOrWhiteSpace(args.NewTextValue))
             {
-                // Only the last character is removed, so pasting several non-digits leaves the
-                // rest; setting Text raises TextChanged again and it repeats.
+                // Every non-digit is removed wherever it stands, so the digits around it are kept.
                 var isValid = args.NewTextValue.ToCharArray().All(x => char.IsDigit(x));
-                ((Entry)sender).Text = isValid ? args.NewTextValue : args.NewTextValue.Remove(args.NewTextValue.Length - 1);
+                ((Entry)sender).Text = isValid ? args.NewTextValue : new string(args.NewTextValue.Where(x => char.IsDigit(x)).ToArray());
             }
         }
     }

@@ -1100,10 +1100,10 @@ namespace GARLEREX.HuntTag.Data
                     }
                 }
 
-                LogTableAction(nameof(Customer), $"Updating {nameof(Customer)}: {firstCustomer.Id}");
+                LogTableAction(nameof(Customer), $"Updating {nameof(Customer)}: {firstCustomer?.Id}");
                 // This runs on every path, including when the customer failed IsValid.
                 await Current.UpdateAsync(firstCustomer);
-                LogTableAction(nameof(Customer), $"Updated {nameof(Customer)}: {firstCustomer.Id}");
+                LogTableAction(nameof(Customer), $"Updated {nameof(Customer)}: {firstCustomer?.Id}");
 
                 return 0;
             }

@@ -74,6 +74,7 @@ namespace GARLEREX.HuntTag.Helpers
             catch (Exception ex)
             {
                 App.AppLogger.LogError<SendElectronicCommunicationHelper>(ex, "Failed zipping up database and logs and emailing them");
+                ExportUtilities.ClearTempFiles();
             }
         }
 
@@ -185,10 +186,14 @@ namespace GARLEREX.HuntTag.Helpers
                         App.AppLogger.LogError<SendElectronicCommunicationHelper>("{Method} - Error Sending Email. HttpStatusCode Was: {HttpStatusCode}", nameof(SendExceptionEmailAsync), x.httpStatus);
                     }
                 }
+
+                // Remove Temp Files
+                ExportUtilities.ClearTempFiles();
             }
             catch (Exception ex2)
             {
                 App.AppLogger.LogError<SendElectronicCommunicationHelper>(ex2, $"Failed sending exception email. Exception: {GeneralHelper.NewtonsoftJsonStringify(ex2, Formatting.None, null)}");
+                ExportUtilities.ClearTempFiles();
             }
         }
 

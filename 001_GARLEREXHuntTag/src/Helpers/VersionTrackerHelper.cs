@@ -70,7 +70,7 @@ namespace GARLEREX.HuntTag.Helpers
             if (fileStream != null)
             {
                 var bytes = new byte[fileStream.Length];
-                fileStream.ReadAsync(bytes, 0, (int)fileStream.Length);
+                fileStream.ReadExactly(bytes, 0, (int)fileStream.Length);
                 // The bytes are decoded with Encoding.Default, so the file's encoding has to match
                 // it.
                 retVal = System.Text.Encoding.Default.GetString(bytes);

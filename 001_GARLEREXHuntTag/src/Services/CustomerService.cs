@@ -236,8 +236,8 @@ namespace GARLEREX.HuntTag.Services
                     _httpGetClient.DefaultRequestHeaders.Add("x-garlerex-deviceid", deviceId);
 
                     var cts = new CancellationTokenSource();
-                    // A 2xx response whose body is empty or null yields a null response.
-                    // LogResponse checks for null, but the Customer access below does not.
+                    // A 2xx response whose body is empty or null yields a null response, and so no
+                    // Customer.
                     CustomerDataResponse customerDataResponse = await _httpGetClient.GetFromJsonAsync<CustomerDataResponse>(url, cts.Token);
 
                     this.LogResponse(customerId, customerDataResponse);
@@ -252,7 +252,7 @@ namespace GARLEREX.HuntTag.Services
                         App.AppLogger.LogError<CustomerService>($"{nameof(GetCustomerAsync)} - CustomerDataResponse Exception: {message}. Id: {customerId}");
                     }
 
-                    Customer c = customerDataResponse.Customer;
+                    Customer c = customerDataResponse?.Customer;
                     App.AppLogger.LogDebug<CustomerService>($"{nameof(GetCustomerAsync)} - Retrieved Customer Data For Id: {customerId}");
                     if (c != null)
                     {

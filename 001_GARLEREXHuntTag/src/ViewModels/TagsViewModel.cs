@@ -163,9 +163,9 @@ namespace GARLEREX.HuntTag.ViewModels
         private IEnumerable<Tag> GetValidTags(Customer customer) => customer?.Tags.Where(t => t.GMUS.Count > 0);
 
         /// <summary>
-        /// Applies changes without rebuilding the list: non-voided tags that are not yet listed are
-        /// appended, and listed tags that are now voided or deleted are removed. Appended tags are
-        /// not sorted by SortOrder.
+        /// Applies changes without rebuilding the list: tags neither voided nor deleted that are not
+        /// yet listed are appended, and listed tags that are now voided or deleted are removed.
+        /// Appended tags are not sorted by SortOrder.
         /// </summary>
         internal async Task ProcessTagChanges()
         {
@@ -186,9 +186,8 @@ namespace GARLEREX.HuntTag.ViewModels
 
                     if (matchingTagList == null) // Add it
                     {
-                        // A new tag that is voided is skipped. A new tag that is deleted but not
-                        // voided is still added here, unlike in PopulateTags.
-                        if (tag.IsTagVoided == false) // for now only tags that are not voided are added
+                        // A new tag that is voided or deleted is skipped, as in PopulateTags.
+                        if (tag.IsTagVoided == false && tag.IsDeleted == false) // for now only tags that are not voided or deleted are added
                         {
                             var tagDetails = new TagDetailsListViewModel(
                                 tag,

@@ -60,7 +60,6 @@ namespace GARLEREX.HuntTag.Views {
         }
 
         private void InternalForceLayoutUpdate() {
-            App.UnlockAPISyncing();
         }
 
         public void ResetCustomer() {            
@@ -68,13 +67,15 @@ namespace GARLEREX.HuntTag.Views {
         }
 
         /// <summary>
-        /// Moves one person forward and wraps to the start: with 3 people, position 2 becomes 0.
+        /// Moves one person forward or back and wraps at either end: with 3 people, position 2
+        /// becomes 0 going forward and position 0 becomes 2 going back.
         /// </summary>
         private void HandlePositionChange(int change) {
             if (_currentCustomerPosition + change >= LicensesViewModel.Customers.Count) _currentCustomerPosition = 0;
                 else {
-                _currentCustomerPosition++;
+                _currentCustomerPosition += change;
                 if (_currentCustomerPosition >= LicensesViewModel.Customers.Count) _currentCustomerPosition = 0;
+                if (_currentCustomerPosition < 0) _currentCustomerPosition = Math.Max(LicensesViewModel.Customers.Count - 1, 0);
             }
         }
 

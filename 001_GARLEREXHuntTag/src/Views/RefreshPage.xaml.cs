@@ -25,9 +25,11 @@ namespace GARLEREX.HuntTag.Views
             CloseLabel.Text = App.RefreshMessage;
             Close.Text = AppResources.Close;
 
-            // Reset to zero because the page can appear again, and the bar would otherwise start
-            // already full.
+            // Reset to zero, with the bar shown and Close hidden, because the page can appear
+            // again, and the bar would otherwise start already full, hidden and with Close shown.
             RefreshProgress.Progress = 0;
+            RefreshProgress.IsVisible = true;
+            Close.IsVisible = false;
             await RefreshProgress.ProgressTo(0.5, 1000, Easing.Linear);
             await RefreshProgress.ProgressTo(1, 1000, Easing.Linear);
             RefreshProgress.IsVisible = false;
