@@ -59,6 +59,7 @@ namespace GARLEREX.HuntTag.Views {
         }
 
         private void InternalForceLayoutUpdate() {
+            App.UnlockAPISyncing();
         }
 
         public void ResetCustomer() {            
