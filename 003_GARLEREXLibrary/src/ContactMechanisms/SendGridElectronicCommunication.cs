@@ -72,9 +72,8 @@ namespace GARLEREX.Library.ContactMechanisms
                 var bytes = await File.ReadAllBytesAsync(attachment);
                 var file = Convert.ToBase64String(bytes);
 
-                // Filename is the path exactly as passed, directories included, because no name is
-                // extracted from it.
-                msg.AddAttachment(new Attachment() { Filename = attachment, Content = file });
+                // Filename is the file's name without its directories.
+                msg.AddAttachment(new Attachment() { Filename = Path.GetFileName(attachment), Content = file });
             }
 
             var response = await _sendGridClient.SendEmailAsync(msg).ConfigureAwait(false);

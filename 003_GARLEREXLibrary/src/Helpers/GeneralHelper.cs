@@ -113,7 +113,7 @@ namespace GARLEREX.Library.Helpers
 
         public static string GetFileFromResource(Assembly executingAssembly, string resourceName)
         {
-            var stream = executingAssembly.GetManifestResourceStream(resourceName);
+            using var stream = executingAssembly.GetManifestResourceStream(resourceName);
             // A missing resource leaves a zero-length array, so the result is an empty string.
             byte[] bytes = new byte[stream != null ? stream.Length : 0];
             stream?.Read(bytes);

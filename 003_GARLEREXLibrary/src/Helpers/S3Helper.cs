@@ -62,7 +62,7 @@ namespace GARLEREX.Library.Helpers
                 var key = GetPresignedUrl(region, awsClientId, awsClientSecret, CleanBucketName(bucketName), objectName);
 
                 // Read Object Into Byte Array
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 var fileBytes = await httpClient.GetByteArrayAsync(key);
 
                 return (true, fileBytes);
@@ -143,7 +143,7 @@ namespace GARLEREX.Library.Helpers
                 var key = GetPresignedUrl(region, awsClientId, awsClientSecret, CleanBucketName(bucketName), objectName);
 
                 // Get Object
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 var objectString = await httpClient.GetStringAsync(key);
                 return objectString;
             }

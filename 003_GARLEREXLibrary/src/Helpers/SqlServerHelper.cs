@@ -26,7 +26,7 @@ namespace GARLEREX.Library.Helpers
             // to pass this check.
             if (string.IsNullOrEmpty(connectionString))
             {
-                throw new ArgumentNullException("The Connection String value is null, therefore the " + nameof(T) + " cannot be configured");
+                throw new ArgumentNullException("The Connection String value is null, therefore the " + typeof(T).Name + " cannot be configured");
             }
 
             return connectionString;

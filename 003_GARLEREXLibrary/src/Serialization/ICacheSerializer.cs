@@ -8,6 +8,6 @@ namespace GARLEREX.Library.Serialization
     public interface ICacheSerializer<T> where T : class
     {
         byte[] Serialize(T objectToSerialize);
-        T Deserialize(Type actualType);
+        T Deserialize(byte[] arrayToDeserialize, Type actualType);
     }
 }

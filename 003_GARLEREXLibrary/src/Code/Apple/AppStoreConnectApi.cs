@@ -141,13 +141,13 @@ namespace GARLEREX.Library.Code.Apple
             string url = uri.ToString();
             int totalUnits = 0;
 
-            var response = await Client.GetAsync(url);
+            using var response = await Client.GetAsync(url);
 
             if (response.IsSuccessStatusCode)
             {
                 byte[] bytes = await response.Content.ReadAsByteArrayAsync();
                 var data = Decompress(bytes);
-                var lines = data.Split(Environment.NewLine);
+                var lines = data.Replace("\r\n", "\n").Split('\n');
 
                 sb.AppendLine(data);
                 sb.AppendLine(Environment.NewLine);

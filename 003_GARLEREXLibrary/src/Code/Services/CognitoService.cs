@@ -12,6 +12,7 @@ using System.Net.Http.Headers;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace GARLEREX.Library.Code.Services
 {
@@ -42,7 +43,8 @@ namespace GARLEREX.Library.Code.Services
 
         public string GetUsername(IEnumerable<Claim> Claims)
         {
-            var token = Claims.Where(claim => claim.Type == "idToken").FirstOrDefault().Value;
+            var token = Claims.Where(claim => claim.Type == "idToken").FirstOrDefault()?.Value;
+            if (token == null) return null;
             JwtSecurityTokenHandler handler = new JwtSecurityTokenHandler();
             JwtSecurityToken jwtToken = handler.ReadJwtToken(token);
             return GetClaimValue(jwtToken, "cognito:username");
@@ -57,7 +59,7 @@ namespace GARLEREX.Library.Code.Services
             return token.Payload;
         }
 
-      public async void SignInUser(HttpContext httpContext,string IdToken, string AccessToken, string RefreshToken)
+      public async Task SignInUser(HttpContext httpContext,string IdToken, string AccessToken, string RefreshToken)
       {
         var claims = new[] {
             new Claim("idToken", IdToken),
@@ -81,7 +83,7 @@ namespace GARLEREX.Library.Code.Services
         {
             if (idToken == null)
             {
-              return ValidateCognitoToken(accessToken);
+              return allowNullIdToken && ValidateCognitoToken(accessToken);
             }
             // Return True if Validations are met and accessToken is valid. 
             else 
@@ -107,8 +109,9 @@ namespace GARLEREX.Library.Code.Services
             }
             bool expireVerify = TokenIsNotExpired(token);    //  Token is not expired.
             bool issVerify = TokenIsFromIssuer(token);       //  Token is from our issuer
+            bool signVerify = TokenIsSigned(token);          //  Token is signed with one of our keys
             
-            if (gotValidKID && expireVerify && issVerify)
+            if (gotValidKID && expireVerify && issVerify && signVerify)
             {
                 switch (GetClaimValue(token, "token_use"))
                 {
@@ -127,6 +130,28 @@ namespace GARLEREX.Library.Code.Services
         private bool TokenIsValid(JwtSecurityToken token)
         {
             return (_cognitoOptions.appClientId == GetClaimValue(token, "aud"));
+        }
+
+        private bool TokenIsSigned(JwtSecurityToken token)
+        {
+            var parameters = new TokenValidationParameters
+            {
+                IssuerSigningKeys = _jwksOptions.Select(jwks => new JsonWebKey { Kid = jwks.kid, Kty = jwks.kty, N = jwks.n, E = jwks.e }),
+                ValidateIssuerSigningKey = true,
+                RequireSignedTokens = true,
+                ValidateIssuer = false,
+                ValidateAudience = false,
+                ValidateLifetime = false
+            };
+            try
+            {
+                new JwtSecurityTokenHandler().ValidateToken(token.RawData, parameters, out _);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         private bool TokenIsNotExpired(JwtSecurityToken token)

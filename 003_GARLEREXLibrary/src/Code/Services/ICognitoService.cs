@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 
 namespace GARLEREX.Library.Code.Services
@@ -23,7 +24,7 @@ namespace GARLEREX.Library.Code.Services
         /// All three tokens are passed together, so sign-in state holds identity, access and
         /// refresh at once.
         /// </summary>
-        void SignInUser(HttpContext httpContext, string IdToken, string AccessToken, string RefreshToken);
+        Task SignInUser(HttpContext httpContext, string IdToken, string AccessToken, string RefreshToken);
 
         /// <summary>
         /// allowNullIdToken lets flows that return only an access token still pass validation.

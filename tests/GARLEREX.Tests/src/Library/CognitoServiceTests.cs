@@ -4,8 +4,12 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using GARLEREX.Library.Code.Services;
 using GARLEREX.Shared;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Xunit;
 
@@ -20,15 +24,22 @@ namespace GARLEREX.Tests.Library
 
         private const string Issuer = "https://cognito-idp.us-west-2.amazonaws.com/us-west-2_pool";
 
-        private static readonly CognitoService Service =
-            new CognitoService(Options, new List<JWKSOptions> { new JWKSOptions { kid = "key-1" }, new JWKSOptions { kid = "key-2" } });
+        private static readonly RSA PoolKey = RSA.Create(2048);
 
-        private static JwtSecurityToken Token(string use, string kid = "key-1", string issuer = Issuer, string audience = "client-1", int expiresInMinutes = 30)
+        private static JWKSOptions Jwk(string kid)
         {
-            var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("a-signing-key-of-at-least-32-bytes!!")) { KeyId = kid };
+            var key = PoolKey.ExportParameters(false);
+            return new JWKSOptions { kid = kid, kty = "RSA", n = Base64UrlEncoder.Encode(key.Modulus), e = Base64UrlEncoder.Encode(key.Exponent) };
+        }
+
+        private static readonly CognitoService Service = new CognitoService(Options, new List<JWKSOptions> { Jwk("key-1"), Jwk("key-2") });
+
+        private static JwtSecurityToken Token(string use, string kid = "key-1", string issuer = Issuer, string audience = "client-1", int expiresInMinutes = 30, RSA signer = null)
+        {
+            var key = new RsaSecurityKey(signer ?? PoolKey) { KeyId = kid };
             var claims = new List<Claim> { new Claim("token_use", use), new Claim("cognito:username", "hunter1") };
             var token = new JwtSecurityToken(issuer, audience, claims, DateTime.UtcNow.AddMinutes(-60), DateTime.UtcNow.AddMinutes(expiresInMinutes),
-                new SigningCredentials(key, SecurityAlgorithms.HmacSha256));
+                new SigningCredentials(key, SecurityAlgorithms.RsaSha256));
             return new JwtSecurityTokenHandler().ReadJwtToken(new JwtSecurityTokenHandler().WriteToken(token));
         }
 
@@ -60,6 +71,39 @@ namespace GARLEREX.Tests.Library
             Assert.False(Service.ValidateResponse(Token("id", issuer: "https://elsewhere"), false, Token("access")));
             Assert.False(Service.ValidateResponse(Token("id", audience: "other-client"), false, Token("access")));
             Assert.False(Service.ValidateResponse(Token("id"), false, Token("refresh")));
+        }
+
+        [Fact]
+        public void ValidateResponseRejectsATokenSignedWithAnotherKey()
+        {
+            Assert.False(Service.ValidateResponse(Token("id"), false, Token("access", signer: RSA.Create(2048))));
+        }
+
+        [Fact]
+        public void ValidateResponseRejectsAMissingIdTokenUnlessAllowed()
+        {
+            Assert.False(Service.ValidateResponse(null, false, Token("access")));
+        }
+
+        private class RecordingAuthentication : IAuthenticationService
+        {
+            public ClaimsPrincipal SignedIn;
+            public async Task SignInAsync(HttpContext context, string scheme, ClaimsPrincipal principal, AuthenticationProperties properties) { await Task.Delay(10); SignedIn = principal; }
+            public Task<AuthenticateResult> AuthenticateAsync(HttpContext context, string scheme) => throw new NotSupportedException();
+            public Task ChallengeAsync(HttpContext context, string scheme, AuthenticationProperties properties) => throw new NotSupportedException();
+            public Task ForbidAsync(HttpContext context, string scheme, AuthenticationProperties properties) => throw new NotSupportedException();
+            public Task SignOutAsync(HttpContext context, string scheme, AuthenticationProperties properties) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public async Task SignInUserIsDoneWhenItsTaskIs()
+        {
+            var authentication = new RecordingAuthentication();
+            var context = new DefaultHttpContext { RequestServices = new ServiceCollection().AddSingleton<IAuthenticationService>(authentication).BuildServiceProvider() };
+
+            await Service.SignInUser(context, "id", "access", "refresh");
+
+            Assert.Equal("access", authentication.SignedIn?.FindFirst("accessToken")?.Value);
         }
     }
 }

@@ -57,5 +57,15 @@ namespace GARLEREX.Tests.Servers
             Assert.Equal(336, Units(await Report(ReportType.MONTHLY, 12, 14)));
             Assert.Contains("No Data Found", await Report(ReportType.DAILY, 12, 12));
         }
+
+        [Fact]
+        public async Task SalesReportsWithCrLfLinesAreSummed()
+        {
+            AppStoreConnectApi.BaseUrl = _server.BaseUrl;
+            var sb = new StringBuilder();
+            await new AppStoreConnectApi("local-token").GetSalesReport(sb, ReportType.DAILY, new System.DateTime(2026, 12, 14));
+
+            Assert.Equal("9", Regex.Match(sb.ToString(), @"Total Units on .*: (\d+)").Groups[1].Value);
+        }
     }
 }
