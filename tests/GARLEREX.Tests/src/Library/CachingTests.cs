@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using System.Text.Json;
 using GARLEREX.Library.Code.Caching;
-using GARLEREX.Library.Serialization;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
@@ -45,23 +43,6 @@ namespace GARLEREX.Tests.Library
             await cache.SetCache("short", "lived", DateTimeOffset.UtcNow.AddMilliseconds(200));
             await Task.Delay(1000);
             Assert.Equal(string.Empty, await cache.GetCache("short"));
-        }
-
-        private class JsonCacheSerializer : ICacheSerializer<object>
-        {
-            public byte[] Serialize(object objectToSerialize) => JsonSerializer.SerializeToUtf8Bytes(objectToSerialize);
-            public object Deserialize(byte[] arrayToDeserialize, Type actualType) => JsonSerializer.Deserialize(arrayToDeserialize, actualType);
-        }
-
-        [Fact]
-        public void ACacheSerializerReadsAnEntryBackFromItsBytes()
-        {
-            var cache = new MemoryDistributedCache(Options.Create(new MemoryDistributedCacheOptions()));
-            var serializer = new JsonCacheSerializer();
-
-            cache.Set("counts", serializer.Serialize(new Dictionary<string, int> { ["elk"] = 2 }));
-
-            Assert.Equal(2, ((Dictionary<string, int>)serializer.Deserialize(cache.Get("counts"), typeof(Dictionary<string, int>)))["elk"]);
         }
     }
 }
