@@ -99,7 +99,9 @@ namespace Xamarin.Essentials
 
         private void Save(Dictionary<string, string> all)
         {
-            File.WriteAllText(FilePath, JsonSerializer.Serialize(all));
+            // Written aside and moved into place, so a reader never sees a half-written file.
+            File.WriteAllText(FilePath + ".tmp", JsonSerializer.Serialize(all));
+            File.Move(FilePath + ".tmp", FilePath, true);
         }
     }
 
