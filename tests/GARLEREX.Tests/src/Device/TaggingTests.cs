@@ -88,6 +88,8 @@ namespace GARLEREX.Tests.Device
 
             Run("tap Continue");
             Assert.True(WaitFor(() => Screen.ShownPage is HunterTaggingQuestionnaireReview), Run("screen"));
+            // With no animal tagged, the review lists the unit hunted.
+            Assert.Contains("CollectionView [OtherUnitsHuntedView] 1 item", Run("screen"));
             Run("tap ConfirmTagQuestionnaire");
             Assert.True(WaitFor(() => Screen.ShownPage is TagsPage), Run("screen"));
 
