@@ -186,13 +186,14 @@ namespace GARLEREX.HuntTag.Helpers
                         App.AppLogger.LogError<SendElectronicCommunicationHelper>("{Method} - Error Sending Email. HttpStatusCode Was: {HttpStatusCode}", nameof(SendExceptionEmailAsync), x.httpStatus);
                     }
                 }
-
-                // Remove Temp Files
-                ExportUtilities.ClearTempFiles();
             }
             catch (Exception ex2)
             {
                 App.AppLogger.LogError<SendElectronicCommunicationHelper>(ex2, $"Failed sending exception email. Exception: {GeneralHelper.NewtonsoftJsonStringify(ex2, Formatting.None, null)}");
+            }
+            finally
+            {
+                // Remove Temp Files
                 ExportUtilities.ClearTempFiles();
             }
         }
