@@ -35,8 +35,6 @@ namespace GARLEREX.HuntTag.Droid
                 Platform.Init(this, savedInstanceState);
                 Forms.Init(this, savedInstanceState);
 
-                bool designEnabled = Xamarin.Forms.DesignMode.IsDesignModeEnabled;
-
                 // The intent carries no extras from this activity, so notification title and
                 // message are not passed on from here.
                 StartActivity(new Intent(Application.ApplicationContext, typeof(MainActivity)));
