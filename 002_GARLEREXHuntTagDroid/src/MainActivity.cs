@@ -44,8 +44,6 @@ namespace GARLEREX.HuntTag.Droid
             try
             {
                 LoggingHelper.AddStopwatch("ANDROID_STARTUP");
-                Stopwatch stopWatch = new Stopwatch();
-                stopWatch.Start();
                 // These must be set before base.OnCreate, which inflates the tab bar and toolbar
                 // from them.
                 TabLayoutResource = Resource.Layout.Tabbar;
@@ -74,12 +72,12 @@ namespace GARLEREX.HuntTag.Droid
 
                 // From API 31 on, the sync runs through WorkManager instead of a foreground
                 // service.
-                if ((int)Build.VERSION.SdkInt >= 31)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
                 {
                     // Integer division drops the remainder, so 90000 ms logs 90 and 1500 ms logs
                     // 1.
                     App.AppLogger.LogDebug<DataSyncBackgroundService>("Creating Worker Background Service should fire every {BackgroundRepeatSeconds} seconds.", Startup.AppOptions.BackgroundRepeatMilliseconds / 1000);
-                    CreatePeriodicWorkRequest();
+                    CreateOneTimeWorkRequest();
                 }
                 else
                 {
@@ -87,7 +85,7 @@ namespace GARLEREX.HuntTag.Droid
 
                     // API 26 to 30 start a foreground service, and anything older starts a plain
                     // service.
-                    if ((int)Build.VERSION.SdkInt >= 26)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                     {
                         try
                         {
@@ -131,7 +129,7 @@ namespace GARLEREX.HuntTag.Droid
         /// <summary>
         /// Enqueues a single one-time run of DataSyncBackgroundWorker.
         /// </summary>
-        public void CreatePeriodicWorkRequest()
+        public void CreateOneTimeWorkRequest()
         {
             var request = OneTimeWorkRequest.Builder
                 .From<DataSyncBackgroundWorker>()

@@ -20,7 +20,8 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        O = 26
+        O = 26,
+        S = 31
     }
 
     public static class Build
