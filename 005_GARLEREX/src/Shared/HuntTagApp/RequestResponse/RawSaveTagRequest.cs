@@ -4,14 +4,11 @@ using System;
 namespace GARLEREX.Shared.HuntTagApp.RequestResponse
 {
     /// <summary>
-    /// Request
+    /// Transport form of a save. The full SaveTagRequest travels as one serialized string,
+    /// beside identity fields that match the header keys.
     /// </summary>
     public class RawSaveTagRequest
     {
-        /// <summary>
-        /// Transport form of a save. The full SaveTagRequest travels as one serialized string,
-        /// beside identity fields that match the header keys.
-        /// </summary>
         public string Version { get; set; }
         public string DeviceId { get; set; }
         public string CustomerAccessToken { get; set; }
