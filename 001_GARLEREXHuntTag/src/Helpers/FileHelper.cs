@@ -142,18 +142,17 @@ namespace GARLEREX.HuntTag.Helpers
 
         private static string GetLocalFilename(string path, string filename)
         {
-            // The names are swapped: actualFilename holds the directory part and actualPath holds
-            // the file name. For example, "a/b.log" under Logs gives Logs/a/b.log.
-            string actualFilename = System.IO.Path.GetDirectoryName(filename);
-            string actualPath = System.IO.Path.GetFileName(filename);
+            // For example, "a/b.log" under Logs gives Logs/a/b.log.
+            string actualPath = System.IO.Path.GetDirectoryName(filename);
+            string actualFilename = System.IO.Path.GetFileName(filename);
 
-            string localPath = Path.Combine(RootDirectory(), path, actualFilename);
+            string localPath = Path.Combine(RootDirectory(), path, actualPath);
             if (!Directory.Exists(localPath))
             {
                 Directory.CreateDirectory(localPath);
             }
 
-            return Path.Combine(localPath, actualPath);
+            return Path.Combine(localPath, actualFilename);
         }
 
         private static string GetLocalPath(string path)
