@@ -1960,10 +1960,10 @@ namespace GARLEREX.HuntTag.Data
         /// MD5 is used here only to detect changes between two serializations of a customer, not
         /// for any security purpose.
         /// </summary>
-        private static string GenerateCheckSumFromJson(string jsonBefore) {
+        private static string GenerateCheckSumFromJson(string json) {
 
             var md5 = MD5.Create();
-            byte[] dataBytesInput = ArrayHelper.ObjectToByteArray(jsonBefore);
+            byte[] dataBytesInput = ArrayHelper.ObjectToByteArray(json);
 
             return Convert.ToBase64String(md5.ComputeHash(dataBytesInput));
         }
