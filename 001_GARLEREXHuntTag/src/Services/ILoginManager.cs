@@ -8,5 +8,5 @@ namespace GARLEREX.HuntTag.Services;
 /// </summary>
 public interface ILoginManager
 {
-    Task<AuthenticationResponseViewModel> LoginAsync(string _username, string _password, AuthenticationResponseViewModel authenticationResponseViewModel);
+    Task<AuthenticationResponseViewModel> LoginAsync(string username, string password, AuthenticationResponseViewModel authenticationResponseViewModel);
 }

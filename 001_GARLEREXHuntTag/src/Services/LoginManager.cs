@@ -64,11 +64,11 @@ public class LoginManager : ILoginManager
     /// step and uses Session and MFACode from the view model. Otherwise it starts a new password
     /// sign-in and ignores the rest of the view model.
     /// </summary>
-    public async Task<AuthenticationResponseViewModel> LoginAsync(string _username, string _password, AuthenticationResponseViewModel authenticationResponseViewModel)
+    public async Task<AuthenticationResponseViewModel> LoginAsync(string username, string password, AuthenticationResponseViewModel authenticationResponseViewModel)
     {
         return authenticationResponseViewModel.PromptForMFACode
-            ? await LoginWithMFACode(_username, _password, authenticationResponseViewModel)
-            : await AuthenticateWithSrpAsync(_username, _password);
+            ? await LoginWithMFACode(username, password, authenticationResponseViewModel)
+            : await AuthenticateWithSrpAsync(username, password);
     }
 
     private async Task<AuthenticationResponseViewModel> LoginWithMFACode(string username,
