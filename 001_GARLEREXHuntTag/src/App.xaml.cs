@@ -634,9 +634,7 @@ namespace GARLEREX.HuntTag
             // An unparseable level is ignored and falls back to default(LogEventLevel), which is
             // Verbose. In that case the switch logs everything.
             _ = Enum.TryParse(eventLevel, out LogEventLevel currentMinimumEventLevel);
-            var logLevelSwitch = new LoggingLevelSwitch(currentMinimumEventLevel);
-
-            return logLevelSwitch;
+            return new LoggingLevelSwitch(currentMinimumEventLevel);
         }
 
         private static void ConfigureAWS()
@@ -673,7 +671,7 @@ namespace GARLEREX.HuntTag
         /// <returns></returns>
         private static CloudWatchSinkOptions GetCloudWatchOptions(ConfigurableLogStreamNameProvider logStreamNameProvider, string logGroupName, MessageTemplateTextFormatter formatter, Serilog.Events.LogEventLevel currentLogLevel)
         {
-            var cloudWatchSinkOptions = new CloudWatchSinkOptions
+            return new CloudWatchSinkOptions
             {
                 LogGroupName = logGroupName.ToLowerInvariant(),
                 TextFormatter = formatter,
@@ -685,8 +683,6 @@ namespace GARLEREX.HuntTag
                 LogStreamNameProvider = logStreamNameProvider,
                 RetryAttempts = 5
             };
-
-            return cloudWatchSinkOptions;
         }
 
         private static bool _processServerRequests = true;

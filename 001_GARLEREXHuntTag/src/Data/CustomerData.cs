@@ -1356,14 +1356,13 @@ namespace GARLEREX.HuntTag.Data
             // treated as trouble with the connection rather than with the data. The message match
             // is done in lower case, so a change in the casing of the library's message does not
             // affect it.
-            var sqliteErrors = (ex is SQLiteException sqlEx && sqlEx.Result == SQLite3.Result.Busy) ||
+            return (ex is SQLiteException sqlEx && sqlEx.Result == SQLite3.Result.Busy) ||
                 (ex is SQLiteException sqlException && sqlException.Result == SQLite3.Result.NoMem) ||
                 (ex is SQLiteException sqliteException && sqliteException.Result == SQLite3.Result.LockErr) ||
                 (ex is SQLiteException sQLite3Exception && sQLite3Exception.Result == SQLite3.Result.Misuse) ||
                 (ex is SQLiteException sqlite3Exception && sqlite3Exception.Result == SQLite3.Result.CannotOpen) ||
                 (ex.Message.ToLowerInvariant().Contains("cannot create commands from unopened database"))
                 || (ex.Message.ToLowerInvariant().Contains("bad parameter or other api misuse"));
-            return sqliteErrors;
         }
         
         private async Task HandleTagsMissingInAPIForAll(List<bool> tagsWereChanged, Customer customer, Customer existingCustomer)

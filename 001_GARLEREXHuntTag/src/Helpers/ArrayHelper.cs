@@ -28,8 +28,7 @@ namespace GARLEREX.HuntTag.Helpers
                 // from the start.
                 memStream.Write(arrBytes, 0, arrBytes.Length);
                 memStream.Seek(0, SeekOrigin.Begin);
-                var obj = binForm.Deserialize(memStream);
-                return obj;
+                return binForm.Deserialize(memStream);
             }
         }
     }
