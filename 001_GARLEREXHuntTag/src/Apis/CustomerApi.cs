@@ -483,7 +483,7 @@ namespace GARLEREX.HuntTag.Apis
                                 // without being stored.
                                 if (Customer.IsValid(customer))
                                 {
-                                    var insertResult = await _customerData.InsertCustomerAndDependentsAsync(customer);
+                                    await _customerData.InsertCustomerAndDependentsAsync(customer);
                                     CustomerChanged?.Invoke(this, true);
                                 }
                             }
