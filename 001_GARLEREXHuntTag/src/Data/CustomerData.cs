@@ -1045,7 +1045,7 @@ namespace GARLEREX.HuntTag.Data
                 // Find the customer we have in the database right now
                 // which we are first going to add and then it's child
                 // elements as it is linked with foreign keys.
-                await FindCustomerAsync(customer == null ? 0 : Convert.ToInt32(customer.Id));
+                await FindCustomerAsync(customer == null ? 0 : customer.Id);
 
                 var firstCustomer = customer;
                 // Merging only happens when the customer passes Customer.IsValid. Invalid
@@ -1890,7 +1890,7 @@ namespace GARLEREX.HuntTag.Data
         [Obsolete("Not used as it's unreliable.")]
         private async Task HandleCustomerDataChanged(Customer customer, Customer customerBefore) {
             var customerAfter = await FindCustomerAsync(
-                customer == null ? 0 : Convert.ToInt32(customer.Id));
+                customer == null ? 0 : customer.Id);
             
             customer.HasChanged = DoJsonCheckSumsMatch(customerBefore, customerAfter);
 
