@@ -410,7 +410,7 @@ namespace GARLEREX.HuntTag.Services
                     // Success requires both statusCode 200 inside the body and the Success
                     // response header. A 200 status without that header throws below. A non-200
                     // status with the Success header throws nothing and returns false at the end.
-                    if (apiResponseMessage.statusCode == 200 && this.HeaderShowsSuccess(apiResponseMessage))
+                    if (apiResponseMessage.statusCode == (int)HttpStatusCode.OK && this.HeaderShowsSuccess(apiResponseMessage))
                     {
                         App.AppLogger.LogDebug<CustomerService>("Response Received From API: {HttpResponseMessage}. TagResponseId: {TagResponseId}", apiResult, tagResponse.Id);
                         return true;
