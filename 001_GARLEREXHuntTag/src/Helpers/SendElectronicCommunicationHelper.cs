@@ -26,7 +26,7 @@ namespace GARLEREX.HuntTag.Helpers
         {
             try
             {
-                var x = (success: false, httpStatus: null as HttpStatusCode?);
+                var sendResult = (success: false, httpStatus: null as HttpStatusCode?);
 
                 // Set default items
                 var customerId = await SecureSettings.GetCustomerId();
@@ -52,21 +52,21 @@ namespace GARLEREX.HuntTag.Helpers
                 // Get Subject Line
                 subject += "-" + MagicValues.AppName + " - " + tokenSource + " : CustomerId - " + customerId + " : DeviceId - " + deviceId;
                 // Send Email
-                x = await App.ElectronicCommunication.SendTextEmail(Startup.SendGridOptions.SandboxMode, Startup.SendGridOptions.FromEmail, $"CustomerId: {customerId}, Device - {deviceId}", emailAddress, "Hunt Tag Support", subject, body, attachments);
+                sendResult = await App.ElectronicCommunication.SendTextEmail(Startup.SendGridOptions.SandboxMode, Startup.SendGridOptions.FromEmail, $"CustomerId: {customerId}, Device - {deviceId}", emailAddress, "Hunt Tag Support", subject, body, attachments);
 
                 // Remove Temp Files
                 ExportUtilities.ClearTempFiles();
 
-                if (x.success)
+                if (sendResult.success)
                 {
                     var organizationName = "the State Wildlife Agency";
                     await App.ShowAlert(AppResources.FilesZippedTitle, string.Format(AppResources.FilesZippedMessage, organizationName));
                 }
                 else
                 {
-                    if (!x.success)
+                    if (!sendResult.success)
                     {
-                        App.AppLogger.LogError<SendElectronicCommunicationHelper>("{Method} - Error Sending Email. HttpStatusCode Was: {HttpStatusCode}", nameof(SendZippedDatabaseEmailAsync), x.httpStatus);
+                        App.AppLogger.LogError<SendElectronicCommunicationHelper>("{Method} - Error Sending Email. HttpStatusCode Was: {HttpStatusCode}", nameof(SendZippedDatabaseEmailAsync), sendResult.httpStatus);
                     }
                     await App.ShowAlert(AppResources.FailedToZipTitle, string.Format(AppResources.FailedToZipMessage, databaseFolderPath));
                 }
@@ -147,7 +147,7 @@ namespace GARLEREX.HuntTag.Helpers
             {
                 // Get list of emails to send the messages to
                 var emailRecipients = Startup.AppOptions.DeveloperCommunicationEmail.Split(new Char[] { ';' });
-                var x = (success: false, httpStatus: null as HttpStatusCode?);
+                var sendResult = (success: false, httpStatus: null as HttpStatusCode?);
 
                 // Set default items
                 var customerId = await SecureSettings.GetCustomerId();
@@ -171,7 +171,7 @@ namespace GARLEREX.HuntTag.Helpers
                 foreach (var recipient in emailRecipients)
                 {
                     // Send Email
-                    x = await App.ElectronicCommunication.SendTextEmail(
+                    sendResult = await App.ElectronicCommunication.SendTextEmail(
                         Startup.SendGridOptions.SandboxMode,
                         Startup.SendGridOptions.FromEmail,
                         $"CustomerId: {customerId}, Device - {deviceId}",
@@ -181,9 +181,9 @@ namespace GARLEREX.HuntTag.Helpers
                         $"CustomerId - {customerId}{Environment.NewLine}DeviceId - {deviceId}{Environment.NewLine}{Environment.NewLine}Exception - {GeneralHelper.NewtonsoftJsonStringify(ex, Formatting.None, null)}{Environment.NewLine}{Environment.NewLine}{message}",
                         attachments);
 
-                    if (!x.success)
+                    if (!sendResult.success)
                     {
-                        App.AppLogger.LogError<SendElectronicCommunicationHelper>("{Method} - Error Sending Email. HttpStatusCode Was: {HttpStatusCode}", nameof(SendExceptionEmailAsync), x.httpStatus);
+                        App.AppLogger.LogError<SendElectronicCommunicationHelper>("{Method} - Error Sending Email. HttpStatusCode Was: {HttpStatusCode}", nameof(SendExceptionEmailAsync), sendResult.httpStatus);
                     }
                 }
             }
@@ -208,7 +208,7 @@ namespace GARLEREX.HuntTag.Helpers
         {
             try
             {
-                var x = (success: false, httpStatus: null as HttpStatusCode?);
+                var sendResult = (success: false, httpStatus: null as HttpStatusCode?);
 
                 // Set default items
                 var customerId = await SecureSettings.GetCustomerId();
@@ -216,7 +216,7 @@ namespace GARLEREX.HuntTag.Helpers
                 var deviceId = App.UniqueDeviceId;
 
                 // Send Email
-                x = await App.ElectronicCommunication.SendTextEmail(
+                sendResult = await App.ElectronicCommunication.SendTextEmail(
                     Startup.SendGridOptions.SandboxMode,
                     Startup.SendGridOptions.FromEmail,
                     $"CustomerId: {customerId}, Device - {deviceId}",
@@ -226,9 +226,9 @@ namespace GARLEREX.HuntTag.Helpers
                     $"CustomerId - {customerId}{Environment.NewLine}DeviceId - {deviceId}{Environment.NewLine}{Environment.NewLine}Information{Environment.NewLine}{message}",
                     new List<string>());
 
-                if (!x.success)
+                if (!sendResult.success)
                 {
-                    App.AppLogger.LogError<SendElectronicCommunicationHelper>("{Method} - Error Sending informaion Email. HttpStatusCode Was: {HttpStatusCode}", nameof(SendInformationEmailAsync), x.httpStatus);
+                    App.AppLogger.LogError<SendElectronicCommunicationHelper>("{Method} - Error Sending informaion Email. HttpStatusCode Was: {HttpStatusCode}", nameof(SendInformationEmailAsync), sendResult.httpStatus);
                 }
 
             }
