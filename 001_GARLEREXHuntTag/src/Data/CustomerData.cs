@@ -1045,7 +1045,7 @@ namespace GARLEREX.HuntTag.Data
                 // Find the customer we have in the database right now
                 // which we are first going to add and then it's child
                 // elements as it is linked with foreign keys.
-                await FindCustomerAsync(customer == null ? 0 : Convert.ToInt32(customer.Id));
+                await FindCustomerAsync(customer == null ? 0 : customer.Id);
 
                 var firstCustomer = customer;
                 // Merging only happens when the customer passes Customer.IsValid. Invalid
@@ -1356,14 +1356,13 @@ namespace GARLEREX.HuntTag.Data
             // treated as trouble with the connection rather than with the data. The message match
             // is done in lower case, so a change in the casing of the library's message does not
             // affect it.
-            var sqliteErrors = (ex is SQLiteException sqlEx && sqlEx.Result == SQLite3.Result.Busy) ||
+            return (ex is SQLiteException sqlEx && sqlEx.Result == SQLite3.Result.Busy) ||
                 (ex is SQLiteException sqlException && sqlException.Result == SQLite3.Result.NoMem) ||
                 (ex is SQLiteException sqliteException && sqliteException.Result == SQLite3.Result.LockErr) ||
                 (ex is SQLiteException sQLite3Exception && sQLite3Exception.Result == SQLite3.Result.Misuse) ||
                 (ex is SQLiteException sqlite3Exception && sqlite3Exception.Result == SQLite3.Result.CannotOpen) ||
                 (ex.Message.ToLowerInvariant().Contains("cannot create commands from unopened database"))
                 || (ex.Message.ToLowerInvariant().Contains("bad parameter or other api misuse"));
-            return sqliteErrors;
         }
         
         private async Task HandleTagsMissingInAPIForAll(List<bool> tagsWereChanged, Customer customer, Customer existingCustomer)
@@ -1891,7 +1890,7 @@ namespace GARLEREX.HuntTag.Data
         [Obsolete("Not used as it's unreliable.")]
         private async Task HandleCustomerDataChanged(Customer customer, Customer customerBefore) {
             var customerAfter = await FindCustomerAsync(
-                customer == null ? 0 : Convert.ToInt32(customer.Id));
+                customer == null ? 0 : customer.Id);
             
             customer.HasChanged = DoJsonCheckSumsMatch(customerBefore, customerAfter);
 
@@ -1960,10 +1959,10 @@ namespace GARLEREX.HuntTag.Data
         /// MD5 is used here only to detect changes between two serializations of a customer, not
         /// for any security purpose.
         /// </summary>
-        private static string GenerateCheckSumFromJson(string jsonBefore) {
+        private static string GenerateCheckSumFromJson(string json) {
 
             var md5 = MD5.Create();
-            byte[] dataBytesInput = ArrayHelper.ObjectToByteArray(jsonBefore);
+            byte[] dataBytesInput = ArrayHelper.ObjectToByteArray(json);
 
             return Convert.ToBase64String(md5.ComputeHash(dataBytesInput));
         }
