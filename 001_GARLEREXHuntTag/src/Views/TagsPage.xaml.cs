@@ -376,7 +376,7 @@ namespace GARLEREX.HuntTag.Views
         }
         private async Task ReloadData(int customerId)
         {
-            var _mc = new MethodContext(App.AppLogger, Startup.AppOptions.TimeMethods);
+            var mc = new MethodContext(App.AppLogger, Startup.AppOptions.TimeMethods);
             try
             {
                 // Selecting the customer before fetching means the page switches to that person
@@ -400,7 +400,7 @@ namespace GARLEREX.HuntTag.Views
             }
             finally
             {
-                _mc.End();
+                mc.End();
             }
         }
 
