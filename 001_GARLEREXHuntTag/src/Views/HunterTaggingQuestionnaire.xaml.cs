@@ -105,11 +105,11 @@ namespace GARLEREX.HuntTag.Views
         {
             if (_tagItemViewModel?.CurrentTagDetails?.GMUList != null)
             {
-                decimal denominator = _tagItemViewModel.CurrentTagDetails.GMUList.Count;
+                decimal unitCount = _tagItemViewModel.CurrentTagDetails.GMUList.Count;
                 decimal numberToDivideBy = 3;
                 // Units are laid out three per row, so height is the row count times the fixed row
                 // height. For example, 7 units gives ceiling(7/3) = 3 rows, and 3 × 170 = 510.
-                int gmuHeight = (int)Math.Ceiling(denominator / numberToDivideBy) * GMURowHeight;
+                int gmuHeight = (int)Math.Ceiling(unitCount / numberToDivideBy) * GMURowHeight;
                 GMUSView.HeightRequest = gmuHeight;
             }
         }
