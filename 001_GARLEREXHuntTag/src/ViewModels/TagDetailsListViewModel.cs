@@ -77,7 +77,7 @@ namespace GARLEREX.HuntTag.ViewModels
         private bool _canNonTagQuestionBeAnswered;
         private bool _showTagMyAnimalButton;
         private bool _huntNotYetOpen;
-        private bool _isTagValid;
+        private bool _canTagAnimal;
         private bool _tagHasExpired;
         private bool _isEnabled;
         private bool _isVisible;
@@ -267,15 +267,12 @@ namespace GARLEREX.HuntTag.ViewModels
             }
         }
 
-        /// <summary>
-        /// Backed by _isTagValid, not _tagIsValid; TagIsValid is a different rule.
-        /// </summary>
         public bool CanTagAnimal
         {
-            get { return _isTagValid; }
+            get { return _canTagAnimal; }
             set
             {
-                SetProperty(ref _isTagValid, value);
+                SetProperty(ref _canTagAnimal, value);
             }
         }
 
