@@ -103,11 +103,11 @@ namespace GARLEREX.HuntTag.ViewModels
                         {
                             if (license.IsLicenseVoided)
                             {
-                                License? tag = Licenses.Where(t => t.Id == license.Id).FirstOrDefault();
+                                License? shownLicense = Licenses.Where(t => t.Id == license.Id).FirstOrDefault();
 
-                                if (tag != null)
+                                if (shownLicense != null)
                                 {
-                                    Licenses.Remove(tag);
+                                    Licenses.Remove(shownLicense);
                                 }
                             }
                         }
