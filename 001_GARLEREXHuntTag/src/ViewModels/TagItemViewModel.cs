@@ -281,13 +281,13 @@ public class TagItemViewModel : CustomerBaseViewModel
         // Same rule as the species class: an empty list imposes no requirement.
         if (valid && CurrentTagDetails.SubSpeciesList.Count > 0)
         {
-            bool containsHuntUnit = false;
+            bool hasSubSpecies = false;
             foreach (SubSpeciesDetailsViewModel subSpecieVM in CurrentTagDetails.SubSpeciesList)
             {
                 if (subSpecieVM.IsSelected)
-                    containsHuntUnit = true;
+                    hasSubSpecies = true;
             }
-            valid = containsHuntUnit;
+            valid = hasSubSpecies;
         }
         return valid;
     }
