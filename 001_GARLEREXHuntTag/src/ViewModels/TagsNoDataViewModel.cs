@@ -40,10 +40,7 @@ public class TagsNoDataViewModel : CustomerBaseViewModel
         ConnectedToCustomerAccount = connected;
         App.AppLogger.LogDebug($"{"UpdateConnectedToCustomerAccount"}: Customer Account Connected: {connected}");
 
-        string onboardingTextSection1 = ConnectedToCustomerAccount ? AppResources.OnboardingTagsSection1LoggedInText : AppResources.OnboardingTagsSection1NotLoggedInText;
-
-
-        OnboardingTextSection1 = onboardingTextSection1;
+        OnboardingTextSection1 = ConnectedToCustomerAccount ? AppResources.OnboardingTagsSection1LoggedInText : AppResources.OnboardingTagsSection1NotLoggedInText;
 
         IsPortalAccountConnected = ConnectedToCustomerAccount;
         // The login button depends on a successful login, not on the customer connection, so the
