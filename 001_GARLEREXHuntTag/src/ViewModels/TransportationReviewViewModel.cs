@@ -45,10 +45,8 @@ namespace GARLEREX.HuntTag.ViewModels
 
                     // The response is trimmed to the first two records, so saving it from this
                     // screen can never store more than two.
-                    var t = CurrentTagResponse.TransportationInfo.Take(2).ToList();
-
                     // To prevent Saving more than 2 items in the response.
-                    CurrentTagResponse.TransportationInfo = t;
+                    CurrentTagResponse.TransportationInfo = CurrentTagResponse.TransportationInfo.Take(2).ToList();
                 }
             }
            
