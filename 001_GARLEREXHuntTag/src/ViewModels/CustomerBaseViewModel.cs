@@ -153,17 +153,14 @@ namespace GARLEREX.HuntTag.ViewModels
             // it does not block the UI.
             if (MainThread.IsMainThread)
             {
-                var task = await Task.Run(async () =>
+                CustomerData = await Task.Run(async () =>
                    {
-                       Customer customer = await App.CustomerApi.GetCustomerAsync();
-                       return customer;
+                       return await App.CustomerApi.GetCustomerAsync();
                    });
-                CustomerData = task;
             }
             else
             {
-                var task = await App.CustomerApi.GetCustomerAsync();
-                CustomerData = task;
+                CustomerData = await App.CustomerApi.GetCustomerAsync();
             }
 
             // With no valid customer the list is left as it is and its first entry, or null when
