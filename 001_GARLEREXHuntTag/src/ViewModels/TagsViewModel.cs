@@ -182,9 +182,9 @@ namespace GARLEREX.HuntTag.ViewModels
 
                 foreach (var tag in GetValidTags(customer))
                 {
-                    var matchingTagList = TagDetailsList.Where(t => t.Tag.Id == tag.Id).FirstOrDefault();
+                    var matchingTagDetails = TagDetailsList.Where(t => t.Tag.Id == tag.Id).FirstOrDefault();
 
-                    if (matchingTagList == null) // Add it
+                    if (matchingTagDetails == null) // Add it
                     {
                         // A new tag that is voided or deleted is skipped, as in PopulateTags.
                         if (tag.IsTagVoided == false && tag.IsDeleted == false) // for now only tags that are not voided or deleted are added
