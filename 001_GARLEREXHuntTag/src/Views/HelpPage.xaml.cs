@@ -129,12 +129,11 @@ namespace GARLEREX.HuntTag.Views
             return "AWSETag-" + filename;
         }
 
-        private async Task<(bool successful, string objectEtag)> HasPDFFileUpdated(string filename)
+        private async Task<(bool hasBeenUpdated, string objectEtag)> HasPDFFileUpdated(string filename)
         {
             // An empty ETag is passed when this file has never been downloaded.
             var etag = Preferences.Get(GetEtagName(filename), string.Empty);
-            (bool successful, string objectEtag) = await S3Helper.HasS3ObjectBeenUpdated(Amazon.RegionEndpoint.USWest2, "garlerex-etag-public", filename, etag, Startup.AppOptions.AWSAccessKey, Startup.AppOptions.AWSSecretKey);
-            return (successful, objectEtag);
+            return await S3Helper.HasS3ObjectBeenUpdated(Amazon.RegionEndpoint.USWest2, "garlerex-etag-public", filename, etag, Startup.AppOptions.AWSAccessKey, Startup.AppOptions.AWSSecretKey);
         }
 
         private async Task<(bool successful, string cachedFilePath)> DownloadPDFFileAsync(string filename)
