@@ -81,7 +81,7 @@ namespace GARLEREX.HuntTag.Views
         {
             var rb = sender as RadioButton;
             // A button without a Value falls back to RADIO_VALUE_ONE.
-            var value = (sender as RadioButton).Value?.ToString() ?? MagicValues.RADIO_VALUE_ONE;
+            var value = rb.Value?.ToString() ?? MagicValues.RADIO_VALUE_ONE;
             if (rb.IsChecked)
             {
                 // Group names decide which transporter slot is updated, so ToTransport1 and
