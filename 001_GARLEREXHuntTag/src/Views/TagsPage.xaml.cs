@@ -530,9 +530,9 @@ namespace GARLEREX.HuntTag.Views
         {
             // The underline is cut to the heading's length, so a heading longer than 25 characters
             // throws.
-            var headingLength = "-------------------------".Substring(0, heading.Length);
+            var underline = "-------------------------".Substring(0, heading.Length);
             var json = GeneralHelper.NewtonsoftJsonStringify(data, Formatting.Indented);
-            var display = $"{Environment.NewLine}{heading}{Environment.NewLine}{headingLength}" +
+            var display = $"{Environment.NewLine}{heading}{Environment.NewLine}{underline}" +
                           $"{Environment.NewLine}{json}{Environment.NewLine}";
             return display;
         }
