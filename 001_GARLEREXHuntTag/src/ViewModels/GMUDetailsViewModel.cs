@@ -37,8 +37,7 @@ namespace GARLEREX.HuntTag.ViewModels
             int hunt1DaysCount = _tag == null ? 0 : (int)(_tag.LegalHunt1EndDate.Date - _tag.LegalHunt1StartDate.Date).TotalDays + 1;
             // A second hunt counts only when both its start and end dates are set.
             int hunt2DaysCount = _tag == null || _tag.LegalHunt2StartDate == null || _tag.LegalHunt2EndDate == null ? 0 : (int)(_tag.LegalHunt2EndDate.Value.Date - _tag.LegalHunt2StartDate.Value.Date).TotalDays + 1;
-            int totalDays = hunt1DaysCount + hunt2DaysCount;
-            return totalDays;
+            return hunt1DaysCount + hunt2DaysCount;
         }
         public int MaxHuntDays { get => _maxHuntDays; set => SetProperty(ref _maxHuntDays, value); }
         /// <summary>

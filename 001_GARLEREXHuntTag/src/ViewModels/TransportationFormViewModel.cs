@@ -116,15 +116,13 @@ namespace GARLEREX.HuntTag.ViewModels
                 IsTransportation2Enabled = true;
             }
             
-            TransportationInfo transportationInfo = new TransportationInfo()
+            return new TransportationInfo()
             {
                 Id = Guid.NewGuid(),
                 TagResponseId = tagResponse.Id,
                 Order = order,
                 TagResponse = tagResponse
             };
-            
-            return transportationInfo;
         }
         /// <summary>
         /// Merges the filled records into the tag response, saves it, and then navigates. Errors

@@ -532,9 +532,8 @@ namespace GARLEREX.HuntTag.Views
             // throws.
             var underline = "-------------------------".Substring(0, heading.Length);
             var json = GeneralHelper.NewtonsoftJsonStringify(data, Formatting.Indented);
-            var display = $"{Environment.NewLine}{heading}{Environment.NewLine}{underline}" +
-                          $"{Environment.NewLine}{json}{Environment.NewLine}";
-            return display;
+            return $"{Environment.NewLine}{heading}{Environment.NewLine}{underline}" +
+                   $"{Environment.NewLine}{json}{Environment.NewLine}";
         }
 
         async void PortalAccount_Clicked (object sender, EventArgs e)
