@@ -376,7 +376,7 @@ namespace GARLEREX.HuntTag.Views
         }
         private async Task ReloadData(int customerId)
         {
-            var _mc = new MethodContext(App.AppLogger, Startup.AppOptions.TimeMethods);
+            var mc = new MethodContext(App.AppLogger, Startup.AppOptions.TimeMethods);
             try
             {
                 // Selecting the customer before fetching means the page switches to that person
@@ -400,7 +400,7 @@ namespace GARLEREX.HuntTag.Views
             }
             finally
             {
-                _mc.End();
+                mc.End();
             }
         }
 
@@ -530,11 +530,10 @@ namespace GARLEREX.HuntTag.Views
         {
             // The underline is cut to the heading's length, so a heading longer than 25 characters
             // throws.
-            var headingLength = "-------------------------".Substring(0, heading.Length);
+            var underline = "-------------------------".Substring(0, heading.Length);
             var json = GeneralHelper.NewtonsoftJsonStringify(data, Formatting.Indented);
-            var display = $"{Environment.NewLine}{heading}{Environment.NewLine}{headingLength}" +
-                          $"{Environment.NewLine}{json}{Environment.NewLine}";
-            return display;
+            return $"{Environment.NewLine}{heading}{Environment.NewLine}{underline}" +
+                   $"{Environment.NewLine}{json}{Environment.NewLine}";
         }
 
         async void PortalAccount_Clicked (object sender, EventArgs e)
