@@ -129,8 +129,7 @@ namespace GARLEREX.Library.Helpers
             // error. At run time this throws DivideByZeroException and never returns.
             var num = 10;
             var zero = 0;
-            var x4 = num / zero;
-            return x4;
+            return num / zero;
         }
 
         /// <summary>
