@@ -59,11 +59,11 @@ namespace GARLEREX.Library.Helpers
             {
 
                 // Get Pre-Signed Url
-                var key = GetPresignedUrl(region, awsClientId, awsClientSecret, CleanBucketName(bucketName), objectName);
+                var presignedUrl = GetPresignedUrl(region, awsClientId, awsClientSecret, CleanBucketName(bucketName), objectName);
 
                 // Read Object Into Byte Array
                 using var httpClient = new HttpClient();
-                var fileBytes = await httpClient.GetByteArrayAsync(key);
+                var fileBytes = await httpClient.GetByteArrayAsync(presignedUrl);
 
                 return (true, fileBytes);
             }
@@ -140,11 +140,11 @@ namespace GARLEREX.Library.Helpers
             {
 
                 // Get Pre-Signed Url
-                var key = GetPresignedUrl(region, awsClientId, awsClientSecret, CleanBucketName(bucketName), objectName);
+                var presignedUrl = GetPresignedUrl(region, awsClientId, awsClientSecret, CleanBucketName(bucketName), objectName);
 
                 // Get Object
                 using var httpClient = new HttpClient();
-                var objectString = await httpClient.GetStringAsync(key);
+                var objectString = await httpClient.GetStringAsync(presignedUrl);
                 return objectString;
             }
             catch (AmazonS3Exception)
