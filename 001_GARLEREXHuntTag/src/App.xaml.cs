@@ -1156,7 +1156,7 @@ namespace GARLEREX.HuntTag
                 };
                 // Holds the name, address and customer number, then the hunt details stack, so the
                 // hunt details always sit below the customer lines.
-                StackLayout rss = new StackLayout
+                StackLayout content = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     VerticalOptions = LayoutOptions.StartAndExpand
@@ -1188,11 +1188,11 @@ namespace GARLEREX.HuntTag
 
                 customerId.LineBreakMode = LineBreakMode.WordWrap;
 
-                rss.Children.Add(fullName);
-                rss.Children.Add(fullAddress);
-                rss.Children.Add(customerId);
+                content.Children.Add(fullName);
+                content.Children.Add(fullAddress);
+                content.Children.Add(customerId);
 
-                StackLayout right = new StackLayout()
+                StackLayout huntLayout = new StackLayout()
                 {
                     Orientation = StackOrientation.Vertical
                 };
@@ -1205,7 +1205,7 @@ namespace GARLEREX.HuntTag
                 // These TemplateBindings resolve against the templated parent, not against the
                 // BindingContext used by the customer labels.
                 description.SetBinding(Label.TextProperty, new TemplateBinding("HuntDescription", BindingMode.TwoWay));
-                right.Children.Add(description);
+                huntLayout.Children.Add(description);
 
                 Label hunt = new Label
                 {
@@ -1213,7 +1213,7 @@ namespace GARLEREX.HuntTag
                     LineBreakMode = LineBreakMode.WordWrap,
                 };
                 hunt.SetBinding(Label.TextProperty, new TemplateBinding("PermitNumber", BindingMode.TwoWay));
-                right.Children.Add(hunt);
+                huntLayout.Children.Add(hunt);
 
                 Label gmus = new Label
                 {
@@ -1226,12 +1226,12 @@ namespace GARLEREX.HuntTag
                 // When IsDrawHunt is false the label is hidden and takes no space in the stack.
                 gmus.SetBinding(Label.IsVisibleProperty, new TemplateBinding("IsDrawHunt"));
 
-                right.Children.Add(gmus);
+                huntLayout.Children.Add(gmus);
 
                 // Nested last so the hunt details follow the customer lines vertically.
-                rss.Children.Add(right);
+                content.Children.Add(huntLayout);
 
-                frame.Content = rss;
+                frame.Content = content;
 
                 return frame;
             }
