@@ -132,7 +132,7 @@ public partial class AppShell : Shell
         }
 
         _diagnosticsMenu = new MenuItem { Text = AppResources.Diagnostics, IconImageSource = DefinedFonts.Diagnostics };
-        _diagnosticsMenu.Clicked += RecreateItem_Clicked;
+        _diagnosticsMenu.Clicked += DiagnosticsItem_Clicked;
         Items.Add(_diagnosticsMenu);
     }
 
@@ -732,7 +732,7 @@ public partial class AppShell : Shell
         AppInfo.ShowSettingsUI();
     }
 
-    private void RecreateItem_Clicked(object sender, EventArgs e)
+    private void DiagnosticsItem_Clicked(object sender, EventArgs e)
     {
         // Diagnostics Page
         string[] buttons = new string[]
