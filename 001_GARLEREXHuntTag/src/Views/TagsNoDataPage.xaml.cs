@@ -55,13 +55,13 @@ namespace GARLEREX.HuntTag.Views
             LoginHelp.Text = AppResources.LoginHelpButton;
             LoginButton.Text = AppResources.PortalAccountLoginButton;
             
-            HideFocusedTesting();
+            ShowLanguageAndHelpButtons();
         }
 
         /// <summary>
         /// Forces the language and help buttons visible on every refresh.
         /// </summary>
-        void HideFocusedTesting()
+        void ShowLanguageAndHelpButtons()
         {
             ChangeLanguageButton.IsVisible = true;
             LoginHelp.IsVisible = true;
