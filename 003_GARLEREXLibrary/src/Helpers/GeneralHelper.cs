@@ -61,9 +61,7 @@ namespace GARLEREX.Library.Helpers
             // Round-trips through Newtonsoft to re-indent, so text that is not valid JSON throws
             // here.
             var parsedJson = JsonConvert.DeserializeObject(json);
-            string prettyPrintedJson = JsonConvert.SerializeObject(parsedJson, Formatting.Indented);
-
-            return prettyPrintedJson;
+            return JsonConvert.SerializeObject(parsedJson, Formatting.Indented);
         }
 
         public static bool ToBool(string value)
@@ -107,8 +105,7 @@ namespace GARLEREX.Library.Helpers
 
         public static Stream GetStreamFromResource(Assembly executingAssembly, string resourceName)
         {
-            var stream = executingAssembly.GetManifestResourceStream(resourceName);
-            return stream;
+            return executingAssembly.GetManifestResourceStream(resourceName);
         }
 
         public static string GetFileFromResource(Assembly executingAssembly, string resourceName)
@@ -119,8 +116,7 @@ namespace GARLEREX.Library.Helpers
             stream?.Read(bytes);
 
             // Note: EOF line exists
-            var file = Encoding.Default.GetString(bytes).Trim();
-            return file;
+            return Encoding.Default.GetString(bytes).Trim();
         }
 
         public static int ForceException()
@@ -141,8 +137,7 @@ namespace GARLEREX.Library.Helpers
         {
             // This is the file system creation time at the assembly's location, so copying or
             // redeploying the file changes it.
-            var creationTime = File.GetCreationTimeUtc(assembly.Location);
-            return creationTime;
+            return File.GetCreationTimeUtc(assembly.Location);
         }
     }
 }

@@ -15,8 +15,7 @@ namespace GARLEREX.Library.Helpers
         public static string RandomEmail(string forename, string surname)
         {
             var domain = RandomDomain();
-            var email = $"{forename.ToLowerInvariant()}{surname.ToLowerInvariant()}{domain}";
-            return email;
+            return $"{forename.ToLowerInvariant()}{surname.ToLowerInvariant()}{domain}";
         }
 
         public static decimal RandomAmount()
@@ -37,50 +36,42 @@ namespace GARLEREX.Library.Helpers
 
         public static string RandomDomain()
         {
-            var domain = GetRandomValue(DomainNames);
-            return domain;
+            return GetRandomValue(DomainNames);
         }
 
          public static string RandomPhoneNumber()
         {
-            var number = GetRandomValue(PhoneNumbers);
-            return number;
+            return GetRandomValue(PhoneNumbers);
         }
 
         public static string RandomForename()
         {
-            var name = GetRandomValue(FirstNames);
-            return name;
+            return GetRandomValue(FirstNames);
         }
 
         public static string RandomAddressLine1()
         {
-            var address = GetRandomValue(AddressLine1);
-            return address;
+            return GetRandomValue(AddressLine1);
         }
 
         public static string RandomCity()
         {
-            var name = GetRandomValue(CityNames);
-            return name;
+            return GetRandomValue(CityNames);
         }
 
         public static string RandomState()
         {
-            var name = GetRandomValue(StateNames);
-            return name;
+            return GetRandomValue(StateNames);
         }
 
          public static string RandomAdrressPostalCode()
         {
-            var name = GetRandomValue(AddressPostalCodeNames);
-            return name;
+            return GetRandomValue(AddressPostalCodeNames);
         }
 
         public static string RandomSurname()
         {
-            var name = GetRandomValue(LastNames);
-            return name;
+            return GetRandomValue(LastNames);
         }
 
         static string GetRandomValue(string[] values)

@@ -111,8 +111,7 @@ namespace GARLEREX.Library.Helpers
                     Expires = DateTime.UtcNow.AddHours(1),
                     Verb = HttpVerb.GET
                 };
-                var url = client.GetPreSignedURL(request);
-                return url;
+                return client.GetPreSignedURL(request);
             }
             catch (AmazonS3Exception)
             {
@@ -144,8 +143,7 @@ namespace GARLEREX.Library.Helpers
 
                 // Get Object
                 using var httpClient = new HttpClient();
-                var objectString = await httpClient.GetStringAsync(presignedUrl);
-                return objectString;
+                return await httpClient.GetStringAsync(presignedUrl);
             }
             catch (AmazonS3Exception)
             {

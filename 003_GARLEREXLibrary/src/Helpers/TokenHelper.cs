@@ -32,9 +32,7 @@ namespace GARLEREX.Library.Helpers
                     ClockSkew = TimeSpan.Zero
                 };
 
-                ClaimsPrincipal tokenPrincipal = new JwtSecurityTokenHandler().ValidateToken(authToken, validationParameters, out var validatedToken);
-
-                return tokenPrincipal;
+                return new JwtSecurityTokenHandler().ValidateToken(authToken, validationParameters, out var validatedToken);
             }
             catch (Exception)
             {
@@ -54,8 +52,7 @@ namespace GARLEREX.Library.Helpers
                 throw new Exception(string.Format("The expires DateTime must be Utc: {0}", expires));
             }
 
-            var jwt = InternalGenerateJwtToken(encryptionKey, claims, issuer, notBefore, expires);
-            return jwt;
+            return InternalGenerateJwtToken(encryptionKey, claims, issuer, notBefore, expires);
         }
 
         public static string GenerateJwtToken(string encryptionKey, IEnumerable<Claim> claims, string issuer, DateTime expires)
@@ -66,8 +63,7 @@ namespace GARLEREX.Library.Helpers
                 throw new Exception(string.Format("The expires DateTime must be Utc: {0}", expires));
             }
 
-            var jwt = InternalGenerateJwtToken(encryptionKey, claims, issuer, notBefore, expires);
-            return jwt;
+            return InternalGenerateJwtToken(encryptionKey, claims, issuer, notBefore, expires);
         }
 
         public static string GenerateJwtToken(string encryptionKey, IEnumerable<Claim> claims, string issuer)
@@ -75,8 +71,7 @@ namespace GARLEREX.Library.Helpers
             var notBefore = DateTime.UtcNow;
             var expires = DateTime.UtcNow.AddDays(1);
 
-            var jwt = InternalGenerateJwtToken(encryptionKey, claims, issuer, notBefore, expires);
-            return jwt;
+            return InternalGenerateJwtToken(encryptionKey, claims, issuer, notBefore, expires);
         }
 
         private static string InternalGenerateJwtToken(string encryptionKey, IEnumerable<Claim> claims, string issuer, DateTime notBefore, DateTime expires)
@@ -115,20 +110,12 @@ namespace GARLEREX.Library.Helpers
 
         public static Metadata AddJwtToken(IHttpContextAccessor httpContextAccessor, string tokenName)
         {
-            var metaData = new Metadata();
-
-            metaData = AddJwtToken(httpContextAccessor?.HttpContext?.User?.Claims, tokenName);
-
-            return metaData;
+            return AddJwtToken(httpContextAccessor?.HttpContext?.User?.Claims, tokenName);
         }
 
         public static Metadata AddJwtToken(HttpContext httpContext, string tokenName)
         {
-            var metaData = new Metadata();
-
-            metaData = AddJwtToken(httpContext?.User?.Claims, tokenName);
-
-            return metaData;
+            return AddJwtToken(httpContext?.User?.Claims, tokenName);
         }
 
         public static (string, Metadata) SetRequestToken(Metadata metadata, string tokenName)
@@ -164,8 +151,7 @@ namespace GARLEREX.Library.Helpers
                 var invalidBefore = notBefore;
                 var invalidAfter = expires.Value;
 
-                var retVal = DateTime.Compare(currentTime, invalidBefore.Value) >= 0 && DateTime.Compare(currentTime, invalidAfter) <= 0;
-                return retVal;
+                return DateTime.Compare(currentTime, invalidBefore.Value) >= 0 && DateTime.Compare(currentTime, invalidAfter) <= 0;
             });
 
             var validationParameters = new TokenValidationParameters()
@@ -178,9 +164,7 @@ namespace GARLEREX.Library.Helpers
                 LifetimeValidator = lifetimeValidator
             };
 
-            ClaimsPrincipal tokenPrincipal = new JwtSecurityTokenHandler().ValidateToken(jwtToken, validationParameters, out var validatedToken);
-
-            return tokenPrincipal;
+            return new JwtSecurityTokenHandler().ValidateToken(jwtToken, validationParameters, out var validatedToken);
         }
 
         public static string GetJWTTokenFromBearer(string bearerAuthorization)

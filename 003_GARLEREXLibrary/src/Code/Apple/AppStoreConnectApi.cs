@@ -299,8 +299,7 @@ namespace GARLEREX.Library.Code.Apple
 
             decompressStream.CopyTo(resultStream);
             var resultBytes = resultStream.ToArray();
-            var resultString = Encoding.UTF8.GetString(resultBytes);
-            return resultString;
+            return Encoding.UTF8.GetString(resultBytes);
         }
     }
 }

@@ -52,9 +52,8 @@ namespace GARLEREX.Library.Code.Services
 
         public JwtPayload GetPayload(string customerAccessToken)
         {
-            var jwtToken = customerAccessToken;
             JwtSecurityTokenHandler handler = new JwtSecurityTokenHandler();
-            JwtSecurityToken token = handler.ReadJwtToken(jwtToken);
+            JwtSecurityToken token = handler.ReadJwtToken(customerAccessToken);
 
             return token.Payload;
         }
