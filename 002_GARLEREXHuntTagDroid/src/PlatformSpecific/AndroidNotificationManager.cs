@@ -148,8 +148,7 @@ namespace GARLEREX.HuntTag.Droid.PlatformSpecific
             // The epoch offset is 62,135,596,800 seconds between 0001-01-01 and 1970-01-01.
             double epochDiff = (new DateTime(1970, 1, 1) - DateTime.MinValue).TotalSeconds;
             // Example: 1970-01-01 00:00:01 UTC gives 10,000,000 ticks, which is 1000 ms.
-            long utcAlarmTime = utcTime.AddSeconds(-epochDiff).Ticks / TimeSpan.TicksPerMillisecond;
-            return utcAlarmTime;
+            return utcTime.AddSeconds(-epochDiff).Ticks / TimeSpan.TicksPerMillisecond;
         }
     }
 }

@@ -64,8 +64,7 @@ namespace GARLEREX.HuntTag.Droid.PlatformSpecific
                 .SetSmallIcon(Resource.Drawable.noticeTri)
                 .SetDefaults((int)NotificationDefaults.Sound | (int)NotificationDefaults.Vibrate);
 
-            Notification notification = builder.Build();
-            return notification;
+            return builder.Build();
         }
 
         /// <summary>
